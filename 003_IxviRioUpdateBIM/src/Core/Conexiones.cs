@@ -1,0 +1,115 @@
+using IxviRio.UpdateBIM.Revit;
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.IO;
+using System.Windows.Forms;
+
+namespace IxviRio.UpdateBIM.Core
+{
+    /// <summary>
+    /// Clase donde se almacenan las cadenas de conexión y métodos necesarios
+    /// para el plugin.
+    /// </summary>
+    internal class Conexiones
+    {
+        // Cadenas de conexión que se utilizan en el plugin
+        internal const string CadenaConexion = "Data Source=forge.example;Initial Catalog=UpdateBIM;Encrypt=True;MultipleActiveResultSets=True;Integrated Security=False;User ID=<DB_USER>;Password=<DB_PASSWORD>";
+        public const string URL = "https://updatebim.example";
+
+        static string _familyFolder = string.Empty;
+        internal static string FamilyFolder
+        {
+            get
+            {
+                // Computed once and cached for the process lifetime.
+                if (string.IsNullOrEmpty(_familyFolder))
+                {
+                    DirectoryInfo di = new DirectoryInfo(System.Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments));
+                    // The folder is built next to the common documents folder, as a sibling under
+                    // its parent, e.g. C:\Users\Public\Documents gives
+                    // C:\Users\Public\UpdateBIM\Family Folder.
+                    _familyFolder = di.Parent.FullName + "\\UpdateBIM\\Family Folder";
+                }
+                return _familyFolder;
+            }
+        }
+
+        /// <summary>
+        /// Método para recuperar una tabla a través de una select
+        /// </summary>
+        /// <param name="sql">Consulta SQL</param>
+        /// <returns>Un DataTable con los datos de la SQL</returns>
+        private static DataTable ConsultaSql(string conexion, string sql)
+        {
+            // Each call opens its own connection from the connection string, independent of the
+            // shared BdSql connection and its transactions.
+            SqlConnection myConnection = new SqlConnection(conexion);
+            SqlDataAdapter myCommand = new SqlDataAdapter();
+            DataTable myDataTable = new DataTable();
+
+            try
+            {
+                myConnection.Open();
+                SqlCommand myCommandSQL = new SqlCommand
+                    (sql, myConnection)
+                {
+                    CommandType = CommandType.Text
+                };
+                myCommand.SelectCommand = myCommandSQL;
+                // Fill loads the whole result into memory, so the connection can be closed before
+                // returning.
+                myCommand.Fill(myDataTable);
+                myConnection.Close();
+                // Logging happens only after a successful query.
+                guardarLog(conexion, sql);
+                return myDataTable;
+            }
+            catch (Exception)
+            {
+                // Any failure ends the application's message loop; the null return reaches callers
+                // only if execution continues after Exit.
+                Application.Exit();
+                return null;
+            }
+        }
+        private static void guardarLog(string conexion, string sSqlGuardar)
+        {
+            if (Variables.UsuarioenLog == true)
+            {
+                string sql = "INSERT INTO LogsPlugin (consulta, usuario, ip, email) values (@consulta, @usuario, @ip, @email)";
+                SqlConnection myConnection = new SqlConnection(conexion);
+                SqlDataAdapter myCommand = new SqlDataAdapter();
+                DataTable myDataTable = new DataTable();
+
+                try
+                {
+                    myConnection.Open();
+                    SqlCommand myCommandSQL = new SqlCommand
+                        (sql, myConnection)
+                    {
+                        CommandType = CommandType.Text
+                    };
+                    // The insert command is only assigned to the adapter and the connection is
+                    // closed without executing it, so no row is written here.
+                    myCommand.SelectCommand = myCommandSQL;
+                    myConnection.Close();
+
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+        /// <summary>
+        /// Método para recuperar una tabla a través de una sql.
+        /// </summary>
+        /// <param name="sql">Select</param>
+        /// <returns>Datatable con los datos extraídos de la SQL</returns>
+        internal static DataTable ConsultaSql(string sql)
+        {
+            return ConsultaSql(Conexiones.CadenaConexion, sql);
+        }
+
+    }
+}
