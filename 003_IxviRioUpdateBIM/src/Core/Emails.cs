@@ -4,7 +4,6 @@ using System.Net.Mail;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Data.SqlClient;
-using IxviRio.UpdateBIM.Core.ModelHelpers;
 using IxviRio.UpdateBIM.Core.Model;
 
 namespace IxviRio.UpdateBIM.Core

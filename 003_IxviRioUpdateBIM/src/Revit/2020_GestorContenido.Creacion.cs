@@ -13,9 +13,7 @@ namespace IxviRio.UpdateBIM.Revit
     using System.Windows.Media;
     using Core = IxviRio.UpdateBIM.Core;
     using Manage = IxviRio.UpdateBIM.Manage;
-    using Home;
     using Auth;
-    using IxviRio.UpdateBIM.Manage.Controllers;
 
     /// <summary>
     /// Contenido de ventana para el gestor de contenido

@@ -23,7 +23,6 @@ using System.IO;
 using IxviRio.UpdateBIM.Core.Model;
 using System.Data;
 using IxviRio.UpdateBIM.Core.Model.Tipos;
-using IxviRio.UpdateBIM.Utility;
 
 namespace IxviRio.UpdateBIM.Revit
 {

@@ -26,10 +26,8 @@ using System.IO;
 using System.Linq;
 using RestSharp;
 using IxviRio.UpdateBIM.Core;
-using IxviRio.UpdateBIM.Core.Algorithm;
 using IxviRio.UpdateBIM.Core.Model;
 using IxviRio.UpdateBIM.Revit.Groups;
-using IxviRio.UpdateBIM.Manage.Model.Http;
 
 namespace IxviRio.UpdateBIM.Revit
 {
@@ -40,9 +38,6 @@ namespace IxviRio.UpdateBIM.Revit
     {
         #region Variables globales
 
-        private List<RecordSelector> recordSelectors = new List<RecordSelector>();
-        private bool recargar = false;
-        private bool expansionIndicatorDoubleClick = false;
         #endregion
 
         private void EliminarElementosdelaLista(List<ManageFamilyItem> manageFamilyItems)

@@ -7,13 +7,9 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Data;
 using IxviRio.UpdateBIM.Core;
-using IxviRio.UpdateBIM.Revit.Autodesk;
 
 using IxviRio.UpdateBIM.Core.Model;
 using IxviRio.UpdateBIM.Manage.Model;
-using IxviRio.UpdateBIM.Revit.Actions;
-using IxviRio.UpdateBIM.Utilities;
-using IxviRio.UpdateBIM.Utilities.Authorization;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.Mechanical;

@@ -1,7 +1,6 @@
 using IxviRio.UpdateBIM.Core;
 using IxviRio.UpdateBIM.Core.Model;
 using IxviRio.UpdateBIM.Core.RevitUtils;
-using IxviRio.UpdateBIM.Loader;
 using IxviRio.UpdateBIM.Manage.Model;
 using IxviRio.UpdateBIM.Manage.Model.Repositories;
 using IxviRio.UpdateBIM.Revit.Groups;
@@ -26,7 +25,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Media.Imaging;
-using Action = Autodesk.Revit.UI.Action;
 using Button = System.Windows.Controls.Button;
 using Element = Autodesk.Revit.DB.Element;
 using ElementSet = Autodesk.Revit.DB.ElementSet;
@@ -46,8 +44,6 @@ namespace IxviRio.UpdateBIM.Revit
 
     {
         #region Propiedades
-        public Document document;
-        public bool recargar;
         #endregion
 
 

@@ -20,7 +20,6 @@ using Autodesk.Revit.DB.Structure;
 using Infragistics.Windows.DataPresenter.Events;
 using System.IO;
 using Autodesk.Revit.ApplicationServices;
-using IxviRio.UpdateBIM.Core.Clases;
 using System.Windows.Interop;
 using IxviRio.UpdateBIM.Revit.ContentManager;
 using static IxviRio.UpdateBIM.Core.Conversion;

@@ -23,7 +23,6 @@ using System.Runtime.InteropServices;
 using IxviRio.UpdateBIM.Core.RevitUtils;
 using IxviRio.UpdateBIM.Revit.ContentManager;
 using IxviRio.UpdateBIM.Core.Model.Repositories;
-using IxviRio.UpdateBIM.Core.Model.Viewmodels;
 
 namespace IxviRio.UpdateBIM.Revit
 {

@@ -19,7 +19,6 @@ using System.Windows.Shapes;
 using Infragistics.Windows.Editors;
 using static IxviRio.UpdateBIM.Core.Conexiones;
 using static IxviRio.UpdateBIM.Core.Conversion;
-using IxviRio.UpdateBIM.Manage.EntriesResults;
 using Path = System.IO.Path;
 using RestSharp;
 using System.Data;

@@ -18,24 +18,15 @@ using Infragistics.Collections;
 using Infragistics.Windows.Helpers;
 using IxviRio.UpdateBIM.Core.Model;
 using IxviRio.UpdateBIM.Core.Model.Repositories;
-using IxviRio.UpdateBIM.UI.Controls.MultiSelectTreeViewSpace;
 using MessageBox = Infragistics.Windows.Controls.MessageBox;
-using ContentManager;
 using IxviRio.UpdateBIM.Revit.ContentManager;
-using IxviRio.UpdateBIM.Core.Model.Auth;
 using Infragistics.Controls.Interactions;
 using System.Windows.Forms;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using System.Net.Http;
 using IxviRio.UpdateBIM.Core.Model.DocumentVersions;
-using IxviRio.UpdateBIM.Core.Model.DocumentVersions.Repositories;
-using IxviRio.UpdateBIM.Core.Model.UsoSubida.Repositories;
-using IxviRio.UpdateBIM.Core.Model.UsoDescarga.Repositories;
-using IxviRio.UpdateBIM.Core.Oauth2;
-using IxviRio.UpdateBIM.Revit.Core;
 using Infragistics.Windows.Selection;
-using IxviRio.UpdateBIM.Core.DataContext;
 
 namespace IxviRio.UpdateBIM.Revit
 {

@@ -27,6 +27,7 @@ using IxviRio.UpdateBIM.Core.Model;
 using System.Windows.Controls;
 using System.Collections;
 using System.Windows.Documents;
+using WinForms = System.Windows.Forms;
 
 namespace IxviRio.UpdateBIM.Revit
 {
@@ -629,6 +630,158 @@ namespace IxviRio.UpdateBIM.Revit
             }
             catch (Exception err)
             {
+            }
+        }
+
+        private void btnConsultarTiposTxt_Click(object sender, RoutedEventArgs e)
+        {
+            if (grdArchivos.SelectedItems.Count() == 1)
+            {
+                ManageFamilyItem manageFamilyItem = new ManageFamilyItem();
+                var record = grdArchivos.SelectedItems.Records[0] as DataRecord;
+                // This cast throws if cell 1 does not hold a Guid, even before the DataItem type
+                // is checked.
+                Guid id = (Guid)record.Cells[1].Value;
+
+                if (record.DataItem.GetType() == typeof(ManageFamilyItem))
+                {
+                    manageFamilyItem = record.DataItem as ManageFamilyItem;
+                }
+                // manageFamilyItem starts as a new empty item, so this is only null when the
+                // as-cast fails for a ManageFamilyItem-typed DataItem.
+                if (manageFamilyItem != null)
+                {
+                    List<string> listaTipos = new List<string>();
+                    using (var frmInfoTipos = new FrmInfoFamiliaTxt(manageFamilyItem, listaTipos))
+                    {
+                        if (frmInfoTipos.ShowDialog() == WinForms.DialogResult.OK)
+                        {
+                            listaTipos = frmInfoTipos.listaTiposaInsertar;
+                            // An empty type list from the form inserts nothing.
+                            if (listaTipos.Count > 0)
+                            {
+                                insertarTipoDesdeFormularioAux(listaTipos);
+                            }
+
+                        }
+                        else
+                        {
+                            //Cuando se cierra la ventana
+                        }
+
+                    }
+
+                }
+            }
+        }
+
+        /// <summary>
+        /// Método que permite enviar alos siguientes métodos el objeto a insertar con la lista de tipos que seinsertarán
+        /// </summary>
+        /// <param name="listaTipos"></param>
+        internal void insertarTipoDesdeFormularioAux(List<string> listaTipos)
+        {
+            ManageManufacturer fabricante_select = cmbFabricante.SelectedItem as ManageManufacturer;
+            // This relies on exactly one selected record; the grid cell indexes below must match
+            // the field layout order.
+            var record = grdArchivos.SelectedItems.Records[0] as DataRecord;
+            //Re-armamos el objeto familia con la información completa
+            manageFamilyItemComunicacion = new ManageFamilyItem() { DocumentName = record.Cells[7].Value.ToString() };
+            manageFamilyItemComunicacion.DocumentRuta = obtenerRutaDelArbol(record.Cells[2].Value.ToString(), treeNiveles.Nodes, true) + "\\" + manageFamilyItemComunicacion.DocumentName;
+            manageFamilyItemComunicacion.IdManufacturer = (Guid)record.Cells[15].Value;
+            manageFamilyItemComunicacion.IdItem = (Guid)record.Cells[1].Value;
+            manageFamilyItemComunicacion.MD5 = record.Cells[8].Value.ToString();
+            manageFamilyItemComunicacion.IdData = (Guid)record.Cells[4].Value;
+            manageFamilyItemComunicacion.IsInsertable = Convert.ToBoolean(record.Cells[10].Value.ToString());
+            manageFamilyItemComunicacion.IsMaterial = Convert.ToBoolean(record.Cells[11].Value.ToString());
+            manageFamilyItemComunicacion.IsRVT = false;
+            manageFamilyItemComunicacion.IsGroup = false;
+            manageFamilyItemComunicacion.Usetxt = true;
+            // The extension check ignores case, so ".rvt" and ".RVT" both mark the item as a
+            // project file.
+            if (System.IO.Path.GetExtension(manageFamilyItemComunicacion.DocumentRuta).ToUpper() == ".RVT")
+            {
+                manageFamilyItemComunicacion.IsRVT = true;
+            }
+            idItemaInsertar = manageFamilyItemComunicacion.IdItem;
+            listaTiposaInsertar = listaTipos;
+
+
+            // More than one type switches the load request into multi-type mode.
+            if (listaTiposaInsertar.Count > 1)
+            {
+                insertarMultiplesTipos = true;
+            }
+            else
+            {
+                insertarMultiplesTipos = false;
+            }
+
+            MakeRequest(RequestId.LoadFamiliaMultiple);
+
+            tiposExpandido = false;
+            // The types panel is collapsed once the load request has been raised.
+            cambiarTamanoVentanaTipos(false);
+
+
+
+        }
+
+        private void btnNuevoGroup_Click(object sender, RoutedEventArgs e)
+        {
+            var idManufacturer = string.Empty;
+            manageFamilyItemComunicacion = new ManageFamilyItem() { Types = new List<ManageFamilyTypes>(), Materials = new List<ManageFamilyTypes>(), IsGroup = true };
+            ManageFamilyClass manageFamilyClass = new ManageFamilyClass();
+            if (cmbFabricante.SelectedItem != null && cmbFabricante.SelectedItem.GetType() == typeof(ManageManufacturer))
+            {
+                ManageManufacturer fabricante_select = cmbFabricante.SelectedItem as ManageManufacturer;
+                if (treeNiveles.ActiveDataItem != null)
+                {
+                    manageFamilyClass = GetClassFromNivel(fabricante_select.Id);
+                    manageFamilyItemComunicacion.IdManufacturer = fabricante_select.Id;
+                    idManufacturer = fabricante_select.Id.ToString();
+
+                    // Creation is blocked only for free-rate manufacturers whose used MB has
+                    // reached or passed MBMax; a null MB never blocks.
+                    bool copy = (fabricante_select.IsFreeRateMB == "true" && fabricante_select.MB != null && (fabricante_select.MB == fabricante_select.MBMax || fabricante_select.MB > fabricante_select.MBMax));
+
+                    if (copy)
+                    {
+                        Mensajes.MostrarAviso(Conversion.Idioma("Ya ha ocupado el espacio máximo permitido, no puede crear nuevos objetos."));
+                        return;
+                    }
+
+                    // Both replaces remove the same backslash character, so the group path keeps
+                    // the tree names with no separators.
+                    ruta_grupo = manageFamilyClass.RutaArbol.ToString().Replace(@"\", ""); ;
+                    ruta_grupo = ruta_grupo.Replace("\\", "");
+
+                    
+                    using (IxviRio.UpdateBIM.Revit.Groups.FrmGrupos frmGrupos = new IxviRio.UpdateBIM.Revit.Groups.FrmGrupos(uiapp, ruta_grupo, nameFile, idManufacturer, manageFamilyClass, fabricante_select))
+                    {
+                        // After the dialog closes, the items are reloaded so a new group appears,
+                        // keeping the single selected item when there is one.
+                        frmGrupos.ShowDialog();
+                        if (cmbFabricante.SelectedItem != null && cmbFabricante.SelectedItem.GetType() == typeof(ManageManufacturer))
+                        {
+                            ManageManufacturer fabricante_selectAux = cmbFabricante.SelectedItem as ManageManufacturer;
+                            if (grdArchivos.SelectedItems.Count() == 1)
+                            {
+                                var record = grdArchivos.SelectedItems.Records[0] as DataRecord;
+                                Guid id_item = (Guid)record.Cells[1].Value;
+                                // The reload uses the manufacturer captured before the dialog
+                                // opened, not the one selected now.
+                                cargarItems(fabricante_select, id_item, Guid.Empty);
+                            }
+                            else if (grdArchivos.SelectedItems.Count() == 0)
+                            {
+                                // With two or more selected records, nothing is reloaded.
+                                cargarItems(fabricante_select, Guid.Empty, Guid.Empty);
+                            }
+
+                        }
+                    }
+                }
             }
         }
     }

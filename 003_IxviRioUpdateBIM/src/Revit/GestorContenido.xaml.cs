@@ -79,6 +79,12 @@ namespace IxviRio.UpdateBIM.Revit
         public string nameFile = string.Empty;
         public string ruta_grupo = string.Empty;
 
+        // Inserción de varios tipos a la vez (tipos del txt, FrmInfoFamiliaTxt): la familia, los
+        // tipos elegidos y el aviso a FamilyInteractions para no pedir la colocación de cada uno.
+        public static bool insertarMultiplesTipos = false;
+        public static Guid idItemaInsertar = Guid.Empty;
+        public static List<string> listaTiposaInsertar = new List<string>();
+
         public Document document;
 
         private Parameters parameters = new Parameters

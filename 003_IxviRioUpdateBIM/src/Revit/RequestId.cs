@@ -1,16 +1,13 @@
 using IxviRio.UpdateBIM.Core;
 using IxviRio.UpdateBIM.Manage.Model;
 using IxviRio.UpdateBIM.Revit.Comands;
-using IxviRio.UpdateBIM.Revit.Settings;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using System.Windows;
 using System.Windows.Threading;
-using IxviRio.UpdateBIM.Manage.Model.Clases;
 using IxviRio.UpdateBIM.Manage.Model.Repositories;
-using IxviRio.UpdateBIM.Manage.Model.ClassesBU;
 
 namespace IxviRio.UpdateBIM.Revit
 {

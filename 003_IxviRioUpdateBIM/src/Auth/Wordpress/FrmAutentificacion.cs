@@ -1,11 +1,9 @@
 using IxviRio.UpdateBIM.Core;
-using IxviRio.UpdateBIM.Core.ExceptionsManager;
 using System;
 using System.Windows.Forms;
 using IxviRio.UpdateBIM.Revit;
 using RestSharp;
 using Newtonsoft.Json.Linq;
-using IxviRio.UpdateBIM.Core.BBDD;
 using System.Net;
 
 namespace IxviRio.UpdateBIM.Auth.Wordpress

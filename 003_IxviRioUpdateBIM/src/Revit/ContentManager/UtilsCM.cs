@@ -1,5 +1,4 @@
 using IxviRio.UpdateBIM.Manage.Model;
-using IxviRio.UpdateBIM.Manage.Model.Html;
 using Autodesk.Revit.DB;
 using System;
 using System.Collections.Generic;

@@ -5,13 +5,13 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
+using Color = System.Drawing.Color;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Autodesk.Revit.UI;
 using IxviRio.UpdateBIM.Core.Model.Groups;
 using IxviRio.UpdateBIM.Manage.Model;
-using IxviRio.UpdateBIM.Places.Core;
 
 namespace IxviRio.UpdateBIM.Revit.Groups
 {

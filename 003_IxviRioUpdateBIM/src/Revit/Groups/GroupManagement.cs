@@ -1,6 +1,5 @@
 using IxviRio.UpdateBIM.Core;
 using IxviRio.UpdateBIM.Core.Model;
-using IxviRio.UpdateBIM.Core.Model.DocumentVersions;
 using IxviRio.UpdateBIM.Core.Model.Groups;
 using IxviRio.UpdateBIM.Manage.Model;
 using IxviRio.UpdateBIM.Manage.Model.Repositories;

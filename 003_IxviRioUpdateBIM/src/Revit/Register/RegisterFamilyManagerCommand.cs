@@ -1,5 +1,4 @@
 using IxviRio.UpdateBIM.Revit.Documentos;
-using IxviRio.UpdateBIM.Revit.RibbonTab;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;

@@ -1,4 +1,3 @@
-using IxviRio.UpdateBIM.Core.Model.Family;
 using IxviRio.UpdateBIM.Manage.Model;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using IxviRio.UpdateBIM.Model.Entities;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

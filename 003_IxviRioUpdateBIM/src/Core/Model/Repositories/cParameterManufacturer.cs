@@ -1,5 +1,4 @@
 using IxviRio.UpdateBIM.Manage.Model;
-using IxviRio.UpdateBIM.Model.Entities;
 using IxviRio.UpdateBIM.Revit;
 using System;
 using System.Collections.Generic;
