@@ -1,8 +1,8 @@
 #!/bin/bash
 # Starts a PostgreSQL 15 cluster of its own for UpdateBIM (standing in for the SQL Server database,
 # reached through stubs/SqlClient), creates the database UpdateBIM with the schema of UpdateBIM.sql
-# and prints the SQL Server-style connection string to put in the registry value CadenaConexion
-# under HKCU\SOFTWARE\IXVIRIO\UpdateBIM.
+# and puts the SQL Server-style connection string in the registry value CadenaConexion under
+# HKCU\SOFTWARE\IXVIRIO\UpdateBIM (and prints it).
 #   database/start-local.sh [folder]     (default /tmp/updatebim-pg; port: UPDATEBIM_PG_PORT or 55432)
 # Running it again with the same folder reuses the cluster and the database.
 set -e
@@ -34,4 +34,7 @@ if [ -z "$(psql_as postgres -tAc "SELECT 1 FROM pg_database WHERE datname = 'Upd
   psql_as "$DBUSER" -d UpdateBIM -1 < "$SCHEMA"
 fi
 
-echo "Data Source=127.0.0.1,$PORT;Initial Catalog=UpdateBIM;User ID=$DBUSER;Password=$DBPASS"
+CS="Data Source=127.0.0.1,$PORT;Initial Catalog=UpdateBIM;User ID=$DBUSER;Password=$DBPASS"
+# The add-in reads the connection string from the registry (Mono keeps it under ~/.mono/registry).
+python3 "$(dirname "$0")/../stubs/set-registry.py" CadenaConexion "$CS"
+echo "$CS"

@@ -17,13 +17,20 @@
 //   doc.AddElement(element)                adds an element made with its public constructor
 //                                          (new Level(..), new WallType(..), new Wall(type), new Material(..),
 //                                          new Family(..), new FamilySymbol(family, ..), new FamilyInstance(symbol), ...).
-//   doc.Elements, doc.AddWarning(text)      all elements; a warning posted in the open transaction.
-//   element.SetLevelId / SetLocation / SetBoundingBox / SetGeometry, new Parameter(def, value) + element.AddParameter.
+//   doc.Elements, doc.Warnings              all elements; warnings left by committed transactions.
+//   doc.AddWarning(text[, severity])       a failure posted in the open transaction (its IFailuresPreprocessor sees it).
+//   element.SetLevelId / SetLocation / SetBoundingBox / SetGeometry, hostObject.SetArea, group.AddMember,
+//   view.HideElement, family.AddFamilyParameter, element.AddParameter(new Parameter(new InternalDefinition(..), value)).
+//   Changes to elements outside a transaction throw, as in Revit (AddElement is allowed outside one).
 //   uiapp.RaiseIdling(), RaiseViewActivated(previous), RaiseDialogBoxShowing(dialogId),
 //   app.ControlledApplication.RaiseApplicationInitialized(); DocumentChanged is raised by
 //   Transaction.Commit with the ids added, modified and deleted in it.
 //   uiapp.PostedCommands, uidoc.ShownElementIds, uidoc.PlacementRequests, uiapp.DockablePanes,
 //   DialogBoxShowingEventArgs.OverriddenResult, TaskDialog.Shown: what the add-in asked for.
+//   DockablePane.Show/Hide raise DockableFrameVisibilityChanged; DockablePane.ProviderData holds what
+//   IDockablePaneProvider.SetupDockablePane set. uictl.RibbonTabNames, uictl.GetRibbonPanels(tab),
+//   RibbonPanel.Contents (items and separators, in order), PushButton.AssemblyName/ClassName: the ribbon.
+//   ExternalEvent.Raise runs the handler at once with the UIApplication of the latest session.
 //   ExternalCommandData(uiapp): the data a host hands to IExternalCommand.Execute.
 // Documents are kept in files of a small text format, described in DB.Document.cs.
 using System;
@@ -186,30 +193,18 @@ namespace Autodesk.Revit.Creation
 
 namespace Autodesk.Revit.Exceptions
 {
-  public class ArgumentException : System.ArgumentException
-  {
-    public ArgumentException(string message) : base(message) { }
-  }
+  public class ArgumentException : System.ArgumentException { public ArgumentException(string message) : base(message) { } }
 
-  public class InvalidOperationException : System.InvalidOperationException
-  {
-    public InvalidOperationException(string message) : base(message) { }
-  }
+  public class InvalidOperationException : System.InvalidOperationException { public InvalidOperationException(string message) : base(message) { } }
 
   public class ModificationOutsideTransactionException : InvalidOperationException
   {
     public ModificationOutsideTransactionException(string message) : base(message) { }
   }
 
-  public class OperationCanceledException : System.OperationCanceledException
-  {
-    public OperationCanceledException(string message) : base(message) { }
-  }
+  public class OperationCanceledException : System.OperationCanceledException { public OperationCanceledException(string message) : base(message) { } }
 
-  public class FileNotFoundException : System.IO.FileNotFoundException
-  {
-    public FileNotFoundException(string message) : base(message) { }
-  }
+  public class FileNotFoundException : System.IO.FileNotFoundException { public FileNotFoundException(string message) : base(message) { } }
 }
 
 namespace Autodesk.Revit.DB.Events

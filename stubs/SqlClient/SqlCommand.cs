@@ -52,10 +52,16 @@ namespace System.Data.SqlClient
             transaction?.Save("sqlcommand");
             try
             {
+                var result = new SqlDataReader();
                 string sql = CommandText;
-                if (TSql.SplitIf(sql, out string condition, out bool negate, out string thenPart, out string elsePart))
-                    sql = (bool)Run("SELECT EXISTS (" + condition + ")")[0] != negate ? thenPart : elsePart;
-                SqlDataReader result = string.IsNullOrWhiteSpace(sql) ? new SqlDataReader(null) : Run(sql);
+                while (TSql.SplitIf(sql, out string condition, out bool negate, out string thenPart, out string elsePart, out sql))
+                {
+                    var exists = new SqlDataReader();
+                    Run("SELECT EXISTS (" + condition + ")", exists);
+                    exists.Read();
+                    Run((bool)exists[0] != negate ? thenPart : elsePart, result);
+                }
+                Run(sql, result);
                 transaction?.Release("sqlcommand");
                 return result;
             }
@@ -66,18 +72,15 @@ namespace System.Data.SqlClient
             }
         }
 
-        SqlDataReader Run(string sql)
+        void Run(string sql, SqlDataReader result)
         {
+            if (string.IsNullOrWhiteSpace(sql)) return;
             using (var command = new NpgsqlCommand(TSql.Translate(sql, Connection.BoolColumns), Connection.Npgsql))
             {
                 foreach (SqlParameter p in Parameters.Items)
                     command.Parameters.Add(p.ToNpgsql());
                 using (NpgsqlDataReader reader = command.ExecuteReader())
-                {
-                    var result = new SqlDataReader(reader);
-                    result.Read();
-                    return result;
-                }
+                    result.Add(reader);
             }
         }
     }

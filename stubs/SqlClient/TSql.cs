@@ -39,12 +39,14 @@ namespace System.Data.SqlClient
         static bool IsWord(char c) => char.IsLetterOrDigit(c) || c == '_' || c == '@';
 
         /// <summary>
-        /// Splits "IF [NOT] EXISTS (query) BEGIN a END [ELSE [BEGIN] b [END]]" into its parts, which
-        /// the command runs one after the other (PostgreSQL has no IF outside functions).
+        /// Takes "IF [NOT] EXISTS (query) BEGIN a END [ELSE [BEGIN] b [END] | ELSE b]" off the front of
+        /// sql (PostgreSQL has no IF outside functions: the command runs the parts one after the
+        /// other). An ELSE without BEGIN ends where the next IF starts. Rest is what follows.
         /// </summary>
-        internal static bool SplitIf(string sql, out string condition, out bool negate, out string thenPart, out string elsePart)
+        internal static bool SplitIf(string sql, out string condition, out bool negate, out string thenPart, out string elsePart, out string rest)
         {
             condition = thenPart = elsePart = null;
+            rest = sql;
             var literals = new List<string>();
             string m = Mask(sql, literals);
             var head = Regex.Match(m, @"^\s*IF\s+(NOT\s+)?EXISTS\s*\(", I);
@@ -52,15 +54,23 @@ namespace System.Data.SqlClient
             if (!head.Success) return false;
             int close = Closing(m, head.Length - 1);
             condition = Unmask(m.Substring(head.Length, close - head.Length), literals);
-            string rest = m.Substring(close + 1);
-            string then = Block(ref rest);
-            var els = Regex.Match(rest, @"^\s*ELSE\b", I);
+            m = m.Substring(close + 1);
+            thenPart = Unmask(Block(ref m), literals);
+            var els = Regex.Match(m, @"^\s*ELSE\b", I);
             if (els.Success)
             {
-                rest = rest.Substring(els.Length);
-                elsePart = Unmask(Regex.IsMatch(rest, @"^\s*BEGIN\b", I) ? Block(ref rest) : rest, literals);
+                m = m.Substring(els.Length);
+                if (Regex.IsMatch(m, @"^\s*BEGIN\b", I))
+                    elsePart = Unmask(Block(ref m), literals);
+                else
+                {
+                    var next = Regex.Match(m, @"\bIF\s+(NOT\s+)?EXISTS\s*\(", I);
+                    int end = next.Success ? next.Index : m.Length;
+                    elsePart = Unmask(m.Substring(0, end), literals);
+                    m = m.Substring(end);
+                }
             }
-            thenPart = Unmask(then, literals);
+            rest = Unmask(m, literals);
             return true;
         }
 
@@ -117,13 +127,26 @@ namespace System.Data.SqlClient
             // SQL Server counts in int, PostgreSQL in bigint
             m = Regex.Replace(m, @"\bCOUNT\s*\(\s*\*\s*\)", "CAST(COUNT(*) AS int)", I);
             m = Regex.Replace(m, @"\bINFORMATION_SCHEMA\.COLUMNS\b",
-                "(SELECT initcap(column_name::text) COLLATE ci AS column_name, table_name::text COLLATE ci AS table_name " +
+                "(SELECT (upper(left(column_name, 1)) || substr(column_name, 2)) COLLATE ci AS column_name, table_name::text COLLATE ci AS table_name " +
                 "FROM information_schema.columns WHERE table_schema = current_schema()) AS columns", I);
+
+            // statements written one after the other without ';'
+            m = Regex.Replace(m, @"([^;\s(])(\s+)(?=INSERT\s+INTO\b)", "$1;$2", I);
+            // ORDER BY after UNION names the result's columns, not the tables'
+            var union = Regex.Match(m, @"\bUNION\b(?!.*\bUNION\b).*?\bORDER\s+BY\b", I | RegexOptions.Singleline);
+            if (union.Success)
+                m = m.Substring(0, union.Index + union.Length) + Regex.Replace(m.Substring(union.Index + union.Length), @"\b\w+\.(\w+)", "$1");
 
             // SELECT TOP (n) .. -> SELECT .. LIMIT n
             var top = Regex.Match(m, @"\bSELECT\s+(DISTINCT\s+)?TOP\s*\(?\s*(\d+)\s*\)?\s*", I);
             if (top.Success)
-                m = AtEnd(m.Remove(top.Index, top.Length).Insert(top.Index, "SELECT " + top.Groups[1].Value), top.Index, " LIMIT " + top.Groups[2].Value);
+            {
+                m = m.Remove(top.Index, top.Length).Insert(top.Index, "SELECT " + top.Groups[1].Value);
+                int open = top.Index - 1, depth = 0;
+                for (; open >= 0 && !(m[open] == '(' && depth == 0); open--)
+                    depth += m[open] == ')' ? 1 : m[open] == '(' ? -1 : 0;
+                m = open < 0 ? AtEnd(m, top.Index, " LIMIT " + top.Groups[2].Value) : m.Insert(Closing(m, open), " LIMIT " + top.Groups[2].Value);
+            }
             // INSERT .. OUTPUT inserted.x VALUES (..) -> INSERT .. VALUES (..) RETURNING x
             Match output;
             while ((output = Regex.Match(m, @"\s*\bOUTPUT\s+inserted\.(\w+)", I)).Success)

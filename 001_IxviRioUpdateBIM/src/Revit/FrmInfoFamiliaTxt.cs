@@ -211,7 +211,7 @@ namespace IxviRio.UpdateBIM.Revit
         private bool EsAdministradorCatalogo(Guid idItem)
         {
             bool admin = false;
-            Guid idUser = Wordpress.User.id;
+            Guid idUser = Auth.Wordpress.User.id;
             string query = $"SELECT FamilyItem.Id FROM UpdateBIM.dbo.FamilyItem INNER JOIN Manufacturer ON FamilyItem.IdManufacturer = Manufacturer.Id INNER JOIN UsersManufacturer ON Manufacturer.Id = UsersManufacturer.IdManufacturer INNER JOIN Users ON UsersManufacturer.IdUser = Users.Id WHERE FamilyItem.Id = '{idItem.ToString()}' AND Users.Id = '{idUser.ToString()}' AND UsersManufacturer.IsAdmin = 1";
 
             DataTable dt = new DataTable();

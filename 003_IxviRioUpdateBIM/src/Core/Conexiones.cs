@@ -17,6 +17,18 @@ namespace IxviRio.UpdateBIM.Core
         internal const string CadenaConexion = "Data Source=forge.example;Initial Catalog=UpdateBIM;Encrypt=True;MultipleActiveResultSets=True;Integrated Security=False;User ID=<DB_USER>;Password=<DB_PASSWORD>";
         public const string URL = "https://updatebim.example";
 
+        /// <summary>
+        /// Cadena de conexión en uso: la del registro (valor CadenaConexion) si existe, si no la de por defecto.
+        /// </summary>
+        internal static string cadenaConexion
+        {
+            get
+            {
+                string cadena = AppCore.GetValorRegistroString(RutasRegistro.PathRegistro, "CadenaConexion");
+                return string.IsNullOrEmpty(cadena) ? CadenaConexion : cadena;
+            }
+        }
+
         static string _familyFolder = string.Empty;
         internal static string FamilyFolder
         {
@@ -108,7 +120,7 @@ namespace IxviRio.UpdateBIM.Core
         /// <returns>Datatable con los datos extraídos de la SQL</returns>
         internal static DataTable ConsultaSql(string sql)
         {
-            return ConsultaSql(Conexiones.CadenaConexion, sql);
+            return ConsultaSql(Conexiones.cadenaConexion, sql);
         }
 
     }

@@ -18,7 +18,7 @@ namespace IxviRio.UpdateBIM.Core
         /// machine and IP, Value4 is the IdMav from the version data, Value5 the count and Value6
         /// the optional type id. It returns false on any failure.
         /// </summary>
-        public static bool InsertRegistro(string version, int cant, Guid userId, bool actualizacion, Guid? idTipo)
+        public static bool InsertRegistro(string version, int cant, Guid userId, bool actualizacion, Guid? idTipo = null)
         {
             bool procesado = false;
             string idMet = "376bc7f5-faf9-4c0b-9c61-8bab7a70f6cc";
@@ -262,7 +262,7 @@ namespace IxviRio.UpdateBIM.Core
                     insertado = existDataMD5(valorMD5);
                     if (insertado == Guid.Empty)
                     {
-                        using (SqlConnection connection = new SqlConnection("Data Source=sqlserver.example;Initial Catalog=UpdateBIM;Encrypt=False;MultipleActiveResultSets=True;Integrated Security=False;User ID=<db-user>;Password=<db-password>"))
+                        using (SqlConnection connection = new SqlConnection(Conexiones.cadenaConexion))
                         {
                             // DocumentData ids are uniqueidentifiers created by the server, so the
                             // new id is captured with OUTPUT INSERTED into a table variable and
@@ -375,7 +375,7 @@ namespace IxviRio.UpdateBIM.Core
                 if (thumb != null && thumb.Length > 0)
                 {
 
-                    using (SqlConnection connection = new SqlConnection("Data Source=sqlserver.example;Initial Catalog=UpdateBIM;Encrypt=False;MultipleActiveResultSets=True;Integrated Security=False;User ID=<db-user>;Password=<db-password>"))
+                    using (SqlConnection connection = new SqlConnection(Conexiones.cadenaConexion))
                     {
                         string sql = "INSERT INTO Image_Thumbnail (Thumbnail, IdImage) VALUES (@Thumbnail, @IdImage); SELECT CAST(scope_identity() AS int);";
                         using (SqlCommand command = new SqlCommand
@@ -421,7 +421,7 @@ namespace IxviRio.UpdateBIM.Core
                 if (thumb != null && thumb.Length > 0)
                 {
 
-                    using (SqlConnection connection = new SqlConnection("Data Source=sqlserver.example;Initial Catalog=UpdateBIM;Encrypt=False;MultipleActiveResultSets=True;Integrated Security=False;User ID=<db-user>;Password=<db-password>"))
+                    using (SqlConnection connection = new SqlConnection(Conexiones.cadenaConexion))
                     {
                         string sql = "INSERT INTO Image_Thumbnail (Thumbnail, IdImage) VALUES (@Thumbnail, @IdImage); SELECT CAST(scope_identity() AS int);";
 
@@ -682,7 +682,7 @@ namespace IxviRio.UpdateBIM.Core
                         fileByes = br.ReadBytes((Int32)fs.Length);
                     }
                 }
-                using (SqlConnection connection = new SqlConnection("Data Source=sqlserver.example;Initial Catalog=UpdateBIM;Encrypt=False;MultipleActiveResultSets=True;Integrated Security=False;User ID=<db-user>;Password=<db-password>"))
+                using (SqlConnection connection = new SqlConnection(Conexiones.cadenaConexion))
                 {
                     string sql = "DECLARE @MyTableVar table([Id] [uniqueidentifier]) Insert [DocumentData] ([Data]) OUTPUT INSERTED.[Id] INTO @MyTableVar VALUES (@Data); SELECT[Id] FROM @MyTableVar";
                     using (SqlCommand command = new SqlCommand

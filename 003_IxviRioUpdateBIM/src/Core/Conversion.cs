@@ -323,4 +323,13 @@ namespace IxviRio.UpdateBIM.Core
             
         }
     }
+
+    /// <summary>
+    /// Permite llamar a Idioma y GetIdiomaKey sobre el propio texto ("texto".Idioma()).
+    /// </summary>
+    public static class ConversionExtensiones
+    {
+        public static string Idioma(this string valor) => Conversion.Idioma(valor);
+        public static string GetIdiomaKey(this string valor) => Conversion.GetIdiomaKey(valor);
+    }
 }

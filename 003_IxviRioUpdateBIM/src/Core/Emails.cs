@@ -41,7 +41,7 @@ namespace IxviRio.UpdateBIM.Core
 
                 try
                 {
-                    using (var dataReader = AppCore.BdMelvilia.EjecutarConsulta(command, param, offuscate: false))
+                    using (var dataReader = AppCore.BdMelvilia.EjecutarConsulta(command, param, false))
                     {
                         // No inserted row counts as failure. Like a thrown error, it is reported
                         // to the user and never raised to the caller.

@@ -1207,4 +1207,13 @@ namespace IxviRio.UpdateBIM.Core
             }
         }
     }
+
+    /// <summary>
+    /// Permite llamar sobre el elemento a ExisteTypoEnUpdateBIM y ObtenerValorComoString (element.ObtenerValorComoString(...)).
+    /// </summary>
+    public static class ParametroCompartidoExtensiones
+    {
+        public static bool ExisteTypoEnUpdateBIM(this Element element, string version) => ParametroCompartido.ExisteTypoEnUpdateBIM(element, version);
+        public static string ObtenerValorComoString(this Element element, string sNombre) => ParametroCompartido.ObtenerValorComoString(element, sNombre);
+    }
 }

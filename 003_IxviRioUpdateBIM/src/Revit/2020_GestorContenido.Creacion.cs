@@ -1,7 +1,6 @@
 namespace IxviRio.UpdateBIM.Revit
 {
 	using Autodesk.Revit.ApplicationServices;
-    using Infragistics.Controls.Core;
     using Infragistics.Controls.Editors;
     using Infragistics.Windows.DataPresenter;
     using System;

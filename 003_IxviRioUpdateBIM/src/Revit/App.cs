@@ -1331,7 +1331,7 @@ namespace IxviRio.UpdateBIM.Revit
           switch (request)
           {
             case RequestId.CargarMaterial:
-              Funciones.AplicarASolucionConstructiva(uiApp, m_MyForm3.materialSeleccionado);
+              Funciones.AplicarASolucionConstructiva(uiApp, m_MyForm3.materialSeleccionado, Funciones.GetIdTipoMaterial(uiApp.ActiveUIDocument.Document, m_MyForm3.materialSeleccionado));
               m_MyForm3.Reload();
               break;
             case RequestId.CambiarMaterial:
@@ -1371,7 +1371,7 @@ namespace IxviRio.UpdateBIM.Revit
           switch (request)
           {
             case RequestId.CargarMaterial:
-              Funciones.AplicarASolucionConstructiva(uiApp, m_MyForm3.materialSeleccionado);
+              Funciones.AplicarASolucionConstructiva(uiApp, m_MyForm3.materialSeleccionado, Funciones.GetIdTipoMaterial(uiApp.ActiveUIDocument.Document, m_MyForm3.materialSeleccionado));
               m_MyForm3.Reload();
               break;
             case RequestId.CambiarMaterial:

@@ -14,15 +14,7 @@ using IxviRio.UpdateBIM.Manage.Model;
 using IxviRio.UpdateBIM.Core.RevitUtils;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
-using IxviRio.UpdateBIM.Manage.Tabs;
-using IxviRio.UpdateBIM.Core.Common.Request;
-using IxviRio.UpdateBIM.Core.Common.Request.Handler;
-using IxviRio.UpdateBIM.Core.Common.Request.Updater;
 using IxviRio.UpdateBIM.Core;
-using static IxviRio.UpdateBIM.Core.Common.Request.Handler.LoadHandler;
-using static IxviRio.UpdateBIM.Core.Common.Request.Handler.CommonHandler;
-using static IxviRio.UpdateBIM.Core.Common.Request.Handler.MassiveHandler;
-using IxviRio.UpdateBIM.Web;
 
 namespace IxviRio.UpdateBIM.Revit
 {

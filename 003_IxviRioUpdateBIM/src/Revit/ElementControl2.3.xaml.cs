@@ -5,7 +5,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
-using Infragistics.Windows.Licensing;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using RestSharp;
@@ -20,7 +19,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Serialization;
-using static IxviRio.UpdateBIM.Core.BIMRest;
 
 namespace IxviRio.UpdateBIM.Revit
 {

@@ -17,6 +17,7 @@ using IxviRio.UpdateBIM.Core.Model;
 using IxviRio.UpdateBIM.Manage.Model;
 using Binding = System.Windows.Data.Binding;
 using MessageBox = System.Windows.Forms.MessageBox;
+using Repositories = IxviRio.UpdateBIM.Core.Model.Repositories;
 
 namespace IxviRio.UpdateBIM.Revit
 {

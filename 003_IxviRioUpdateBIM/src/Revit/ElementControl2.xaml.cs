@@ -473,7 +473,7 @@ namespace IxviRio.UpdateBIM.Revit
             string MD5Revit = versionformat[2];
 
             List<ManageFamilyItem> manage;
-            cManageFamilyItem.Select(out manage, GuidItem, GuidFamily);
+            cManageFamilyItem.Select(out manage, GuidItem, GuidFamily, false, false, new List<Guid>(), Guid.Empty);
 
             if (!IsGroup)
             {

@@ -3411,7 +3411,7 @@ namespace IxviRio.UpdateBIM.Revit
         /// type name, with instance counts and catalogue ids taken from the stored version. Returns
         /// null when a versioned type has no catalogue type of the same name.
         /// </summary>
-        internal static List<IxviRio.UpdateBIM.Core.Model.FamilyItemGroupObject> GetRVTObjetosGrupo(Document documetProject, bool enBD)
+        internal static List<IxviRio.UpdateBIM.Core.Model.FamilyItemGroupObject> GetRVTObjetosGrupo(Document documetProject, bool enBD = false)
         {
             List<IxviRio.UpdateBIM.Core.Model.FamilyItemGroupObject> listaFamiliasGrupo = new List<IxviRio.UpdateBIM.Core.Model.FamilyItemGroupObject>();
 

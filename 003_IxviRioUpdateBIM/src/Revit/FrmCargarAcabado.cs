@@ -178,7 +178,7 @@ namespace IxviRio.UpdateBIM.Revit
 						this.ultraLabelEntidad.Text = Conversion.Idioma("Tipo") + ": " + Conversion.Idioma("Muro");
 						this.ultraLabelExterior.Text = Conversion.Idioma("Exterior");
 						this.ultraLabelInterior.Text = Conversion.Idioma("Interior");
-						uiapplication.ActiveUIDocument.Document.LoadWallLayers(NameTipo, out layers, null);
+						Funciones.LoadWallLayers(uiapplication.ActiveUIDocument.Document, NameTipo, out layers, null);
 						Layers = layers;
 						if (Layers.Count > 0)
 						{

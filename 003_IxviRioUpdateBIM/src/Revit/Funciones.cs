@@ -2708,6 +2708,30 @@ namespace IxviRio.UpdateBIM.Revit
             }
             return res;
         }
+
+        /// <summary>
+        /// Tipo del catálogo de un material del documento: el tipo de ese nombre en el objeto que
+        /// indica su versión (fabricante_objeto_md5). Guid.Empty si no lo tiene.
+        /// </summary>
+        internal static Guid GetIdTipoMaterial(Document doc, string nombreMaterial)
+        {
+            Guid idTipo = Guid.Empty;
+            ElementId materialId = GetMaterialId(doc, nombreMaterial);
+            string[] referencia = materialId == null ? new string[0] : (GetAplVerFileMaterial(doc, materialId) ?? "").Split('_');
+            if (referencia.Length > 1 && Guid.TryParse(referencia[1], out Guid idItem))
+            {
+                string consulta = "SELECT Tipos.Id FROM Tipos INNER JOIN FamilyItem_Tipos ON Tipos.Id = FamilyItem_Tipos.IdTipos WHERE FamilyItem_Tipos.IdFamilyItem = @IdFamilyItem AND Tipos.Name = @Name";
+                Dictionary<string, object> pars = new Dictionary<string, object> { { "@IdFamilyItem", idItem }, { "@Name", nombreMaterial } };
+                using (SqlDataReader reader = Core.AppCore.BdMelvilia.EjecutarConsulta(consulta, pars))
+                {
+                    if (reader != null && reader.Read())
+                    {
+                        idTipo = (Guid)reader["Id"];
+                    }
+                }
+            }
+            return idTipo;
+        }
         #endregion
 
         #region Nuevo Tipos
@@ -5232,5 +5256,22 @@ namespace IxviRio.UpdateBIM.Revit
             List<FamilyInstance> Fams = new List<FamilyInstance>();
             return Fams = new FilteredElementCollector(document).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().ToList();
         }
+    }
+
+    /// <summary>
+    /// Permite llamar sobre el documento a las funciones de capas y tipos de Funciones (doc.CheckWallType(...)).
+    /// </summary>
+    static class FuncionesExtensiones
+    {
+        public static int ContarTodosElementos(this Document doc, string entidad, string tipoEntidad) => Funciones.ContarTodosElementos(doc, entidad, tipoEntidad);
+        public static bool LoadFloorLayers(this Document doc, string Name, out IList<DatosCapasEstructura> layers) => Funciones.LoadFloorLayers(doc, Name, out layers);
+        public static bool LoadRoofLayers(this Document doc, string Name, out IList<DatosCapasEstructura> layers) => Funciones.LoadRoofLayers(doc, Name, out layers);
+        public static string GetMaterialImagePath(this Document doc, string Name) => Funciones.GetMaterialImagePath(doc, Name);
+        public static bool CheckWallType(this Document doc, string WallTypeName) => Funciones.CheckWallType(doc, WallTypeName);
+        public static bool CheckFloorType(this Document doc, string FloorTypeName) => Funciones.CheckFloorType(doc, FloorTypeName);
+        public static bool CheckRoofType(this Document doc, string RoofTypeName) => Funciones.CheckRoofType(doc, RoofTypeName);
+        public static bool ValidWallLayers(this Document doc, string tipo, string NombreMaterial, string Name, string Funcion, double Grosor, int Capa = -1, int EscaladoNucleo = 0) => Funciones.ValidWallLayers(doc, tipo, NombreMaterial, Name, Funcion, Grosor, Capa, EscaladoNucleo);
+        public static bool ValidFloorLayers(this Document doc, string tipo, string NombreMaterial, string Name, string Funcion, double Grosor, int Capa = -1, int EscaladoNucleo = 0) => Funciones.ValidFloorLayers(doc, tipo, NombreMaterial, Name, Funcion, Grosor, Capa, EscaladoNucleo);
+        public static bool ValidRoofLayers(this Document doc, string tipo, string NombreMaterial, string Name, string Funcion, double Grosor, int Capa = -1, int EscaladoNucleo = 0) => Funciones.ValidRoofLayers(doc, tipo, NombreMaterial, Name, Funcion, Grosor, Capa, EscaladoNucleo);
     }
 }

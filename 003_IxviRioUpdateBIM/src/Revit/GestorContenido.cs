@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using IxviRio.UpdateBIM.Manage.Model;
 using System.Windows.Input;
 using Infragistics.Controls.Menus;
-using Infragistics.Windows.Themes;
 using Infragistics.Windows.DataPresenter.Events;
 using System.ComponentModel;
 using System.Linq;
@@ -20,7 +19,6 @@ using RestSharp;
 using Newtonsoft.Json;
 using Infragistics.Windows.Editors.Events;
 using Infragistics.Windows.Selection;
-using Infragistics.Controls.Primitives;
 using Infragistics.Controls.Editors;
 using IxviRio.UpdateBIM.Core;
 using IxviRio.UpdateBIM.Core.Model;
@@ -320,7 +318,7 @@ namespace IxviRio.UpdateBIM.Revit
 
 			// A fresh Parameters object drops every stored value and keeps only the access token
 			// read from the registry.
-			parameters = new Parameters() { accessToken = IxviRio.UpdateBIM.Core.AppCore.GetValorRegistroString("SOFTWARE\\IXVIRIO\\UpdateBIM", "accessToken") };
+			parameters = new Core.Model.Repositories.Parameters() { accessToken = IxviRio.UpdateBIM.Core.AppCore.GetValorRegistroString("SOFTWARE\\IXVIRIO\\UpdateBIM", "accessToken") };
             List<UIElement> busquedasParametros = new List<UIElement>();
             // Buttons are kept; every other child is collected first and removed in a second loop,
             // because removing while enumerating Children would throw.

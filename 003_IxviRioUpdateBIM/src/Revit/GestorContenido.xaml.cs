@@ -87,7 +87,7 @@ namespace IxviRio.UpdateBIM.Revit
 
         public Document document;
 
-        private Parameters parameters = new Parameters
+        private Core.Model.Repositories.Parameters parameters = new Core.Model.Repositories.Parameters
         {
             accessToken = AppCore.GetValorRegistroString("SOFTWARE\\IXVIRIO\\UpdateBIM", "accessToken")
         };

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Infragistics.Windows.DataPresenter;
 using IxviRio.UpdateBIM.Core;
 using IxviRio.UpdateBIM.Core.Model.Repositories;
 using IxviRio.UpdateBIM.Manage.Model;
@@ -299,7 +298,7 @@ namespace IxviRio.UpdateBIM.Revit
         private static List<ManageFamilyItem> CambiarFamiliasQuarovia(UIApplication uiapp)
         {
             // Con filtros en la tabla del análisis solo se cambian las filas filtradas.
-            if (App.m_MyForm != null && ((FieldLayout)App.m_MyForm.grdArchivos.FieldLayouts[0]).RecordFilters.Sum(recordFilter => recordFilter.Conditions.Count) > 0)
+            if (App.m_MyForm != null && ((Infragistics.Windows.DataPresenter.FieldLayout)App.m_MyForm.grdArchivos.FieldLayouts[0]).RecordFilters.Sum(recordFilter => recordFilter.Conditions.Count) > 0)
             {
                 return CambioFamiliasActualizar.CambiarFamiliasDonaFiltradas(uiapp);
             }

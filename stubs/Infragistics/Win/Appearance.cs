@@ -101,6 +101,15 @@ namespace Infragistics.Win
             set { TextVAlign = (VAlign)Enum.Parse(typeof(VAlign), value, true); }
         }
 
+        /// <summary>Gives an owner a new appearance, moving its repaint from the old one, and repaints.</summary>
+        internal static void Enlazar(ref Appearance campo, Appearance nueva, Action repintar)
+        {
+            if (campo != null) campo.Cambio -= repintar;
+            campo = nueva;
+            if (campo != null) campo.Cambio += repintar;
+            repintar();
+        }
+
         /// <summary>Back to no settings at all.</summary>
         public void Reset()
         {

@@ -7,7 +7,3 @@ using System.Windows.Markup;
 [assembly: XmlnsDefinition("http://infragistics.com/Windows", "Infragistics.Windows.Controls")]
 [assembly: XmlnsDefinition("http://schemas.infragistics.com/xaml", "Infragistics.Controls.Editors")]
 [assembly: XmlnsDefinition("http://schemas.infragistics.com/xaml", "Infragistics.Controls.Menus")]
-[assembly: XmlnsPrefix("http://infragistics.com/DataPresenter", "igDP")]
-[assembly: XmlnsPrefix("http://infragistics.com/Editors", "igEditors")]
-[assembly: XmlnsPrefix("http://infragistics.com/Windows", "igWindows")]
-[assembly: XmlnsPrefix("http://schemas.infragistics.com/xaml", "ig")]

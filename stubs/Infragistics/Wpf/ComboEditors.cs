@@ -24,7 +24,7 @@ namespace Infragistics.Controls.Editors
     public class ComboItemFilter
     {
         public Infragistics.LogicalOperator LogicalOperator { get; set; }
-        public ObservableCollection<Infragistics.ComparisonCondition> Conditions { get; } = new ObservableCollection<Infragistics.ComparisonCondition>();
+        public ObservableCollection<Infragistics.IFilterCondition> Conditions { get; } = new ObservableCollection<Infragistics.IFilterCondition>();
     }
 
     public class SelectionChangedEventArgs : EventArgs
@@ -113,6 +113,9 @@ namespace Infragistics.Controls.Editors
         public double MaxDropDownHeight { get; set; } = double.PositiveInfinity;
 
         public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
+#pragma warning disable CS0067 // raised when the drop-down is about to open, which needs a window
+        public event EventHandler<CancelEventArgs> DropDownOpening;
+#pragma warning restore CS0067
 
         internal virtual void CambioItemsSource()
         {
@@ -140,6 +143,8 @@ namespace Infragistics.Controls.Editors
         public double MinimumWidth { get; set; }
         public double MaximumWidth { get; set; } = double.PositiveInfinity;
     }
+
+    public class TextComboColumn : ComboColumn { }
 
     public class ComboColumnCollection : ObservableCollection<ComboColumn>
     {

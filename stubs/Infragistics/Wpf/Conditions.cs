@@ -9,8 +9,10 @@ namespace Infragistics
 
     public enum LogicalOperator { And, Or }
 
+    public interface IFilterCondition { }
+
     /// <summary>A condition of a combo editor's item filter.</summary>
-    public class ComparisonCondition
+    public class ComparisonCondition : IFilterCondition
     {
         public ComparisonOperator Operator { get; set; }
     }

@@ -31,7 +31,7 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
         /// </summary>
         public const string _SELECT = @"  SELECT DISTINCT Manufacturer.Id, Manufacturer.Name, Manufacturer.IsPublic, CASE WHEN Manufacturer.IsPublic = 'true' THEN 'false' ELSE UsersManufacturer.IsAdmin END AS IsAdmin, CASE WHEN Manufacturer.IsPublic = 'true' THEN 'false' ELSE UsersManufacturer.IsOwner END AS IsOwner, Manufacturer.IdImage, CASE WHEN RateMB.Price = 0  THEN 'true' ELSE 'false' END IsFreeRateMB, RateMB.MBMin, RateMB.MBMax, RateMB.Name AS RateMBName, CASE WHEN RateUsers.Price = 0  THEN 'true' ELSE 'false' END IsFreeRateUsers,RateUsers.UsersMin, RateUsers.UsersMax, RateUsers.Name AS RateUsersName, Manufacturer.Slug FROM Manufacturer INNER JOIN UsersManufacturer ON Manufacturer.Id = UsersManufacturer.IdManufacturer INNER JOIN Users ON UsersManufacturer.IdUser = Users.Id INNER JOIN RateMB ON Manufacturer.IdRateMB = RateMB.Id INNER JOIN RateUsers ON Manufacturer.IdRateUsers = RateUsers.Id  ";
 
-        public static bool Select(out List<ManageManufacturer> lstSistemas, Guid guid, bool gestor, bool todos)
+        public static bool Select(out List<ManageManufacturer> lstSistemas, Guid guid = default(Guid), bool gestor = false, bool todos = false)
         {
             var resultado = false;
             string consulta = _SELECT;
@@ -461,7 +461,7 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
         {
             string whereGuids = string.Empty;
             AppCore core = new AppCore();
-            var imageDefault = core.ByteArrayToBitmapImage2();
+            var imageDefault = core.ByteArrayToBitmapImage2(null, string.Empty);
             foreach (ManageManufacturer man in manageManufacturers)
             {
                 if (man.IdImage != null && man.IdImage != null)
