@@ -407,7 +407,7 @@ namespace IxviRio.UpdateBIM.Core
         public static string GetIp()
         {
             string ipAddress = String.Empty;
-            System.Net.WebRequest req = System.Net.WebRequest.Create("http://checkip.dyndns.org/");
+            System.Net.WebRequest req = System.Net.WebRequest.Create(Conexiones.Direccion("UrlCheckIp", "http://checkip.dyndns.org/"));
 
             try
             {

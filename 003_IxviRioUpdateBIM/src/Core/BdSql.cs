@@ -242,7 +242,7 @@ namespace IxviRio.UpdateBIM.Core
         internal static bool IsConnectedToInternet()
         {
             bool returnValue = false;
-            string Url = "https://forge.example";
+            string Url = Conexiones.Direccion("UrlInternet", "https://forge.example");
             try
             {
                 using (HttpClient client = new HttpClient())

@@ -29,6 +29,15 @@ namespace IxviRio.UpdateBIM.Core
             }
         }
 
+        /// <summary>
+        /// Dirección de un servicio web: la del registro (valor nombre) si existe, si no la escrita.
+        /// </summary>
+        internal static string Direccion(string nombre, string porDefecto)
+        {
+            string direccion = AppCore.GetValorRegistroString(RutasRegistro.PathRegistro, nombre);
+            return string.IsNullOrEmpty(direccion) ? porDefecto : direccion;
+        }
+
         static string _familyFolder = string.Empty;
         internal static string FamilyFolder
         {

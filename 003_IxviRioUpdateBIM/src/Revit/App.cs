@@ -76,6 +76,7 @@ namespace IxviRio.UpdateBIM.Revit
       {
         uIApplication = value;
         AppCore.UIApplication = value;
+        UIApplicationHolder.Initialize(value);
       }
     }
     private IxviRio.UpdateBIM.Revit.Idlings.SelectionChangedWatcher _selectionChangedWatcher;

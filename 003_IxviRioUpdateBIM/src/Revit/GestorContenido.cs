@@ -472,7 +472,7 @@ namespace IxviRio.UpdateBIM.Revit
 
 		private void BuscarFamiliasParametros()
 		{
-			var client = new RestSharp.RestClient("https://portal.example");
+			var client = new RestSharp.RestClient(Conexiones.Direccion("UrlPortal", "https://portal.example"));
 			var request = new RestSharp.RestRequest("parameters/list_familyitem", Method.POST);
 
 			// Throws if no manufacturer is selected, since the result of the as cast is

@@ -62,7 +62,7 @@ namespace IxviRio.UpdateBIM.Revit
 
         private string bucarValores(string idioma, Guid idClass)
         {
-            var client = new RestClient("https://updatebim.example");
+            var client = new RestClient(Conexiones.Direccion("UrlApi", "https://updatebim.example"));
             var request = new RestRequest("parameters/list_parameters_values");
             request.AddQueryParameter("id_parameter", this.idParameter.ToString());
             request.AddQueryParameter("accessToken", AppCore.GetValorRegistroString("SOFTWARE\\IXVIRIO\\UpdateBIM", "accessToken"));

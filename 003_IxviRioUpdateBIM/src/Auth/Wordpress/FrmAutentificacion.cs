@@ -124,7 +124,7 @@ namespace IxviRio.UpdateBIM.Auth.Wordpress
         internal static UserWeb authUsuario(string encoded)
         {
             #region dataJson
-            RestClient client = new RestClient("https://auth.example/login");
+            RestClient client = new RestClient(Conexiones.Direccion("UrlLogin", "https://auth.example/login"));
             RestRequest request = new RestRequest(Method.POST);
 
             string decoded = FrmAutentificacion.getUserDecoded(encoded);

@@ -520,7 +520,7 @@ namespace IxviRio.UpdateBIM.Revit.Documentos
                 }
             }
 
-            RestClient client = new RestClient("https://portal.example/FamilyItems/upload_document");
+            RestClient client = new RestClient(Conexiones.Direccion("UrlPortal", "https://portal.example") + "/FamilyItems/upload_document");
 
             /*Enviar archivo Json a la base de datos*/
             RestRequest request = new RestRequest(Method.POST);
@@ -554,7 +554,7 @@ namespace IxviRio.UpdateBIM.Revit.Documentos
         /// </summary>
         private void DeleteDocumentAttachment(DocumentAttachment documentAttachment)
         {
-            RestClient client = new RestClient("https://portal.example/FamilyItems/delete_document");
+            RestClient client = new RestClient(Conexiones.Direccion("UrlPortal", "https://portal.example") + "/FamilyItems/delete_document");
 
             RestRequest request = new RestRequest(Method.POST);
             request.AddJsonBody(new
