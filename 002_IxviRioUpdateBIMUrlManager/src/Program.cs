@@ -9,7 +9,8 @@ namespace IxviRio.UpdateBIM.UrlManager
 {
   class Program
   {
-    public const string path = @"C:\Users\Public\UpdateBIM\Family Folder\updateURL.ubim";
+    // PUBLIC es C:\Users\Public en Windows; sin ella (Mono), la carpeta temporal, como Conexiones.FamilyFolder del add-in.
+    public static readonly string path = Path.Combine(Environment.GetEnvironmentVariable("PUBLIC") ?? Path.GetTempPath(), "UpdateBIM", "Family Folder", "updateURL.ubim");
     [System.Runtime.InteropServices.DllImport("User32.dll")]
     static extern bool SetForegroundWindow(IntPtr hWnd);
     static void Main(string[] args)
@@ -47,7 +48,14 @@ namespace IxviRio.UpdateBIM.UrlManager
         // Returns on the first matching process, so only that instance is brought forward.
         if (p.ProcessName.ToUpper().Equals("REVIT"))
         {
-          SetForegroundWindow(p.MainWindowHandle);
+          try
+          {
+            SetForegroundWindow(p.MainWindowHandle);
+          }
+          catch (TypeLoadException)
+          {
+            // Sin User32.dll (Mono fuera de Windows) no hay ventana que traer al frente.
+          }
           return true;
         }
       }

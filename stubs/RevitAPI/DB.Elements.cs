@@ -436,7 +436,10 @@ namespace Autodesk.Revit.DB
     public FamilySymbol Symbol { get => (FamilySymbol)tipo; set => ChangeTypeId(value.Id); }
     public Element Host { get; }
     public Element SuperComponent { get; }
-    public MEPModel MEPModel => null;
+    /// <summary>Null unless the host gave the instance connectors (AddConnector).</summary>
+    public MEPModel MEPModel { get; private set; }
+    /// <summary>Host hook: a connector of this MEP instance.</summary>
+    public void AddConnector(Connector connector) { (MEPModel = MEPModel ?? new MEPModel()).ConnectorManager.Connectors.Insert(connector); }
     public ICollection<ElementId> GetSubComponentIds() => doc.Elementos.OfType<FamilyInstance>().Where(i => i.SuperComponent == this).Select(i => i.Id).ToList();
     public Architecture.Room Room => Location is LocationPoint lp ? doc.GetRoomAtPoint(lp.Point) : null;
     public Architecture.Room ToRoom => Room;

@@ -20,7 +20,8 @@
 //   doc.Elements, doc.Warnings              all elements; warnings left by committed transactions.
 //   doc.AddWarning(text[, severity])       a failure posted in the open transaction (its IFailuresPreprocessor sees it).
 //   element.SetLevelId / SetLocation / SetBoundingBox / SetGeometry, hostObject.SetArea, group.AddMember,
-//   view.HideElement, family.AddFamilyParameter, element.AddParameter(new Parameter(new InternalDefinition(..), value)).
+//   view.HideElement, family.AddFamilyParameter, element.AddParameter(new Parameter(new InternalDefinition(..), value)),
+//   familyInstance.AddConnector(new Connector { .. }) (an MEP instance: its MEPModel and connectors).
 //   Changes to elements outside a transaction throw, as in Revit (AddElement is allowed outside one).
 //   uiapp.RaiseIdling(), RaiseViewActivated(previous), RaiseDialogBoxShowing(dialogId),
 //   app.ControlledApplication.RaiseApplicationInitialized(); DocumentChanged is raised by

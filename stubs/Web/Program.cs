@@ -1,6 +1,6 @@
 // Stands in for the servers that the add-in calls over HTTP: the sign-in service (POST /login,
-// Cuentas.cs) and the product's web API on the UpdateBIM database (parameters/*, FamilyItems/*,
-// ApiWeb.cs). One local HttpListener answers both.
+// Cuentas.cs), the product's web API on the UpdateBIM database (parameters/*, FamilyItems/*,
+// ApiWeb.cs) and the public-IP lookup (GET /checkip). One local HttpListener answers them.
 //   UpdateBIM.Web.exe [PREFIX] [--accounts FILE] [--db CONNECTION]   (PREFIX: http://127.0.0.1:5080/)
 //   UpdateBIM.Web.exe add-user EMAIL PASSWORD [--inactive] [--accounts FILE]
 using System;
@@ -71,6 +71,12 @@ namespace UpdateBIM.Web
                 string ruta = ctx.Request.Url.AbsolutePath;
                 if (ruta.StartsWith(raiz, StringComparison.OrdinalIgnoreCase)) ruta = ruta.Substring(raiz.Length);
                 string clave = ctx.Request.HttpMethod + " " + ruta.TrimEnd('/');
+                if (clave.Equals("GET /checkip", StringComparison.OrdinalIgnoreCase))
+                {
+                    // The public-IP lookup (checkip): the caller's address, in the page that service gives.
+                    Responder(ctx, 200, "text/html", "<html><body>Current IP Address: " + ctx.Request.RemoteEndPoint.Address + "</body></html>");
+                    continue;
+                }
                 (int estado, JToken cuerpo) respuesta;
                 try
                 {
@@ -84,13 +90,18 @@ namespace UpdateBIM.Web
                     respuesta = (500, Cuentas.Error(ex.Message));
                 }
                 Console.WriteLine(clave + " -> " + respuesta.estado);
-                byte[] datos = Encoding.UTF8.GetBytes(respuesta.cuerpo.ToString(Newtonsoft.Json.Formatting.None));
-                ctx.Response.StatusCode = respuesta.estado;
-                ctx.Response.ContentType = "application/json; charset=utf-8";
-                ctx.Response.ContentLength64 = datos.Length;
-                ctx.Response.OutputStream.Write(datos, 0, datos.Length);
-                ctx.Response.Close();
+                Responder(ctx, respuesta.estado, "application/json", respuesta.cuerpo.ToString(Newtonsoft.Json.Formatting.None));
             }
+        }
+
+        private static void Responder(HttpListenerContext ctx, int estado, string tipo, string texto)
+        {
+            byte[] datos = Encoding.UTF8.GetBytes(texto);
+            ctx.Response.StatusCode = estado;
+            ctx.Response.ContentType = tipo + "; charset=utf-8";
+            ctx.Response.ContentLength64 = datos.Length;
+            ctx.Response.OutputStream.Write(datos, 0, datos.Length);
+            ctx.Response.Close();
         }
 
         /// <summary>

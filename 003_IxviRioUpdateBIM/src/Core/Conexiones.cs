@@ -46,11 +46,14 @@ namespace IxviRio.UpdateBIM.Core
                 // Computed once and cached for the process lifetime.
                 if (string.IsNullOrEmpty(_familyFolder))
                 {
-                    DirectoryInfo di = new DirectoryInfo(System.Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments));
+                    // Mono no tiene carpeta de documentos comunes (da ""): se toma %PUBLIC%\Documents,
+                    // que es la de Windows, o sin PUBLIC la carpeta temporal, como el manejador de enlaces.
+                    string documentos = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
+                    DirectoryInfo di = new DirectoryInfo(documentos != "" ? documentos : Path.Combine(Environment.GetEnvironmentVariable("PUBLIC") ?? Path.GetTempPath(), "Documents"));
                     // The folder is built next to the common documents folder, as a sibling under
                     // its parent, e.g. C:\Users\Public\Documents gives
                     // C:\Users\Public\UpdateBIM\Family Folder.
-                    _familyFolder = di.Parent.FullName + "\\UpdateBIM\\Family Folder";
+                    _familyFolder = Path.Combine(di.Parent.FullName, "UpdateBIM", "Family Folder");
                 }
                 return _familyFolder;
             }
@@ -111,9 +114,11 @@ namespace IxviRio.UpdateBIM.Core
                     {
                         CommandType = CommandType.Text
                     };
-                    // The insert command is only assigned to the adapter and the connection is
-                    // closed without executing it, so no row is written here.
-                    myCommand.SelectCommand = myCommandSQL;
+                    myCommandSQL.Parameters.AddWithValue("@consulta", sSqlGuardar);
+                    myCommandSQL.Parameters.AddWithValue("@usuario", Environment.UserName);
+                    myCommandSQL.Parameters.AddWithValue("@ip", AppCore.Ip);
+                    myCommandSQL.Parameters.AddWithValue("@email", AppCore.getUser());
+                    myCommandSQL.ExecuteNonQuery();
                     myConnection.Close();
 
                 }

@@ -323,6 +323,7 @@ namespace IxviRio.UpdateBIM.Revit
       _selectionChangedWatcher.SelectionChanged += OnSelectionChanged;
 
       application.ControlledApplication.DocumentChanged += new EventHandler<DocumentChangedEventArgs>(OnDocumentChanged);
+      application.Idling += new EventHandler<IdlingEventArgs>(IdlingSegundoPlano);
 
       return Result.Succeeded;
     }
@@ -346,12 +347,10 @@ namespace IxviRio.UpdateBIM.Revit
               {
                 DumpEventArgs(id, doc, "Added");
 
-                // Once DumpEventArgs has found the inserted group, the stored name is cleared and
-                // the loop stops, so later ids in the same batch are not compared against the
-                // group name.
+                // Once DumpEventArgs has found the inserted group the loop stops; the name is kept
+                // for IdlingSegundoPlano, which writes the group version and then clears it.
                 if (Variables.FirstInsertGroup)
                 {
-                  Variables.NameGroup = string.Empty;
                   break;
                 }
               }
@@ -516,8 +515,8 @@ namespace IxviRio.UpdateBIM.Revit
         #region Método para lanzar los DockablePanes
         if (UpdateBIM.Revit.Register.RegisterFamilyManagerCommand.m_MyDockableWindow != null)
         {
-          // cargarTipo runs on a thread-pool task, so it runs off Revit's API thread.
-          Task.Run(() => UpdateBIM.Revit.Register.RegisterFamilyManagerCommand.m_MyDockableWindow.cargarTipo());
+          // cargarTipo reads the Revit selection, so it runs here, on Revit's API thread.
+          UpdateBIM.Revit.Register.RegisterFamilyManagerCommand.m_MyDockableWindow.cargarTipo();
         }
         #endregion
       }
@@ -1013,27 +1012,6 @@ namespace IxviRio.UpdateBIM.Revit
         }
         else
         {
-          // Once a group update is confirmed, the version value is written to every group with the
-          // stored name, and the group state is reset so this runs once.
-          if (Variables.IsUpdateGroup && Variables.IsUpdatedGroup)
-          {
-            FilteredElementCollector collector = new FilteredElementCollector(Document);
-            ICollection<Element> grupArray = collector.OfClass(typeof(Group)).ToElements();
-
-            foreach (Group group in grupArray)
-            {
-              if (group.Name == Variables.NameGroup)
-              {
-                ParametroCompartido.EstablecerValor(group, NombreParametroCompartido.IxviRioGroupFile.ToString(), Variables.GroupVersionFile, uiApp, uiApp.ActiveUIDocument);
-              }
-            }
-            Variables.IsUpdateGroup = false;
-            Variables.IsUpdatedGroup = false;
-            Variables.NameGroup = "";
-            Variables.IdGroupElement = null;
-            Variables.FirstInsertGroup = false;
-          }
-
           RequestId request = m_MyForm.Request.Take();
           // BringToFront2 belongs to the content-manager form and is ignored here.
           if (request != RequestId.None && request != RequestId.BringToFront2)
@@ -1202,8 +1180,8 @@ namespace IxviRio.UpdateBIM.Revit
           }
           else
           {
-            // Group and duplicate work only runs when no request is pending, so it never overlaps
-            // a RequestHandler run.
+            // The list reload after a group insert only runs when no request is pending, so it
+            // never overlaps a RequestHandler run.
             if (Variables.FirstInsertGroup)
             {
               Variables.FirstInsertGroup = false;
@@ -1217,29 +1195,6 @@ namespace IxviRio.UpdateBIM.Revit
                   m_MyForm2.cargarItems(manufacturer, (Guid)idArchivo, Guid.Empty);
                 }
               }
-            }
-
-            // Each queued id is cleaned once. The queue is then cleared and
-            // ProcesoGeneraDuplicados reset, whatever the outcome.
-            if (Variables.DuplicadoActivo && Variables.ElementoDuplicado != null && Variables.ElementoDuplicado.Count > 0)
-            {
-              List<int> idsEliminar = new List<int>();
-              foreach (int idElem in Variables.ElementoDuplicado)
-              {
-                var elem = Document.GetElement(new ElementId(idElem));
-                if (elem != null)
-                {
-                  if (!idsEliminar.Contains(elem.Id.IntegerValue))
-                  {
-                    LimpiarElementoDuplicado(elem);
-                    idsEliminar.Add(elem.Id.IntegerValue);
-                  }
-                }
-              }
-
-              Variables.DuplicadoActivo = false;
-              Variables.ElementoDuplicado.Clear();
-              Variables.ProcesoGeneraDuplicados = false;
             }
           }
         }
@@ -1256,10 +1211,71 @@ namespace IxviRio.UpdateBIM.Revit
 
     }
 
+    /// <summary>
+    /// Se ejecuta en cada Idling desde el arranque, haya o no ventanas abiertas: escribe la versión
+    /// en los grupos recién colocados o actualizados y limpia los tipos duplicados.
+    /// </summary>
+    /// <param name="sender"></param>
+    /// <param name="args"></param>
+    public void IdlingSegundoPlano(object sender, IdlingEventArgs args)
+    {
+      try
+      {
+        UIApplication uiApp = sender as UIApplication;
+
+        // Once a placed or updated group is confirmed, the version value is written to every group
+        // with the stored name, and the group state is reset so this runs once. FirstInsertGroup
+        // is left for GestorContenido's IdlingHandler2, which reloads its list and resets it.
+        if (Variables.IsUpdatedGroup)
+        {
+          FilteredElementCollector collector = new FilteredElementCollector(Document);
+          ICollection<Element> grupArray = collector.OfClass(typeof(Group)).ToElements();
+
+          foreach (Group group in grupArray)
+          {
+            if (group.Name == Variables.NameGroup)
+            {
+              ParametroCompartido.EstablecerValor(group, NombreParametroCompartido.IxviRioGroupFile.ToString(), Variables.GroupVersionFile, uiApp, uiApp.ActiveUIDocument);
+            }
+          }
+          Variables.IsUpdateGroup = false;
+          Variables.IsUpdatedGroup = false;
+          Variables.NameGroup = "";
+          Variables.IdGroupElement = null;
+        }
+
+        // Each queued id is cleaned once. The queue is then cleared and
+        // ProcesoGeneraDuplicados reset, whatever the outcome.
+        if (Variables.DuplicadoActivo && Variables.ElementoDuplicado != null && Variables.ElementoDuplicado.Count > 0)
+        {
+          List<int> idsEliminar = new List<int>();
+          foreach (int idElem in Variables.ElementoDuplicado)
+          {
+            var elem = Document.GetElement(new ElementId(idElem));
+            if (elem != null)
+            {
+              if (!idsEliminar.Contains(elem.Id.IntegerValue))
+              {
+                LimpiarElementoDuplicado(elem);
+                idsEliminar.Add(elem.Id.IntegerValue);
+              }
+            }
+          }
+
+          Variables.DuplicadoActivo = false;
+          Variables.ElementoDuplicado.Clear();
+          Variables.ProcesoGeneraDuplicados = false;
+        }
+      }
+      catch (Exception)
+      {
+      }
+    }
+
     private void LimpiarElementoDuplicado(Element elem)
     {
       string versionfile = string.Empty;
-      var elemTipo = Document.GetElement(elem.GetTypeId()) as ElementType;
+      var elemTipo = elem as ElementType ?? Document.GetElement(elem.GetTypeId()) as ElementType;
       if (elemTipo != null)
         versionfile = ParametroCompartido.ObtenerValorComoString(elemTipo, NombreParametroCompartido.IxviRioVersionFile.ToString());
 

@@ -470,7 +470,7 @@ namespace IxviRio.UpdateBIM.Revit
             obsoletos = new List<string>();
             App.GetDatosDibujo.BorrarDatos(false);
             limpiar();
-            var uiapp = sender as UIApplication;
+            var uiapp = UIApplicationHolder.GetUIApplication();
             InicializarInfo(uiapp);
         }
 
@@ -484,7 +484,7 @@ namespace IxviRio.UpdateBIM.Revit
             obsoletos = new List<string>();
             App.GetDatosDibujo.BorrarDatos(true);
             limpiar();
-            var uiapp = sender as UIApplication;
+            var uiapp = UIApplicationHolder.GetUIApplication();
             InicializarInfo(uiapp);
         }
 

@@ -42,6 +42,7 @@ namespace IxviRio.UpdateBIM.Revit
             SolucionConstructiva = solucionConstructiva;
             NombreMaterial = nombreMaterial;
             NumeroElementos = numeroElementos;
+            NombreFabricanteInicial = listMateriales.Find(m => m.Nombre == nombreMaterial)?.Fabricante;
         }
 
         /// <summary>
@@ -107,6 +108,9 @@ namespace IxviRio.UpdateBIM.Revit
                 // Setting the text raises TextChanged, which binds the grid for the first time
                 // with every manufacturer shown.
                 comboFabricante.Text = Conversion.Idioma("Ver todos");
+                // Mono raises no TextChanged when the text stays the same (a reload) or when DisplayMember
+                // changes, so the grid is bound here as well.
+                comboFabricante_TextChanged(comboFabricante, EventArgs.Empty);
             }
             catch (Exception ex1)
             {

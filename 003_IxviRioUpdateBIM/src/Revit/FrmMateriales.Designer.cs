@@ -40,6 +40,7 @@ namespace IxviRio.UpdateBIM.Revit
             this.ultraButtonAnalizar = new Infragistics.Win.Misc.UltraButton();
             this.ultraToolTipManager1 = new Infragistics.Win.UltraWinToolTip.UltraToolTipManager(this.components);
             this.comboFabricante = new System.Windows.Forms.ComboBox();
+            this.ultraButtonAccion = new Infragistics.Win.Misc.UltraButton();
             ((System.ComponentModel.ISupportInitialize)(this.ultraGridMateriales)).BeginInit();
             this.SuspendLayout();
             // 
@@ -133,12 +134,22 @@ namespace IxviRio.UpdateBIM.Revit
             this.comboFabricante.TabIndex = 22;
             this.comboFabricante.TextChanged += new System.EventHandler(this.comboFabricante_TextChanged);
             // 
+            // ultraButtonAccion
+            // 
+            this.ultraButtonAccion.Location = new System.Drawing.Point(420, 11);
+            this.ultraButtonAccion.Name = "ultraButtonAccion";
+            this.ultraButtonAccion.Size = new System.Drawing.Size(100, 25);
+            this.ultraButtonAccion.TabIndex = 23;
+            this.ultraButtonAccion.Text = "Acción";
+            this.ultraButtonAccion.Click += new System.EventHandler(this.ultraButtonAccion_Click);
+            // 
             // FrmMateriales
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.BackColor = System.Drawing.Color.White;
             this.ClientSize = new System.Drawing.Size(820, 515);
+            this.Controls.Add(this.ultraButtonAccion);
             this.Controls.Add(this.comboFabricante);
             this.Controls.Add(this.ultraButtonAnalizar);
             this.Controls.Add(this.ultraGridMateriales);
@@ -158,5 +169,6 @@ namespace IxviRio.UpdateBIM.Revit
         private Infragistics.Win.Misc.UltraButton ultraButtonAnalizar;
         private Infragistics.Win.UltraWinToolTip.UltraToolTipManager ultraToolTipManager1;
         private System.Windows.Forms.ComboBox comboFabricante;
+        private Infragistics.Win.Misc.UltraButton ultraButtonAccion;
     }
 }

@@ -138,6 +138,9 @@ namespace IxviRio.UpdateBIM.Revit
                 comboFabricante.DisplayMember = "Nombre";
                 comboFabricante.ValueMember = "Nombre";
                 comboFabricante.Text = Conversion.Idioma("Ver todos");
+                // Mono raises no TextChanged when the text stays the same (a reload) or when DisplayMember
+                // changes, so the grid is bound here as well.
+                comboFabricante_TextChanged(comboFabricante, EventArgs.Empty);
               }
               else
               {

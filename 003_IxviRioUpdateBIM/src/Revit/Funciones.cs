@@ -794,8 +794,6 @@ namespace IxviRio.UpdateBIM.Revit
                     // the exterior wall parameters are cleared. Example: "3|6" means layer 3 of 6.
                     QuitarParametros(NombreMaterialAnterior, nombreFabricanteInicial, idTipo, Name, doc, tipoSolucionConstructiva, Convert.ToInt32(texto[0]), Convert.ToInt32(texto[1]));
                 }
-                // The old layer list is still read with the previous material name, so after the
-                // swap no layer may match and neither side is flagged.
                 PonerParametros(NombreMaterial, NombreMaterialAnterior, nombreFabricanteFinal, idTipo, Name, doc, tipoSolucionConstructiva);
             }
             return res;
@@ -918,13 +916,13 @@ namespace IxviRio.UpdateBIM.Revit
                             {
                                 if (layers[i].Material != null)
                                 {
-                                    if (layers[i].Material.ToString() == nombreMaterialAnterior)
+                                    if (layers[i].Material.ToString() == nombreMaterial)
                                     {
                                         sustituidoEn.Add(i);
                                     }
                                 }
                             }
-                            // Two layers with the previous material mark both faces, one layer
+                            // Two layers with the new material mark both faces, one layer
                             // marks the face by its half. Example: with 6 rows, index 2 is below
                             // 6/2 = 3 and counts as exterior. The flags are never reset, so a face
                             // flagged once stays flagged for the following names.

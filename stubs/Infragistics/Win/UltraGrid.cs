@@ -300,7 +300,11 @@ namespace Infragistics.Win.UltraWinGrid
                         UltraGridCell celda = r.Cells[cols[i].Key];
                         object v = celda.Value;
                         if (v is Image img)
-                            fila.Cells[i + 1] = new DataGridViewImageCell { Value = img, ImageLayout = DataGridViewImageCellLayout.Zoom };
+                        {
+                            // Mono leaves a cell put in by index without its column: replace it in place.
+                            fila.Cells.RemoveAt(i + 1);
+                            fila.Cells.Insert(i + 1, new DataGridViewImageCell { Value = img, ImageLayout = DataGridViewImageCellLayout.Zoom });
+                        }
                         else
                             fila.Cells[i + 1].Value = celda.Text;
                         fila.Cells[i + 1].ReadOnly = cols[i].CellActivation != Activation.AllowEdit || r.Activation != Activation.AllowEdit || cols[i].IsChaptered;
@@ -432,7 +436,7 @@ namespace Infragistics.Win.UltraWinGrid
         /// <summary>A click or a key in the DataGridView: its selected rows become the selection, its current row the active row.</summary>
         void DesdeVista(object sender, EventArgs e)
         {
-            if (pintando) return;
+            if (pintando || Disposing || IsDisposed) return;
             FijarSeleccion(vista.SelectedRows.Cast<DataGridViewRow>().Select(f => (UltraGridRow)f.Tag).Where(r => r.Activation != Activation.Disabled).ToList());
             if (vista.CurrentRow?.Tag is UltraGridRow actual) ActiveRow = actual;
         }

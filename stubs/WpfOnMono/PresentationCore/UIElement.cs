@@ -10,6 +10,12 @@ namespace System.Windows
 
   public class UIElement : Visual, IInputElement
   {
+    public Visibility Visibility { get; set; }
+    public bool IsEnabled { get; set; } = true;
+  }
+
+  public class ContentElement : DependencyObject, IInputElement
+  {
   }
 }
 
