@@ -305,7 +305,9 @@ namespace Autodesk.Revit.UI
     {
       SesionUI s = SesionUI.Actual;
       if (s == null) return ExternalEventRequest.Denied;
-      lock (s) manejador.Execute(s.uiApp);
+      // As Revit, an exception in the handler is reported and doesn't end the session.
+      try { lock (s) manejador.Execute(s.uiApp); }
+      catch (Exception ex) { TaskDialog.Show(manejador.GetName(), ex.Message); }
       return ExternalEventRequest.Accepted;
     }
 

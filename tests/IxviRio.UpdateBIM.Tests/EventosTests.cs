@@ -10,7 +10,6 @@ using Xunit;
 
 namespace IxviRio.UpdateBIM.Tests
 {
-  [Collection("App")]
   public class EventosTests
   {
     /// <summary>

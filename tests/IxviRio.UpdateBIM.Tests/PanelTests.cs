@@ -22,7 +22,6 @@ using Xunit;
 
 namespace IxviRio.UpdateBIM.Tests
 {
-  [Collection("App")]
   public class PanelTests
   {
     [Fact]

@@ -123,7 +123,7 @@ namespace IxviRio.UpdateBIM.Tests
           con.Open();
           cmd.Parameters.AddWithValue("id", id);
           foreach (var (nombre, valor) in valores)
-            cmd.Parameters.AddWithValue(nombre, valor);
+            cmd.Parameters.AddWithValue(nombre, valor ?? DBNull.Value);
           return cmd.ExecuteScalar();
         }
       }

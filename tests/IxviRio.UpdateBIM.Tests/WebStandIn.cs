@@ -14,8 +14,8 @@ namespace IxviRio.UpdateBIM.Tests
   /// <summary>
   /// Starts the stand-in of the web services (stubs/Web, UpdateBIM.Web.exe under mono) on a free
   /// local port with its own accounts file and the local database, and points the registry values
-  /// UrlLogin, UrlApi and UrlPortal at it; Dispose restores them and stops it. One at a time per
-  /// test process (the registry is shared): a second one waits for the first to be disposed.
+  /// UrlLogin, UrlApi, UrlPortal and UrlCheckIp at it; Dispose restores them and stops it. One at
+  /// a time per test process (the registry is shared): a second one waits for the first to end.
   ///   using (var web = new WebStandIn()) { web.AddUser(email, password); ... web.Url ... }
   /// </summary>
   public sealed class WebStandIn : IDisposable
@@ -72,6 +72,7 @@ namespace IxviRio.UpdateBIM.Tests
         Poner("UrlLogin", Url + "/login");
         Poner("UrlApi", Url);
         Poner("UrlPortal", Url);
+        Poner("UrlCheckIp", Url + "/checkip");
       }
       catch
       {

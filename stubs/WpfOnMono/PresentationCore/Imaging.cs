@@ -1,5 +1,7 @@
 // Stands in for WPF (PresentationCore) under Mono, which has none: images as plain data holders.
-// They keep where the picture comes from (stream or URI); no pixel is decoded or drawn.
+// They keep where the picture comes from (stream or URI); no pixel is decoded or drawn, except
+// by PngBitmapEncoder.Save, which writes the picture of its frame as PNG (through System.Drawing).
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
@@ -20,6 +22,8 @@ namespace System.Windows.Media.Imaging
 
   public abstract class BitmapSource : ImageSource
   {
+    /// <summary>Los bytes del fichero de imagen del que viene (null si no hay).</summary>
+    internal abstract Stream AbrirDatos();
   }
 
   public sealed class BitmapImage : BitmapSource, ISupportInitialize
@@ -32,22 +36,31 @@ namespace System.Windows.Media.Imaging
     public BitmapCacheOption CacheOption { get; set; }
     public void BeginInit() { }
     public void EndInit() { }
+
+    internal override Stream AbrirDatos()
+    {
+      if (StreamSource != null)
+      {
+        StreamSource.Position = 0;
+        return StreamSource;
+      }
+      return UriSource != null && UriSource.IsFile ? File.OpenRead(UriSource.LocalPath) : null;
+    }
   }
 
-  /// <summary>Un fotograma de un decodificador: guarda el flujo del que viene.</summary>
-  public abstract class BitmapFrame : BitmapSource
+  /// <summary>Un fotograma: guarda la imagen o el flujo del que viene.</summary>
+  public sealed class BitmapFrame : BitmapSource
   {
-  }
-
-  internal sealed class FotogramaPng : BitmapFrame
-  {
-    internal FotogramaPng(Stream origen) { Origen = origen; }
-    internal Stream Origen { get; }
+    private readonly Func<Stream> datos;
+    private BitmapFrame(Func<Stream> datos) { this.datos = datos; }
+    internal static BitmapFrame DeFlujo(Stream flujo) => new BitmapFrame(() => { flujo.Position = 0; return flujo; });
+    public static BitmapFrame Create(BitmapSource source) => new BitmapFrame(source.AbrirDatos);
+    internal override Stream AbrirDatos() => datos();
   }
 
   public abstract class BitmapDecoder : System.Windows.Threading.DispatcherObject
   {
-    private ReadOnlyCollection<BitmapFrame> frames;
+    private readonly ReadOnlyCollection<BitmapFrame> frames;
     internal BitmapDecoder(BitmapFrame frame) { frames = new ReadOnlyCollection<BitmapFrame>(new[] { frame }); }
     public virtual ReadOnlyCollection<BitmapFrame> Frames => frames;
   }
@@ -55,6 +68,26 @@ namespace System.Windows.Media.Imaging
   public sealed class PngBitmapDecoder : BitmapDecoder
   {
     public PngBitmapDecoder(Stream bitmapStream, BitmapCreateOptions createOptions, BitmapCacheOption cacheOption)
-      : base(new FotogramaPng(bitmapStream)) { }
+      : base(BitmapFrame.DeFlujo(bitmapStream)) { }
+  }
+
+  public abstract class BitmapEncoder : System.Windows.Threading.DispatcherObject
+  {
+    private readonly List<BitmapFrame> frames = new List<BitmapFrame>();
+    public virtual IList<BitmapFrame> Frames { get => frames; set { frames.Clear(); frames.AddRange(value); } }
+    internal abstract Drawing.Imaging.ImageFormat Formato { get; }
+
+    /// <summary>Escribe el primer fotograma en el formato del codificador.</summary>
+    public virtual void Save(Stream stream)
+    {
+      if (frames.Count == 0) throw new InvalidOperationException("No hay fotogramas que guardar.");
+      using (Drawing.Image imagen = Drawing.Image.FromStream(frames[0].AbrirDatos()))
+        imagen.Save(stream, Formato);
+    }
+  }
+
+  public sealed class PngBitmapEncoder : BitmapEncoder
+  {
+    internal override Drawing.Imaging.ImageFormat Formato => Drawing.Imaging.ImageFormat.Png;
   }
 }

@@ -7,6 +7,7 @@ namespace System.Windows
     /// <summary>Nunca se carga: nada se muestra.</summary>
     public bool IsLoaded => false;
     public double MaxHeight { get; set; } = double.PositiveInfinity;
+    public object DataContext { get; set; }
   }
 
   public class Window : Controls.ContentControl
@@ -15,6 +16,8 @@ namespace System.Windows
     public bool Topmost { get; set; }
     public void Show() { throw Wpf.NoDisponible("Window.Show"); }
     public bool? ShowDialog() { throw Wpf.NoDisponible("Window.ShowDialog"); }
+    /// <summary>Nada que cerrar: nunca se muestra.</summary>
+    public void Close() { }
   }
 
   public class Application
@@ -48,7 +51,10 @@ namespace System.Windows.Markup
 namespace System.Windows.Controls
 {
   public class Control : FrameworkElement { }
-  public class ContentControl : Control { }
+  public class ContentControl : Control
+  {
+    public object Content { get; set; }
+  }
   public class HeaderedContentControl : ContentControl { }
   public class UserControl : ContentControl { }
   public class Label : ContentControl { }

@@ -579,11 +579,11 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
             string consulta = @"SELECT SUM(MB) AS MB
                                 FROM (
                                     SELECT CASE WHEN SUM(DATALENGTH(data)) / 1048576 IS NULL THEN 0 ELSE SUM(DATALENGTH(data)) / 1048576 END AS MB FROM Manufacturer INNER JOIN FamilyItem ON Manufacturer.Id = FamilyItem.IdManufacturer INNER JOIN FamilyItem_Document_Version ON FamilyItem.Id = FamilyItem_Document_Version.IdFamilyItem INNER JOIN Document ON FamilyItem_Document_Version.IdDocument = Document.Id INNER JOIN DocumentData ON Document.IdData = DocumentData.Id WHERE Manufacturer.Id = @Id AND(FamilyItem_Document_Version.FechaBaja IS NULL OR FamilyItem_Document_Version.FechaBaja = '')
-                                    UNION
+                                    UNION ALL
                                     SELECT CASE WHEN SUM(DATALENGTH(data)) / 1048576 IS NULL THEN 0 ELSE SUM(DATALENGTH(data)) / 1048576 END AS MB FROM Manufacturer INNER JOIN FamilyItem ON Manufacturer.Id = FamilyItem.IdManufacturer INNER JOIN FamilyItem_Attachment ON FamilyItem.Id = FamilyItem_Attachment.IdFamilyItem INNER JOIN Attachment ON FamilyItem_Attachment.IdAttachment = Attachment.Id INNER JOIN DocumentData ON Attachment.IdData = DocumentData.Id WHERE Manufacturer.Id = @Id
-                                    UNION
+                                    UNION ALL
                                     SELECT CASE WHEN SUM(DATALENGTH(data)) / 1048576 IS NULL THEN 0 ELSE SUM(DATALENGTH(data)) / 1048576 END AS MB FROM Manufacturer INNER JOIN FamilyItem ON Manufacturer.Id = FamilyItem.IdManufacturer INNER JOIN FamilyItem_Image ON FamilyItem.Id = FamilyItem_Image.IdFamilyItem INNER JOIN Image ON FamilyItem_Image.IdImage = Image.Id INNER JOIN DocumentData ON Image.IdData = DocumentData.Id WHERE Manufacturer.Id = @Id
-                                    UNION
+                                    UNION ALL
                                     SELECT CASE WHEN SUM(DATALENGTH(data)) / 1048576 IS NULL THEN 0 ELSE SUM(DATALENGTH(data)) / 1048576 END AS MB FROM Manufacturer INNER JOIN FamilyItem ON Manufacturer.Id = FamilyItem.IdManufacturer INNER JOIN FamilyItem_Tipos ON FamilyItem.Id = FamilyItem_Tipos.IdFamilyItem INNER JOIN Tipos ON FamilyItem_Tipos.IdTipos = Tipos.Id INNER JOIN Image ON Tipos.IdImageDocument = Image.Id OR Tipos.IdImageBumpDocument = Image.Id INNER JOIN DocumentData ON Image.IdData = DocumentData.Id WHERE Manufacturer.Id = @Id
                                     ) megas";
             Dictionary<string, object> pars = new Dictionary<string, object> { { "@Id", manageManufacturer.Id } };

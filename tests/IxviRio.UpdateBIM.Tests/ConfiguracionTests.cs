@@ -1,0 +1,82 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using IxviRio.UpdateBIM.Core;
+using IxviRio.UpdateBIM.Core.Model.Repositories;
+using IxviRio.UpdateBIM.Revit;
+using Npgsql;
+using Xunit;
+
+namespace IxviRio.UpdateBIM.Tests
+{
+  public class ConfiguracionTests
+  {
+    [Fact]
+    public void ElegirOtroIdiomaYAceptarGuardaElIdiomaYTraduceLaCinta()
+    {
+      string marca = Guid.NewGuid().ToString("N").Substring(0, 8);
+      Guid[] filas = { Guid.NewGuid(), Guid.NewGuid() };
+      string idiomaAnterior = AppCore.GetValorRegistroString(RutasRegistro.PathRegistro, "Idioma");
+      string languageAnterior = AppCore.language;
+      var traduccionesAnteriores = AppCore.translations;
+      using (var web = new WebStandIn())
+      using (var sesion = new SignInTests.SesionGuardada())
+      {
+        try
+        {
+          string email = "config." + marca + "@example.com";
+          web.AddUser(email, "Clave-1");
+          sesion.Usuario(email, "Clave-1", null);
+          Sql("INSERT INTO Translations (Id, Clave, Español, English) VALUES (@a, 'Configuración', 'Configuración', @ta), (@b, 'About', 'About', @tb)",
+            ("a", filas[0]), ("b", filas[1]), ("ta", "Settings " + marca), ("tb", "About " + marca));
+          AppCore.SetValorRegistroString(RutasRegistro.PathRegistro, "Idioma", "Español");
+
+          // Revit starts the add-in; its background worker loads the translations, done here at once.
+          var revit = new Autodesk.Revit.ApplicationServices.Application();
+          var uictl = new UIControlledApplication(revit);
+          Ventanas.Cerrando(() => Assert.Equal(Result.Succeeded, new App().OnStartup(uictl)));
+          cManageTranslations.Select(out AppCore.translations, null);
+          PushButton Boton(string nombre) => uictl.GetRibbonPanels("IxviRio UpdateBIM").SelectMany(p => p.Contents).OfType<PushButton>().Single(b => b.Name == nombre);
+          Assert.Equal("Configuración", Boton("CmdConfiguracion").ItemText);
+
+          // The user clicks "Configuración", picks English and accepts.
+          string mensaje = null;
+          Ventanas.Cerrando(() => new CmdConfiguracion().Execute(new ExternalCommandData(new UIApplication(revit)), ref mensaje, new ElementSet()), f =>
+          {
+            if (!(f is FrmConfiguracion)) return false;
+            ((ComboBox)f.Controls["cmbIdiomas"]).SelectedItem = "English";
+            ((Button)f.Controls["btnAceptar"]).PerformClick();
+            return true;
+          });
+
+          // The first row of a key gives its text: ours, unless an older row of that key came first.
+          string Ingles(string clave) => AppCore.translations.First(t => t.Key == clave).English;
+          Assert.Equal("English", AppCore.GetValorRegistroString(RutasRegistro.PathRegistro, "Idioma"));
+          Assert.Equal(Ingles("Configuración"), Boton("CmdConfiguracion").ItemText);
+          Assert.Equal(Ingles("About"), Boton("CmdAyuda").ItemText);
+        }
+        finally
+        {
+          AppCore.SetValorRegistroString(RutasRegistro.PathRegistro, "Idioma", idiomaAnterior);
+          AppCore.language = languageAnterior;
+          AppCore.translations = traduccionesAnteriores;
+          Sql("DELETE FROM Translations WHERE Id IN (@a, @b)", ("a", filas[0]), ("b", filas[1]));
+        }
+      }
+    }
+
+    private static void Sql(string sql, params (string, object)[] valores)
+    {
+      using (var con = new NpgsqlConnection(WebStandIn.Db))
+      using (var cmd = new NpgsqlCommand(sql, con))
+      {
+        con.Open();
+        foreach (var (nombre, valor) in valores)
+          cmd.Parameters.AddWithValue(nombre, valor);
+        cmd.ExecuteNonQuery();
+      }
+    }
+  }
+}

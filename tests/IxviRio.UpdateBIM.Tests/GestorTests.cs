@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using IxviRio.UpdateBIM.Auth.Wordpress;
+using IxviRio.UpdateBIM.Core;
+using IxviRio.UpdateBIM.Core.Model;
+using IxviRio.UpdateBIM.Core.Model.Repositories;
+using IxviRio.UpdateBIM.Manage.Model;
+using IxviRio.UpdateBIM.Manage.Model.Repositories;
+using IxviRio.UpdateBIM.Revit;
+using Npgsql;
+using Xunit;
+
+namespace IxviRio.UpdateBIM.Tests
+{
+  /// <summary>
+  /// The content manager (J8, J9) of a manufacturer of the test's own. GestorContenido and
+  /// DetalleGestor are WPF and can't open under Mono: each test calls the repository, request and
+  /// document code that their handlers call, as they call it, behind the paid-account and storage
+  /// checks.
+  /// </summary>
+  [Collection("App")]
+  public class GestorTests : IDisposable
+  {
+    private readonly string carpeta = Path.Combine(Path.GetTempPath(), "gestor-" + Guid.NewGuid().ToString("N"));
+    private readonly string sufijo = Guid.NewGuid().ToString("N").Substring(0, 8);
+    private readonly Guid fabricante = Guid.NewGuid();
+    private readonly UIApplication uiapp = new UIApplication(new Application());
+
+    public GestorTests()
+    {
+      Directory.CreateDirectory(carpeta);
+      Sql("INSERT INTO Manufacturer (Id, Name, IsPublic) VALUES (@p0, @p1, false)", fabricante, "Fabricante " + sufijo);
+      uiapp.OpenAndActivateDocument(Proyecto());
+      App.UIApplication = uiapp;
+    }
+
+    public void Dispose()
+    {
+      Directory.Delete(carpeta, true);
+    }
+
+    [Fact]
+    public void UnaClaseSeCreaSeRenombraYSeBorraConSuSubclaseComoEnElArbol()
+    {
+      // treeNiveles_NodeExitedEditMode: a new root node and a node under it (GetClassFromTree).
+      Guid raiz = cManageFamilyClass.Insertar(new ManageFamilyClass { Name = "Puertas " + sufijo, IdNivel = 1, IdSubNivel = Guid.Empty, IdManufacturer = fabricante }, false);
+      Guid hija = cManageFamilyClass.Insertar(new ManageFamilyClass { Name = "Correderas", IdNivel = 2, IdSubNivel = raiz, IdManufacturer = fabricante }, false);
+      Assert.Equal(new[] { "Puertas " + sufijo, "Correderas" }, Clases().Select(c => c.Name));
+
+      // guardarNivel: a rename of the existing node.
+      Assert.True(cManageFamilyClass.UpdateName(new ManageFamilyClass { Id = raiz, Name = "Puertas de paso", IdNivel = 1, IdSubNivel = Guid.Empty, IdManufacturer = fabricante }));
+      Assert.Equal(new[] { "Puertas de paso", "Correderas" }, Clases().Select(c => c.Name));
+
+      // btnDeleteClase_Click on the root: the class with its subclasses, then each one deleted.
+      cManageFamilyClass.Select(out List<ManageFamilyClass> activa, raiz, false, false);
+      // (DetalleGestor is a WPF window, which this project doesn't compile against.)
+      var subclases = (Dictionary<int, List<ManageFamilyClass>>)typeof(DetalleGestor).GetMethod("GetSubClasses", BindingFlags.NonPublic | BindingFlags.Static)
+        .Invoke(null, new object[] { activa.Single(), new Dictionary<int, List<ManageFamilyClass>>() });
+      Assert.Equal(new[] { raiz, hija }, subclases.SelectMany(n => n.Value).Select(c => c.Id));
+      foreach (ManageFamilyClass clase in subclases.SelectMany(n => n.Value))
+        Assert.True(cManageFamilyClass.Eliminar(clase.Id));
+
+      Assert.Empty(Clases());
+      Assert.Equal(0L, Sql("SELECT COUNT(*) FROM FamilyClass WHERE Id IN (@p0, @p1)", raiz, hija));
+    }
+
+    [Fact]
+    public void UnItemSeSubeConSuArchivoYTiposSeLeeYAlBorrarloSaleDeSuClase()
+    {
+      string familia = Path.Combine(carpeta, "Silla_" + sufijo + ".rfa");
+      File.WriteAllLines(familia, new[] { "FAMILY Silla_" + sufijo + "|OST_Furniture", "PARAM Ancho|Length|Type", "TYPE Tipo A|Ancho=0.5", "TYPE Tipo B|Ancho=0.6" });
+      var clase = new ManageFamilyClass { Name = "Sillas " + sufijo, IdNivel = 1, IdSubNivel = Guid.Empty, IdManufacturer = fabricante };
+      clase.Id = cManageFamilyClass.Insertar(clase, false);
+
+      // btnNuevoItem_Click, behind the storage check: the chosen file and the active class; then
+      // the request that IdlingHandler2 hands on, and what Reload gives DetalleGestor.
+      var nuevo = new ManageFamilyItem { Types = new List<ManageFamilyTypes>(), Materials = new List<ManageFamilyTypes>(), IdManufacturer = fabricante, DocumentRuta = familia, DocumentName = Path.GetFileName(familia) };
+      ManageFamilyItem item = Assert.Single(RequestHandler.Execute2(uiapp, RequestId.GetProjectInfo, nuevo, null, clase, false));
+      Assert.Equal(uiapp.Application.VersionNumber, item.VersionRevit);
+      Assert.Equal(new[] { "Tipo A", "Tipo B" }, item.Types.Select(t => t.TiposName).OrderBy(n => n));
+
+      // DetalleGestor.btnAceptar_Click → FamilyItem(): the name shown, every type ticked, the class;
+      // saved by the signed-in user.
+      item.ItemName = Path.GetFileNameWithoutExtension(item.DocumentName);
+      item.Obsoleto = item.IsPublished = item.IsMaterial = false;
+      item.IdClase = clase.Id;
+      item.Types = item.Types.Select(t => new ManageFamilyTypes { enBD = true, TiposName = t.TiposName, TiposNameOriginal = t.TiposNameOriginal ?? "", TiposUniqueId = t.TiposUniqueId ?? "", IdItem = item.IdItem, parametros = t.parametros }).ToList();
+      PropertyInfo idUsuario = typeof(User).GetProperty("_id", BindingFlags.NonPublic | BindingFlags.Static);
+      object anterior = idUsuario.GetValue(null);
+      idUsuario.SetValue(null, Guid.NewGuid());
+      try
+      {
+        Assert.True(cManageFamilyItem.Insertar(item, item.Types, User.id));
+
+        // cargarItems in manager mode; the types with their parameters and the file, as an edit
+        // reads them (controlDocumentVersionTiposParametros, btnEditarItem_Click).
+        ManageFamilyItem guardado = Assert.Single(Items());
+        Assert.Equal("Silla_" + sufijo, guardado.ItemName);
+        cManageFamilyItem.SelectTipos(out List<ManageFamilyTypes> tipos, guardado.IdItem, fabricante);
+        Assert.Equal(new[] { "Tipo A", "Tipo B" }, tipos.Select(t => t.TiposName).OrderBy(n => n));
+        cParameterManufacturer.SelectParameterTipo(out List<ParameterManufacturer> parametros, fabricante, tipos.First(t => t.TiposName == "Tipo A").IdTipos);
+        Assert.Contains(parametros, p => p.Name == "Ancho");
+        string copia = Path.Combine(carpeta, "copia") + Path.DirectorySeparatorChar;
+        Directory.CreateDirectory(copia);
+        Assert.True(FamilyInteractions.GetRfaFromBD(guardado.ItemName, copia, guardado.IdData, fabricante + "_" + guardado.IdItem + "_" + guardado.MD5, ".rfa"));
+        Document leido = uiapp.Application.OpenDocumentFile(Path.Combine(copia, guardado.DocumentName));
+        Assert.Equal(new[] { "Tipo A", "Tipo B" }, leido.FamilyManager.Types.Cast<FamilyType>().Select(t => t.Name).OrderBy(n => n));
+        leido.Close(false);
+
+        // btnBorrarItem_Click: the item leaves its class, so the manager no longer lists it.
+        Assert.True(cManageFamilyItem.Eliminar(guardado.IdItem, guardado.IdManufacturer, guardado.IdClase, User.id));
+        Assert.Empty(Items());
+        Assert.Equal(0L, Sql("SELECT COUNT(*) FROM FamilyClass_FamilyItem WHERE IdFamilyItem = @p0", guardado.IdItem));
+      }
+      finally
+      {
+        idUsuario.SetValue(null, anterior);
+      }
+    }
+
+    [Fact]
+    public void EditarUnItemLeeElItemGuardadoYOfreceSinMarcarElTipoNuevoDelArchivo()
+    {
+      // A stored item with "Tipo A"; its file, as the catalogue keeps it, has gained "Tipo B".
+      string archivo = Path.Combine(carpeta, "Mesa_" + sufijo + ".rfa");
+      File.WriteAllLines(archivo, new[] { "FAMILY Mesa_" + sufijo + "|OST_Furniture", "PARAM Largo|Length|Type", "TYPE Tipo A|Largo=1.2", "TYPE Tipo B|Largo=1.6" });
+      Guid item = Guid.NewGuid(), documento = Guid.NewGuid(), datos = Guid.NewGuid(), tipo = Guid.NewGuid();
+      Sql("INSERT INTO DocumentData (Id, Data) VALUES (@p0, @p1)", datos, File.ReadAllBytes(archivo));
+      Sql("INSERT INTO Document (Id, Name, MD5, IdData, VersionRevit) VALUES (@p0, @p1, @p2, @p3, '2021')", documento, Path.GetFileName(archivo), AppCore.CalculateMD5(archivo), datos);
+      Sql("INSERT INTO FamilyItem (Id, Name, IdManufacturer) VALUES (@p0, 'Mesa', @p1)", item, fabricante);
+      Sql("INSERT INTO FamilyClass_FamilyItem (IdFamilyClass, IdFamilyItem) VALUES (@p0, @p1)", cManageFamilyClass.Insertar(new ManageFamilyClass { Name = "Mesas", IdNivel = 1, IdSubNivel = Guid.Empty, IdManufacturer = fabricante }, false), item);
+      Sql("INSERT INTO FamilyItem_Document (IdFamilyItem, IdDocument) VALUES (@p0, @p1)", item, documento);
+      Sql("INSERT INTO FamilyItem_Document_Version (IdFamilyItem, IdDocument, VersionRevit, Estado) VALUES (@p0, @p1, '2021', 1)", item, documento);
+      Sql("INSERT INTO Tipos (Id, Name, UniqueId, OriginalName) VALUES (@p0, 'Tipo A', '', 'Tipo A')", tipo);
+      Sql("INSERT INTO FamilyItem_Tipos (IdFamilyItem, IdTipos) VALUES (@p0, @p1)", item, tipo);
+
+      // btnEditarItem_Click: the row's file downloaded to the temporary folder, then GetProjectInfo.
+      ManageFamilyItem fila = Assert.Single(Items());
+      string temporal = Path.Combine(carpeta, "temp") + Path.DirectorySeparatorChar;
+      Directory.CreateDirectory(temporal);
+      FamilyInteractions.GetRfaFromBD(Path.GetFileNameWithoutExtension(fila.DocumentName), temporal, fila.IdData, fabricante + "_" + fila.IdItem + "_" + fila.MD5, Path.GetExtension(fila.DocumentName));
+      fila.DocumentRuta = temporal + fila.DocumentName;
+      ManageFamilyItem leido = Assert.Single(RequestHandler.Execute2(uiapp, RequestId.GetProjectInfo, fila, null, null, false));
+
+      Assert.Equal(item, leido.IdItem);
+      Assert.Equal(new[] { "Tipo A:True", "Tipo B:False" }, leido.Types.Select(t => t.TiposName + ":" + t.enBD).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void ElEspacioOcupadoCuentaElArchivoYLaImagenDelItem()
+    {
+      // An item whose file and image take 1.5 MB each: 1 MB apiece as GetMB rounds them.
+      Guid item = Guid.NewGuid(), documento = Guid.NewGuid(), imagen = Guid.NewGuid(), datosDocumento = Guid.NewGuid(), datosImagen = Guid.NewGuid();
+      byte[] megaYMedio = new byte[3 << 19];
+      Sql("INSERT INTO DocumentData (Id, Data) VALUES (@p0, @p1), (@p2, @p1)", datosDocumento, megaYMedio, datosImagen);
+      Sql("INSERT INTO Document (Id, Name, IdData) VALUES (@p0, 'Silla.rfa', @p1)", documento, datosDocumento);
+      Sql("INSERT INTO Image (Id, IdData) VALUES (@p0, @p1)", imagen, datosImagen);
+      Sql("INSERT INTO FamilyItem (Id, Name, IdManufacturer) VALUES (@p0, 'Silla', @p1)", item, fabricante);
+      Sql("INSERT INTO FamilyItem_Document_Version (IdFamilyItem, IdDocument, VersionRevit, Estado) VALUES (@p0, @p1, '2021', 1)", item, documento);
+      Sql("INSERT INTO FamilyItem_Image (IdFamilyItem, IdImage, PorDefecto) VALUES (@p0, @p1, true)", item, imagen);
+
+      // EditCantidadMB for a manufacturer on a free plan, as the manager's combo holds it.
+      var manufacturer = new ManageManufacturer { Id = fabricante, IsFreeRateMB = "true" };
+      cManageManufacturer.GetMB(manufacturer);
+
+      Assert.Equal(2L, manufacturer.MB);
+    }
+
+    private List<ManageFamilyClass> Clases()
+    {
+      cManageFamilyClass.Select(out List<ManageFamilyClass> clases, fabricante, true);
+      return clases;
+    }
+
+    private List<ManageFamilyItem> Items()
+    {
+      cManageFamilyItem.Select(out List<ManageFamilyItem> items, Guid.Empty, fabricante, true, false, new List<Guid>(), Guid.Empty, new List<ManageTag>());
+      return items;
+    }
+
+    private string Proyecto()
+    {
+      string ruta = Path.Combine(carpeta, "Proyecto.rvt");
+      File.WriteAllLines(ruta, new[] { "PROJECT Gestor", "LEVEL Nivel 1|0" });
+      return ruta;
+    }
+
+    private static object Sql(string sql, params object[] valores)
+    {
+      using (var con = new NpgsqlConnection(WebStandIn.Db))
+      using (var cmd = new NpgsqlCommand(sql, con))
+      {
+        con.Open();
+        for (int i = 0; i < valores.Length; i++)
+          cmd.Parameters.AddWithValue("p" + i, valores[i]);
+        return cmd.ExecuteScalar();
+      }
+    }
+  }
+}
