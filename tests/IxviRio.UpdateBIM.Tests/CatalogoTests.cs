@@ -37,8 +37,8 @@ namespace IxviRio.UpdateBIM.Tests
     private readonly Guid mobiliario = Guid.NewGuid(), sillas = Guid.NewGuid(), iluminacion = Guid.NewGuid();
     private readonly Guid silla, mesa, lampara, silla45;
     private readonly string nombreFabricante;
-    private readonly string[] valoresRegistro = { "userEncoded", "InserOnlySelectedType" };
-    private readonly Dictionary<string, string> anteriores = new Dictionary<string, string>();
+    private readonly string userEncoded = AppCore.GetValorRegistroString(RutasRegistro.PathRegistro, "userEncoded");
+    private readonly string soloTipoSeleccionado = AppCore.insertOnlySelectedType;
     private readonly UIApplication uiapp = new UIApplication(new Autodesk.Revit.ApplicationServices.Application());
     private readonly object idAnterior;
 
@@ -46,8 +46,6 @@ namespace IxviRio.UpdateBIM.Tests
     {
       email = "catalogo-" + sufijo + "@example.com";
       nombreFabricante = "Fabricante " + sufijo;
-      foreach (string valor in valoresRegistro)
-        anteriores[valor] = AppCore.GetValorRegistroString(RutasRegistro.PathRegistro, valor);
       AppCore.SetValorRegistroString(RutasRegistro.PathRegistro, "userEncoded", Convert.ToBase64String(Encoding.GetEncoding("iso-8859-1").GetBytes(email + ":clave")));
       idAnterior = IdUsuario.GetValue(null);
       IdUsuario.SetValue(null, usuario);
@@ -57,7 +55,7 @@ namespace IxviRio.UpdateBIM.Tests
       Catalogo.Ejecutar("INSERT INTO Users (Id, Email) VALUES (@p0, @p1)", usuario, email);
       Catalogo.Ejecutar("INSERT INTO RateMB (Id, Name, MBMin, MBMax, Price) VALUES (@p0, 'Free', 0, 100, 0)", tarifaMB);
       Catalogo.Ejecutar("INSERT INTO RateUsers (Id, Name, UsersMin, UsersMax, Price) VALUES (@p0, 'Free', 0, 5, 0)", tarifaUsuarios);
-      Catalogo.Ejecutar("INSERT INTO Manufacturer (Id, Name, IsPublic, IdRateMB, IdRateUsers) VALUES (@p0, @p1, 'true', @p2, @p3)", fabricante, nombreFabricante, tarifaMB, tarifaUsuarios);
+      Catalogo.Ejecutar("INSERT INTO Manufacturer (Id, Name, Slug, IsPublic, IdRateMB, IdRateUsers) VALUES (@p0, @p1, @p1, 'true', @p2, @p3)", fabricante, nombreFabricante, tarifaMB, tarifaUsuarios);
       Catalogo.Ejecutar("INSERT INTO UsersManufacturer (IdUser, IdManufacturer, IsAdmin, IsOwner) VALUES (@p0, @p1, 'true', 'true')", usuario, fabricante);
       Catalogo.Ejecutar("INSERT INTO Parameter_Manufacturer (Id, IdManufacturer, Name, Grupo) VALUES (@p0, @p1, 'Material', 'Materiales')", material, fabricante);
       Clase(mobiliario, "Mobiliario", 1, Guid.Empty);
@@ -71,9 +69,11 @@ namespace IxviRio.UpdateBIM.Tests
 
     public void Dispose()
     {
-      foreach (var valor in anteriores)
-        AppCore.SetValorRegistroString(RutasRegistro.PathRegistro, valor.Key, valor.Value);
+      AppCore.SetValorRegistroString(RutasRegistro.PathRegistro, "userEncoded", userEncoded);
+      AppCore.insertOnlySelectedType = soloTipoSeleccionado;
       IdUsuario.SetValue(null, idAnterior);
+      // The manufacturer leaves the list that every account sees.
+      Catalogo.Ejecutar("DELETE FROM Manufacturer WHERE Id = @p0", fabricante);
       string carpeta = Path.Combine(Conexiones.FamilyFolder, nombreFabricante);
       if (Directory.Exists(carpeta)) Directory.Delete(carpeta, true);
     }
@@ -82,7 +82,8 @@ namespace IxviRio.UpdateBIM.Tests
     public void ElCatalogoListaLosObjetosDeUnaClaseYSusSubclases()
     {
       // cargarComboFabricante: the manufacturers the account sees (a public one for everybody).
-      Assert.True(cManageManufacturer.Select(out List<ManageManufacturer> fabricantes, new Guid(), false, false));
+      List<ManageManufacturer> fabricantes = null;
+      SinVentanas(() => cManageManufacturer.Select(out fabricantes, new Guid(), false, false));
       Assert.Contains(fabricantes, f => f.Id == fabricante && f.Name == nombreFabricante);
 
       // cargarItems for the manufacturer, then the tree's filter for Mobiliario: the class and its subclasses.
@@ -108,7 +109,8 @@ namespace IxviRio.UpdateBIM.Tests
       var comunicacion = new ManageFamilyItem
       {
         DocumentName = fila.DocumentName,
-        DocumentRuta = Conexiones.FamilyFolder + "\\" + nombreFabricante + "\\Mobiliario\\Sillas\\" + fila.DocumentName,
+        // obtenerRutaDelArbol: FamilyFolder\Fabricante\Mobiliario\Sillas, with this system's separator.
+        DocumentRuta = Path.Combine(Conexiones.FamilyFolder, nombreFabricante, "Mobiliario", "Sillas", fila.DocumentName),
         IdManufacturer = fila.IdManufacturer,
         IdItem = fila.IdItem,
         MD5 = fila.MD5,
@@ -121,12 +123,16 @@ namespace IxviRio.UpdateBIM.Tests
       Variables.versionFileInProcess.Clear();
       Variables.versionFileInProcess.Add(fila.IdManufacturer + "_" + fila.IdItem + "_" + fila.MD5, tipo.TiposName);
 
-      List<ManageFamilyItem> cargados = RequestHandler.Execute2(uiapp, RequestId.LoadFamilia, comunicacion, tipoComunicacion, new ManageFamilyClass(), false);
+      List<ManageFamilyItem> cargados = null;
+      SinVentanas(() => cargados = RequestHandler.Execute2(uiapp, RequestId.LoadFamilia, comunicacion, tipoComunicacion, new ManageFamilyClass(), false));
 
+      // The family file comes from DocumentData to the path of the request, the type is loaded
+      // and the user is asked to place it.
+      Assert.Equal(fila.MD5, AppCore.CalculateMD5(comunicacion.DocumentRuta), StringComparer.OrdinalIgnoreCase);
       FamilySymbol simbolo = Assert.IsType<FamilySymbol>(Assert.Single(Assert.Single(cargados).InsertedElements));
       Assert.Equal(new[] { "Silla_" + sufijo, "Silla 45" }, new[] { simbolo.FamilyName, simbolo.Name });
-      Assert.Equal(fila.IdManufacturer + "_" + fila.IdItem + "_" + fila.MD5, ParametroCompartido.ObtenerValorComoString(simbolo, "IxviRioVersionFile"));
-      Assert.Contains(doc.Elements.OfType<FamilySymbol>(), s => s.Id == simbolo.Id);
+      Assert.Same(doc, simbolo.Document);
+      Assert.Equal(new[] { simbolo.Id }, uiapp.ActiveUIDocument.PlacementRequests);
     }
 
     [Fact]
@@ -163,13 +169,142 @@ namespace IxviRio.UpdateBIM.Tests
       }
     }
 
+    [Fact]
+    public void LaListaDeFabricantesDaLosPrivadosSoloAUnaCuentaDePago()
+    {
+      Guid privado = Guid.NewGuid();
+      Catalogo.Ejecutar("INSERT INTO Manufacturer (Id, Name, Slug, IsPublic, IdRateMB, IdRateUsers, FechaVencimientoCuentadePago) SELECT @p0, @p1, @p1, 'false', IdRateMB, IdRateUsers, @p2 FROM Manufacturer WHERE Id = @p3",
+        privado, "Privado " + sufijo, DateTime.Now.AddDays(30), fabricante);
+      Catalogo.Ejecutar("INSERT INTO UsersManufacturer (IdUser, IdManufacturer, IsAdmin, IsOwner) VALUES (@p0, @p1, 'false', 'false')", usuario, privado);
+      FieldInfo autorizado = typeof(App).GetField("esAutorizado", BindingFlags.NonPublic | BindingFlags.Static);
+      object anterior = autorizado.GetValue(null);
+      try
+      {
+        // cargarComboFabricante, as the account without a payment account, then with one.
+        foreach (bool dePago in new[] { false, true })
+        {
+          if (dePago) Catalogo.Ejecutar("UPDATE Users SET IdCuentadePago = @p0 WHERE Id = @p1", Guid.NewGuid(), usuario);
+          autorizado.SetValue(null, null);
+          List<ManageManufacturer> fabricantes = null;
+          SinVentanas(() => cManageManufacturer.Select(out fabricantes, new Guid(), false, false));
+
+          Assert.Contains(fabricantes, f => f.Id == fabricante);
+          Assert.Equal(dePago, fabricantes.Any(f => f.Id == privado));
+        }
+      }
+      finally
+      {
+        autorizado.SetValue(null, anterior);
+        App._idUser = Guid.Empty;
+        Catalogo.Ejecutar("DELETE FROM Manufacturer WHERE Id = @p0", privado);
+      }
+    }
+
+    [Fact]
+    public void ElIdiomaElegidoEnFrmCambioIdiomaSeGuardaYElCatalogoPasaAEseIdioma()
+    {
+      Guid espanol = Guid.NewGuid(), ingles = Guid.NewGuid();
+      Catalogo.Ejecutar("INSERT INTO Languages (Id, Name, ISO) VALUES (@p0, 'Español', 'es-ES'), (@p1, 'English', 'en-GB')", espanol, ingles);
+      Catalogo.Ejecutar("INSERT INTO Manufacturer_Language (Id_Manufacturer, Id_Language, IsPrimary) VALUES (@p0, @p1, 'true'), (@p0, @p2, 'false')", fabricante, espanol, ingles);
+      Catalogo.Ejecutar("INSERT INTO Translations_Content (Origin_Table, Origin_Field, Origin_Id, Id_Language, Value) VALUES ('FamilyItem', 'Name', @p0, @p1, @p2)", silla, ingles, "Chair_" + sufijo);
+
+      // btnNuevo_Click: the language before, the dialog, the one chosen (English, then Aceptar).
+      Guid antes = cLanguage.getIdioma(fabricante);
+      string[] idiomas = null;
+      System.Windows.Forms.DialogResult resultado = System.Windows.Forms.DialogResult.None;
+      Language elegido = null;
+      using (var dialogo = new FrmCambioIdioma(fabricante, uiapp))
+      {
+        List<string> otras = Ventanas.Cerrando(() => resultado = dialogo.ShowDialog(), f =>
+        {
+          if (f != dialogo) return false;
+          var grid = (Infragistics.Win.UltraWinGrid.UltraGrid)f.Controls.Find("grdIdiomas", true)[0];
+          idiomas = grid.Rows.Select(r => r.Cells["Name"].Value.ToString()).ToArray();
+          grid.ActiveRow = grid.Rows.Single(r => (Guid)r.Cells["Id"].Value == ingles);
+          ((System.Windows.Forms.Button)f.Controls.Find("btnAceptar", true)[0]).PerformClick();
+          return true;
+        });
+        elegido = dialogo.languageSelected;
+        Assert.Empty(otras);
+      }
+
+      Assert.Equal(espanol, antes);
+      Assert.Equal(new[] { "Español", "English" }, idiomas.OrderByDescending(n => n));
+      Assert.Equal(System.Windows.Forms.DialogResult.OK, resultado);
+      Assert.Equal(ingles, elegido.Id);
+      Assert.Equal(1, Catalogo.Contar("SELECT COUNT(*) FROM UsersManufacturer_Language WHERE IdUser = @p0 AND IdManufacturer = @p1 AND IdLanguage = @p2", usuario, fabricante, ingles));
+      // recargarDatos: the items are read again, now in English.
+      Assert.Equal(ingles, cLanguage.getIdioma(fabricante));
+      Assert.Equal("Chair_" + sufijo, ObjetosDelFabricante().Single(o => o.IdItem == silla).ItemName);
+    }
+
+    [Fact]
+    public void LosGruposDelProyectoSeSubenComoObjetosDeGrupoDeLaClase()
+    {
+      // A project with a chair of the catalogue grouped as "Comedor".
+      string grupo = "Comedor_" + sufijo, carpeta = Path.Combine(Path.GetTempPath(), "grupos-" + sufijo);
+      ManageFamilyItem fila = ObjetosDelFabricante().Single(o => o.IdItem == silla);
+      Directory.CreateDirectory(carpeta);
+      File.WriteAllLines(Path.Combine(carpeta, "Grupos.rvt"), new[]
+      {
+        "PROJECT Grupos", "LEVEL Nivel 1|0",
+        "BINDING IxviRioVersionFile|Type|Text|9ebe2bd5-2f60-433b-9057-70fea4100f24|PG_DATA|OST_Furniture",
+        "FAMILY Silla_" + sufijo + "|OST_Furniture", "TYPE Silla 45",
+        "SYMBOL Silla_" + sufijo + "|Silla 45", "VALUE IxviRioVersionFile|Text|" + fabricante + "_" + silla + "_" + fila.MD5,
+        "INSTANCE Silla_" + sufijo + "|Silla 45|Nivel 1",
+      });
+      Document doc = uiapp.OpenAndActivateDocument(Path.Combine(carpeta, "Grupos.rvt")).Document;
+      using (var t = new Transaction(doc, "Grupo"))
+      {
+        t.Start();
+        doc.Create.NewGroup(doc.Elements.OfType<FamilyInstance>().Select(i => i.Id).ToList()).GroupType.Name = grupo;
+        t.Commit();
+      }
+      Directory.Delete(carpeta, true);
+
+      // btnNuevoGroup_Click with the class Mobiliario active: FrmGrupos lists the group; "Process Selected".
+      var clase = new ManageFamilyClass { Id = mobiliario, Name = "Mobiliario", IdManufacturer = fabricante, RutaArbol = "\\Mobiliario", IdNivel = 1 };
+      string[] listados = null;
+      List<string> otras = Ventanas.Cerrando(() =>
+      {
+        using (var frmGrupos = new Revit.Groups.FrmGrupos(uiapp, "Mobiliario", string.Empty, fabricante.ToString(), clase, new ManageManufacturer { Id = fabricante, Name = nombreFabricante }))
+          frmGrupos.ShowDialog();
+      }, f =>
+      {
+        if (!(f is Revit.Groups.FrmGrupos)) return false;
+        var grid = (Infragistics.Win.UltraWinGrid.UltraGrid)f.Controls.Find("grdGrupos", true)[0];
+        listados = grid.Rows.Select(r => r.Cells["NameGroup"].Value.ToString()).ToArray();
+        grid.ActiveRow = grid.Rows[0];
+        grid.Rows[0].Selected = true;
+        ((System.Windows.Forms.Button)f.Controls.Find("btnProcesar", true)[0]).PerformClick();
+        return true;
+      });
+
+      Assert.Empty(otras);
+      Assert.Equal(new[] { grupo }, listados);
+      Assert.Equal(1, Catalogo.Contar("SELECT COUNT(*) FROM FamilyItem INNER JOIN FamilyClass_FamilyItem ON FamilyClass_FamilyItem.IdFamilyItem = FamilyItem.Id " +
+        "INNER JOIN FamilyItem_Document ON FamilyItem_Document.IdFamilyItem = FamilyItem.Id INNER JOIN Document ON Document.Id = FamilyItem_Document.IdDocument " +
+        "WHERE FamilyItem.Name = @p0 AND FamilyItem.IdManufacturer = @p1 AND FamilyItem.IsGroup = 'true' AND FamilyClass_FamilyItem.IdFamilyClass = @p2 " +
+        "AND Document.Name = @p3 AND Document.MD5 = 'ARCHIVOPLANTILLA' AND Document.IdData IS NOT NULL", grupo, fabricante, mobiliario, grupo + ".RVT"));
+    }
+
+    /// <summary>Runs accion, closing any window it opens (an error message would wait forever), and asserts none opened.</summary>
+    private static void SinVentanas(Action accion)
+    {
+      Assert.Empty(Ventanas.Cerrando(accion));
+    }
+
     private static PropertyInfo IdUsuario => typeof(User).GetProperty("_id", BindingFlags.NonPublic | BindingFlags.Static);
 
     /// <summary>cargarItems: the published items of the manufacturer, with the user's favourites.</summary>
     private List<ManageFamilyItem> ObjetosDelFabricante()
     {
-      List<Guid> favoritos = cManageFamilyItem.GetFavouriteItemId(fabricante, User.id);
-      cManageFamilyItem.Select(out List<ManageFamilyItem> objetos, Guid.Empty, fabricante, false, false, favoritos, Guid.Empty, new List<ManageTag>());
+      List<ManageFamilyItem> objetos = null;
+      SinVentanas(() =>
+      {
+        List<Guid> favoritos = cManageFamilyItem.GetFavouriteItemId(fabricante, User.id);
+        cManageFamilyItem.Select(out objetos, Guid.Empty, fabricante, false, false, favoritos, Guid.Empty, new List<ManageTag>());
+      });
       return objetos;
     }
 

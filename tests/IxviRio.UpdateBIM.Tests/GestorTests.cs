@@ -136,7 +136,7 @@ namespace IxviRio.UpdateBIM.Tests
       Sql("INSERT INTO FamilyItem (Id, Name, IdManufacturer) VALUES (@p0, 'Mesa', @p1)", item, fabricante);
       Sql("INSERT INTO FamilyClass_FamilyItem (IdFamilyClass, IdFamilyItem) VALUES (@p0, @p1)", cManageFamilyClass.Insertar(new ManageFamilyClass { Name = "Mesas", IdNivel = 1, IdSubNivel = Guid.Empty, IdManufacturer = fabricante }, false), item);
       Sql("INSERT INTO FamilyItem_Document (IdFamilyItem, IdDocument) VALUES (@p0, @p1)", item, documento);
-      Sql("INSERT INTO FamilyItem_Document_Version (IdFamilyItem, IdDocument, VersionRevit, Estado) VALUES (@p0, @p1, '2021', 1)", item, documento);
+      Sql("INSERT INTO FamilyItem_Document_Version (IdFamilyItem, IdDocument, VersionRevit, FechaAlta, Estado) VALUES (@p0, @p1, '2021', @p2, 1)", item, documento, DateTime.Now);
       Sql("INSERT INTO Tipos (Id, Name, UniqueId, OriginalName) VALUES (@p0, 'Tipo A', '', 'Tipo A')", tipo);
       Sql("INSERT INTO FamilyItem_Tipos (IdFamilyItem, IdTipos) VALUES (@p0, @p1)", item, tipo);
 

@@ -722,7 +722,8 @@ namespace IxviRio.UpdateBIM.Revit.Groups
 
         /// <summary>
         /// Registers a new group name for a manufacturer with a placeholder document, so a real
-        /// file can be uploaded later; returns true only when the item-document link is inserted.
+        /// file can be uploaded later; returns true only when the item-document link and its row
+        /// for this Revit version are inserted.
         /// </summary>
         internal static bool AltaNuevoGrupoTemporal(string item, string idManufacturer, ManageFamilyClass manageFamilyClass)
         {
@@ -970,6 +971,13 @@ namespace IxviRio.UpdateBIM.Revit.Groups
                         catch (Exception ex)
                         {
                             Mensajes.MostrarError(ex);
+                        }
+                        // The catalogue lists an item through its document of this Revit version.
+                        if (isOk)
+                        {
+                            dic["@VersionRevit"] = App.Application.VersionNumber;
+                            isOk = AppCore.BdMelvilia.EjecutarComando("INSERT INTO FamilyItem_Document_Version (IdFamilyItem, IdDocument, VersionRevit, FechaAlta, UsuarioAlta, Estado) " +
+                                "VALUES (@IdFamilyItem, @IdDocument, @VersionRevit, GETDATE(), @UsuarioAlta, 1)", dic, false);
                         }
                     }
                 }
