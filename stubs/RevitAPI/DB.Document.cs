@@ -8,6 +8,8 @@
 //                                             display name; a loaded family takes the file's name, as in Revit
 //   PARAM <name>|<Text|Integer|Number|Length|Area|YesNo|Material>|<Type|Instance>[|<shared GUID>]
 //   TYPE <name>[|<param>=<value>]...          one line per family type
+// Either kind may start with VERSION <year>: the Revit version that saved it (BasicFileInfo.Format;
+// SaveAs writes the session's VersionNumber).
 // Any other file is a project; it may hold, in any order:
 //   PROJECT <title>
 //   UNITS <Metric|Imperial>
@@ -397,6 +399,7 @@ namespace Autodesk.Revit.DB
               fd.FamilyManager.tipos.Add(ft);
               if (fd.FamilyManager.CurrentType == null) fd.FamilyManager.CurrentType = ft;
               break;
+            case "VERSION": break;
             case "PROJECT": doc.titulo = c[0]; break;
             case "UNITS": doc.unidades.SistemaInicial((UnitSystem)Enum.Parse(typeof(UnitSystem), c[0], true)); break;
             case "LEVEL": doc.AddElement(ultimo = new Level(c[0], c.Length > 1 ? double.Parse(c[1], Inv) : 0)); break;
@@ -483,7 +486,7 @@ namespace Autodesk.Revit.DB
 
     private void Escribir(string ruta)
     {
-      var w = new List<string> { "# Documento del sustituto de Revit" };
+      var w = new List<string> { "# Documento del sustituto de Revit", "VERSION " + Application.VersionNumber };
       string Txt(double d) => d.ToString("R", Inv);
       string Nombre(ElementId id) => GetElement(id)?.Name ?? "";
       void Familia(Family f, List<FamilyParameter> pars, IEnumerable<(string nombre, Dictionary<string, object> valores)> tipos)
@@ -567,6 +570,23 @@ namespace Autodesk.Revit.DB
   public class OpenOptions : IDisposable
   {
     public DetachFromCentralOption DetachFromCentralOption { get; set; }
+    public void Dispose() { }
+  }
+
+  /// <summary>What a file says of itself without opening it: the Revit version that saved it.</summary>
+  public class BasicFileInfo : IDisposable
+  {
+    private BasicFileInfo(string format) { Format = format; }
+
+    public string Format { get; }
+
+    public static BasicFileInfo Extract(string file)
+    {
+      string linea = File.ReadLines(file).Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith("VERSION ", StringComparison.OrdinalIgnoreCase));
+      if (linea == null) throw new Exceptions.InvalidOperationException("No es un archivo de Revit: " + file);
+      return new BasicFileInfo(linea.Substring(8).Trim());
+    }
+
     public void Dispose() { }
   }
 

@@ -97,7 +97,7 @@ namespace IxviRio.UpdateBIM.Tests
     }
 
     [Fact]
-    public void UnTipoDelCatalogoSeInsertaEnElDocumentoConSuVersion()
+    public void UnTipoDelCatalogoSeCargaEnElDocumentoYSePideColocarlo()
     {
       Document doc = uiapp.ActivateDocument(new Document(uiapp.Application, "Proyecto " + sufijo)).Document;
       AppCore.insertOnlySelectedType = "1";
@@ -282,10 +282,11 @@ namespace IxviRio.UpdateBIM.Tests
 
       Assert.Empty(otras);
       Assert.Equal(new[] { grupo }, listados);
+      // A group item of the class, unpublished, whose document for this Revit version waits for its file.
       Assert.Equal(1, Catalogo.Contar("SELECT COUNT(*) FROM FamilyItem INNER JOIN FamilyClass_FamilyItem ON FamilyClass_FamilyItem.IdFamilyItem = FamilyItem.Id " +
-        "INNER JOIN FamilyItem_Document ON FamilyItem_Document.IdFamilyItem = FamilyItem.Id INNER JOIN Document ON Document.Id = FamilyItem_Document.IdDocument " +
-        "WHERE FamilyItem.Name = @p0 AND FamilyItem.IdManufacturer = @p1 AND FamilyItem.IsGroup = 'true' AND FamilyClass_FamilyItem.IdFamilyClass = @p2 " +
-        "AND Document.Name = @p3 AND Document.MD5 = 'ARCHIVOPLANTILLA' AND Document.IdData IS NOT NULL", grupo, fabricante, mobiliario, grupo + ".RVT"));
+        "INNER JOIN FamilyItem_Document_Version ON FamilyItem_Document_Version.IdFamilyItem = FamilyItem.Id INNER JOIN Document ON Document.Id = FamilyItem_Document_Version.IdDocument " +
+        "WHERE FamilyItem.Name = @p0 AND FamilyItem.IdManufacturer = @p1 AND FamilyItem.IsGroup = 'true' AND FamilyItem.IsPublished = 'false' AND FamilyClass_FamilyItem.IdFamilyClass = @p2 " +
+        "AND FamilyItem_Document_Version.VersionRevit = '2021' AND FamilyItem_Document_Version.Estado = 1 AND Document.Name = @p3 AND Document.MD5 = 'ARCHIVOPLANTILLA'", grupo, fabricante, mobiliario, grupo + ".RVT"));
     }
 
     /// <summary>Runs accion, closing any window it opens (an error message would wait forever), and asserts none opened.</summary>

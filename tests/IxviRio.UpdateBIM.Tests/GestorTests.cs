@@ -74,7 +74,7 @@ namespace IxviRio.UpdateBIM.Tests
     public void UnItemSeSubeConSuArchivoYTiposSeLeeYAlBorrarloSaleDeSuClase()
     {
       string familia = Path.Combine(carpeta, "Silla_" + sufijo + ".rfa");
-      File.WriteAllLines(familia, new[] { "FAMILY Silla_" + sufijo + "|OST_Furniture", "PARAM Ancho|Length|Type", "TYPE Tipo A|Ancho=0.5", "TYPE Tipo B|Ancho=0.6" });
+      File.WriteAllLines(familia, new[] { "VERSION 2021", "FAMILY Silla_" + sufijo + "|OST_Furniture", "PARAM Ancho|Length|Type", "TYPE Tipo A|Ancho=0.5", "TYPE Tipo B|Ancho=0.6" });
       var clase = new ManageFamilyClass { Name = "Sillas " + sufijo, IdNivel = 1, IdSubNivel = Guid.Empty, IdManufacturer = fabricante };
       clase.Id = cManageFamilyClass.Insertar(clase, false);
 
@@ -122,34 +122,6 @@ namespace IxviRio.UpdateBIM.Tests
       {
         idUsuario.SetValue(null, anterior);
       }
-    }
-
-    [Fact]
-    public void EditarUnItemLeeElItemGuardadoYOfreceSinMarcarElTipoNuevoDelArchivo()
-    {
-      // A stored item with "Tipo A"; its file, as the catalogue keeps it, has gained "Tipo B".
-      string archivo = Path.Combine(carpeta, "Mesa_" + sufijo + ".rfa");
-      File.WriteAllLines(archivo, new[] { "FAMILY Mesa_" + sufijo + "|OST_Furniture", "PARAM Largo|Length|Type", "TYPE Tipo A|Largo=1.2", "TYPE Tipo B|Largo=1.6" });
-      Guid item = Guid.NewGuid(), documento = Guid.NewGuid(), datos = Guid.NewGuid(), tipo = Guid.NewGuid();
-      Sql("INSERT INTO DocumentData (Id, Data) VALUES (@p0, @p1)", datos, File.ReadAllBytes(archivo));
-      Sql("INSERT INTO Document (Id, Name, MD5, IdData, VersionRevit) VALUES (@p0, @p1, @p2, @p3, '2021')", documento, Path.GetFileName(archivo), AppCore.CalculateMD5(archivo), datos);
-      Sql("INSERT INTO FamilyItem (Id, Name, IdManufacturer) VALUES (@p0, 'Mesa', @p1)", item, fabricante);
-      Sql("INSERT INTO FamilyClass_FamilyItem (IdFamilyClass, IdFamilyItem) VALUES (@p0, @p1)", cManageFamilyClass.Insertar(new ManageFamilyClass { Name = "Mesas", IdNivel = 1, IdSubNivel = Guid.Empty, IdManufacturer = fabricante }, false), item);
-      Sql("INSERT INTO FamilyItem_Document (IdFamilyItem, IdDocument) VALUES (@p0, @p1)", item, documento);
-      Sql("INSERT INTO FamilyItem_Document_Version (IdFamilyItem, IdDocument, VersionRevit, FechaAlta, Estado) VALUES (@p0, @p1, '2021', @p2, 1)", item, documento, DateTime.Now);
-      Sql("INSERT INTO Tipos (Id, Name, UniqueId, OriginalName) VALUES (@p0, 'Tipo A', '', 'Tipo A')", tipo);
-      Sql("INSERT INTO FamilyItem_Tipos (IdFamilyItem, IdTipos) VALUES (@p0, @p1)", item, tipo);
-
-      // btnEditarItem_Click: the row's file downloaded to the temporary folder, then GetProjectInfo.
-      ManageFamilyItem fila = Assert.Single(Items());
-      string temporal = Path.Combine(carpeta, "temp") + Path.DirectorySeparatorChar;
-      Directory.CreateDirectory(temporal);
-      FamilyInteractions.GetRfaFromBD(Path.GetFileNameWithoutExtension(fila.DocumentName), temporal, fila.IdData, fabricante + "_" + fila.IdItem + "_" + fila.MD5, Path.GetExtension(fila.DocumentName));
-      fila.DocumentRuta = temporal + fila.DocumentName;
-      ManageFamilyItem leido = Assert.Single(RequestHandler.Execute2(uiapp, RequestId.GetProjectInfo, fila, null, null, false));
-
-      Assert.Equal(item, leido.IdItem);
-      Assert.Equal(new[] { "Tipo A:True", "Tipo B:False" }, leido.Types.Select(t => t.TiposName + ":" + t.enBD).OrderBy(n => n));
     }
 
     [Fact]

@@ -491,7 +491,15 @@ namespace IxviRio.UpdateBIM.Core
                 }
                 catch (Exception ex)
                 {
-                    return string.Empty;
+                    // Sin StorageRoot (Mono no lo tiene) la versión se pide a Revit.
+                    try
+                    {
+                        return Autodesk.Revit.DB.BasicFileInfo.Extract(fname).Format;
+                    }
+                    catch (Exception)
+                    {
+                        return string.Empty;
+                    }
                 }
 
             }

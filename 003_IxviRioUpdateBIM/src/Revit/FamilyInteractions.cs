@@ -3814,7 +3814,7 @@ namespace IxviRio.UpdateBIM.Revit
 
                     //Creamos un nivel de la familia en BD
 
-                    ManageFamilyClass manageFamilyClassLevel = new ManageFamilyClass() { Name = dir.Split('\\')[dir.Split('\\').Length - 1], IdManufacturer = manageFamilyItem.IdManufacturer , IdNivel = 1, IdSubNivel = Guid.Empty};
+                    ManageFamilyClass manageFamilyClassLevel = new ManageFamilyClass() { Name = Path.GetFileName(dir), IdManufacturer = manageFamilyItem.IdManufacturer , IdNivel = 1, IdSubNivel = Guid.Empty};
                     if (manageFamilyClass != null && manageFamilyClass.Id != Guid.Empty)
                     {
                         manageFamilyClassLevel.IdNivel = manageFamilyClass.IdNivel + 1;

@@ -2877,7 +2877,7 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
             Guid guid = Guid.Empty;
             string query = "SELECT FamilyItem.Id FROM FamilyItem " +
                            "INNER JOIN FamilyItem_Document ON FamilyItem.Id = FamilyItem_Document.IdFamilyItem " +
-                           "INNER JOIN Document ON FamilyItem_Document.IdDocument = Document.Id INNER JOIN DocumentData ON Document.IdData = DocumentData.Id WHERE(FechaBaja = '' OR FechaBaja IS NULL) AND MD5 = @MD5 AND IdManufacturer = @IdManufacturer AND(Document.Name LIKE '%rvt' OR Document.Name like'%rfa') AND IdData IS NOT NULL";
+                           "INNER JOIN Document ON FamilyItem_Document.IdDocument = Document.Id INNER JOIN DocumentData ON Document.IdData = DocumentData.Id WHERE(FechaBaja = '' OR FechaBaja IS NULL) AND MD5 = @MD5 AND IdManufacturer = @IdManufacturer AND(Document.Name LIKE '%rvt' OR Document.Name like'%rfa') AND IdData <> NULL";
 
             var parameters = new Dictionary<string, object>
             {
