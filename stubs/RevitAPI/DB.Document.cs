@@ -82,7 +82,7 @@ namespace Autodesk.Revit.DB
     public bool IsFamilyDocument { get; }
     public Family OwnerFamily { get; internal set; }
     public string PathName { get; private set; } = "";
-    public string Title => PathName.Length > 0 ? Path.GetFileNameWithoutExtension(PathName) : titulo;
+    public string Title => PathName.Length > 0 ? Path.GetFileNameWithoutExtension(PathName.Replace('\\', '/')) : titulo;
     public View ActiveView { get; set; }
     public bool IsModifiable => transaccion != null;
     public bool IsValidObject => !cerrado;
@@ -243,7 +243,12 @@ namespace Autodesk.Revit.DB
     public Family LoadFamily(Document targetDocument, IFamilyLoadOptions familyLoadOptions)
     {
       if (!IsFamilyDocument) throw new Exceptions.InvalidOperationException("El documento no es de familia.");
-      targetDocument.CargarFamilia(this, null, familyLoadOptions, out Family f, out _);
+      // As in Revit, the load into the target runs in a transaction of its own when none is open.
+      bool propia = targetDocument.transaccion == null;
+      if (propia) targetDocument.cargando = true;
+      Family f;
+      try { targetDocument.CargarFamilia(this, null, familyLoadOptions, out f, out _); }
+      finally { if (propia) targetDocument.cargando = false; }
       return f ?? targetDocument.Elementos.OfType<Family>().FirstOrDefault(x => x.Name == OwnerFamily.Name);
     }
 
@@ -348,7 +353,7 @@ namespace Autodesk.Revit.DB
     internal static Document LeerArchivo(Application app, string ruta)
     {
       bool familia = Path.GetExtension(ruta).Equals(".rfa", StringComparison.OrdinalIgnoreCase);
-      string nombre = Path.GetFileNameWithoutExtension(ruta);
+      string nombre = Path.GetFileNameWithoutExtension(ruta.Replace('\\', '/'));
       Document doc = familia ? new Document(app, nombre, true) : new Document(app, nombre);
       doc.cargando = true;
       doc.PathName = Path.GetFullPath(ruta);

@@ -124,6 +124,8 @@ namespace System.Data.SqlClient
             m = Regex.Replace(m, @"\bISNULL\s*\(", "COALESCE(", I);
             m = Regex.Replace(m, @"\bGETDATE\s*\(\s*\)", "LOCALTIMESTAMP", I);
             m = Regex.Replace(m, @"\bDATALENGTH\s*\(", "octet_length(", I);
+            // SQL Server's default collation compares without case
+            m = Regex.Replace(m, @"\bLIKE\b", "ILIKE", I);
             // SQL Server counts in int, PostgreSQL in bigint
             m = Regex.Replace(m, @"\bCOUNT\s*\(\s*\*\s*\)", "CAST(COUNT(*) AS int)", I);
             m = Regex.Replace(m, @"\bINFORMATION_SCHEMA\.COLUMNS\b",

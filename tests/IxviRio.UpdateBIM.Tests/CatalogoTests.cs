@@ -15,7 +15,6 @@ using IxviRio.UpdateBIM.Core.Model.Repositories;
 using IxviRio.UpdateBIM.Manage.Model;
 using IxviRio.UpdateBIM.Manage.Model.Repositories;
 using IxviRio.UpdateBIM.Revit;
-using IxviRio.UpdateBIM.Revit.ContentManager;
 using Newtonsoft.Json;
 using RestSharp;
 using Xunit;

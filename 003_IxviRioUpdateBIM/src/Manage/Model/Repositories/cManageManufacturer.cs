@@ -57,7 +57,7 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
             {
                 if (App._esAutorizado)
                 {
-                    consulta += "WHERE(Manufacturer.IsPublic = 'false' AND Users.Id = @IdUser) OR(Manufacturer.IsPublic = 'true')";
+                    consulta += "WHERE ((Manufacturer.IsPublic = 'false' AND Users.Id = @IdUser) OR(Manufacturer.IsPublic = 'true'))";
                     pars["@IdUser"] = App._idUser;
                 }
                 else
