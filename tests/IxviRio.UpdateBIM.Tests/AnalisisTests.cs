@@ -38,7 +38,7 @@ namespace IxviRio.UpdateBIM.Tests
     public AnalisisTests()
     {
       Directory.CreateDirectory(carpeta);
-      Sql("INSERT INTO Manufacturer (Id, Name, IsPublic) VALUES (@p0, @p1, @p2)", fabricante, "Fabricante " + sufijo, true);
+      Sql("INSERT INTO Manufacturer (Id, Name, Slug, IsPublic) VALUES (@p0, @p1, @p1, @p2)", fabricante, "Fabricante " + sufijo, true);
       Sql("INSERT INTO FamilyClass (Id, Name) VALUES (@p0, @p1)", clase, "Puertas " + sufijo);
       Sql("INSERT INTO Manufacturer_FamilyClass (idManufacturer, idFamilyClass) VALUES (@p0, @p1)", fabricante, clase);
 
