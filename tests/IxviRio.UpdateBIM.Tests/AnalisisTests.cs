@@ -38,9 +38,9 @@ namespace IxviRio.UpdateBIM.Tests
     public AnalisisTests()
     {
       Directory.CreateDirectory(carpeta);
-      Sql("INSERT INTO Manufacturer (Id, Name, Slug, IsPublic) VALUES (@p0, @p1, @p1, @p2)", fabricante, "Fabricante " + sufijo, true);
-      Sql("INSERT INTO FamilyClass (Id, Name) VALUES (@p0, @p1)", clase, "Puertas " + sufijo);
-      Sql("INSERT INTO Manufacturer_FamilyClass (idManufacturer, idFamilyClass) VALUES (@p0, @p1)", fabricante, clase);
+      Catalogo.Ejecutar("INSERT INTO Manufacturer (Id, Name, Slug, IsPublic) VALUES (@p0, @p1, @p1, @p2)", fabricante, "Fabricante " + sufijo, true);
+      Catalogo.Ejecutar("INSERT INTO FamilyClass (Id, Name) VALUES (@p0, @p1)", clase, "Puertas " + sufijo);
+      Catalogo.Ejecutar("INSERT INTO Manufacturer_FamilyClass (idManufacturer, idFamilyClass) VALUES (@p0, @p1)", fabricante, clase);
 
       // B's project copy comes from the file the catalogue held before it was replaced.
       string familiaB = Familia("PuertaB_" + sufijo, "0.9");
@@ -169,23 +169,15 @@ namespace IxviRio.UpdateBIM.Tests
     {
       Guid item = Guid.NewGuid(), documento = Guid.NewGuid(), datos = Guid.NewGuid(), tipo = Guid.NewGuid();
       md5 = AppCore.CalculateMD5(archivo);
-      Sql("INSERT INTO DocumentData (Id, Data) VALUES (@p0, @p1)", datos, File.ReadAllBytes(archivo));
-      Sql("INSERT INTO Document (Id, Name, MD5, IdData, VersionRevit) VALUES (@p0, @p1, @p2, @p3, @p4)", documento, nombre + ".rfa", md5, datos, "2021");
-      Sql("INSERT INTO FamilyItem (Id, Name, IdManufacturer, Obsoleto, IsPublished) VALUES (@p0, @p1, @p2, @p3, @p4)", item, nombre, fabricante, false, true);
-      Sql("INSERT INTO FamilyClass_FamilyItem (IdFamilyClass, IdFamilyItem) VALUES (@p0, @p1)", clase, item);
-      Sql("INSERT INTO FamilyItem_Document (IdFamilyItem, IdDocument, FechaAlta) VALUES (@p0, @p1, @p2)", item, documento, DateTime.Now);
-      Sql("INSERT INTO FamilyItem_Document_Version (IdFamilyItem, IdDocument, VersionRevit, FechaAlta, Estado) VALUES (@p0, @p1, @p2, @p3, @p4)", item, documento, "2021", DateTime.Now, 1);
-      Sql("INSERT INTO Tipos (Id, Name, UniqueId, OriginalName) VALUES (@p0, @p1, @p2, @p3)", tipo, "Tipo 1", "", "Tipo 1");
-      Sql("INSERT INTO FamilyItem_Tipos (IdFamilyItem, IdTipos) VALUES (@p0, @p1)", item, tipo);
+      Catalogo.Ejecutar("INSERT INTO DocumentData (Id, Data) VALUES (@p0, @p1)", datos, File.ReadAllBytes(archivo));
+      Catalogo.Ejecutar("INSERT INTO Document (Id, Name, MD5, IdData, VersionRevit) VALUES (@p0, @p1, @p2, @p3, @p4)", documento, nombre + ".rfa", md5, datos, "2021");
+      Catalogo.Ejecutar("INSERT INTO FamilyItem (Id, Name, IdManufacturer, Obsoleto, IsPublished) VALUES (@p0, @p1, @p2, @p3, @p4)", item, nombre, fabricante, false, true);
+      Catalogo.Ejecutar("INSERT INTO FamilyClass_FamilyItem (IdFamilyClass, IdFamilyItem) VALUES (@p0, @p1)", clase, item);
+      Catalogo.Ejecutar("INSERT INTO FamilyItem_Document (IdFamilyItem, IdDocument, FechaAlta) VALUES (@p0, @p1, @p2)", item, documento, DateTime.Now);
+      Catalogo.Ejecutar("INSERT INTO FamilyItem_Document_Version (IdFamilyItem, IdDocument, VersionRevit, FechaAlta, Estado) VALUES (@p0, @p1, @p2, @p3, @p4)", item, documento, "2021", DateTime.Now, 1);
+      Catalogo.Ejecutar("INSERT INTO Tipos (Id, Name, UniqueId, OriginalName) VALUES (@p0, @p1, @p2, @p3)", tipo, "Tipo 1", "", "Tipo 1");
+      Catalogo.Ejecutar("INSERT INTO FamilyItem_Tipos (IdFamilyItem, IdTipos) VALUES (@p0, @p1)", item, tipo);
       return item;
-    }
-
-    private static void Sql(string sql, params object[] valores)
-    {
-      var parametros = new Dictionary<string, object>();
-      for (int i = 0; i < valores.Length; i++)
-        parametros["@p" + i] = valores[i];
-      AppCore.BdMelvilia.EjecutarComando(sql, parametros, false);
     }
   }
 }

@@ -6,7 +6,6 @@ using Autodesk.Revit.UI;
 using IxviRio.UpdateBIM.Core;
 using IxviRio.UpdateBIM.Core.Model.Repositories;
 using IxviRio.UpdateBIM.Revit;
-using Npgsql;
 using Xunit;
 
 namespace IxviRio.UpdateBIM.Tests
@@ -29,8 +28,8 @@ namespace IxviRio.UpdateBIM.Tests
           string email = "config." + marca + "@example.com";
           web.AddUser(email, "Clave-1");
           sesion.Usuario(email, "Clave-1", null);
-          Sql("INSERT INTO Translations (Id, Clave, Español, English) VALUES (@a, 'Configuración', 'Configuración', @ta), (@b, 'About', 'About', @tb)",
-            ("a", filas[0]), ("b", filas[1]), ("ta", "Settings " + marca), ("tb", "About " + marca));
+          Catalogo.Ejecutar("INSERT INTO Translations (Id, Clave, Español, English) VALUES (@p0, 'Configuración', 'Configuración', @p2), (@p1, 'About', 'About', @p3)",
+            filas[0], filas[1], "Settings " + marca, "About " + marca);
           AppCore.SetValorRegistroString(RutasRegistro.PathRegistro, "Idioma", "Español");
 
           // Revit starts the add-in; its background worker loads the translations, done here at once.
@@ -62,20 +61,8 @@ namespace IxviRio.UpdateBIM.Tests
           AppCore.SetValorRegistroString(RutasRegistro.PathRegistro, "Idioma", idiomaAnterior);
           AppCore.language = languageAnterior;
           AppCore.translations = traduccionesAnteriores;
-          Sql("DELETE FROM Translations WHERE Id IN (@a, @b)", ("a", filas[0]), ("b", filas[1]));
+          Catalogo.Ejecutar("DELETE FROM Translations WHERE Id IN (@p0, @p1)", filas[0], filas[1]);
         }
-      }
-    }
-
-    private static void Sql(string sql, params (string, object)[] valores)
-    {
-      using (var con = new NpgsqlConnection(WebStandIn.Db))
-      using (var cmd = new NpgsqlCommand(sql, con))
-      {
-        con.Open();
-        foreach (var (nombre, valor) in valores)
-          cmd.Parameters.AddWithValue(nombre, valor);
-        cmd.ExecuteNonQuery();
       }
     }
   }

@@ -20,17 +20,11 @@ namespace IxviRio.UpdateBIM.Core
         /// <summary>
         /// Cadena de conexión en uso: la del registro (valor CadenaConexion) si existe, si no la de por defecto.
         /// </summary>
-        internal static string cadenaConexion
-        {
-            get
-            {
-                string cadena = AppCore.GetValorRegistroString(RutasRegistro.PathRegistro, "CadenaConexion");
-                return string.IsNullOrEmpty(cadena) ? CadenaConexion : cadena;
-            }
-        }
+        internal static string cadenaConexion => Direccion("CadenaConexion", CadenaConexion);
 
         /// <summary>
-        /// Dirección de un servicio web: la del registro (valor nombre) si existe, si no la escrita.
+        /// Dirección de un servidor (la base de datos o un servicio web): la del registro (valor
+        /// nombre) si existe, si no la escrita.
         /// </summary>
         internal static string Direccion(string nombre, string porDefecto)
         {
