@@ -1,5 +1,5 @@
 // Stands in for Revit, the host program: loads the add-in as Revit does, and no more.
-//   Revit.exe [DOCUMENT] [--addin PATH] [--run BUTTON] [--close-forms-after N]
+//   Revit.exe [DOCUMENT] [--addin PATH] [--select NAME]... [--run BUTTON] [--close-forms-after N]
 // It reads the .addin manifest (default: IxviRio.UpdateBIM.addin beside Revit.exe), creates each
 // application class it names and calls OnStartup with the Revit API stand-in's
 // UIControlledApplication; raises ApplicationInitialized; opens DOCUMENT (a file in the stand-in's
@@ -8,6 +8,10 @@
 // transactions). A window shows the tabs, panels and buttons the add-in created (labels and
 // tooltips); a click, or --run with a button's name, label or class name, runs the button's command
 // class with its ExternalCommandData and prints the Result (--run then exits, with 0 if Succeeded).
+// Below the ribbon, the active document's elements, one line each (category, family and type or
+// name, id, class), as Revit's project browser lists them, refreshed when they change; selecting
+// lines selects those elements, as a click in Revit's view does. --select NAME (repeatable: the name
+// of elements placed in the model, or an element's id) selects before --run.
 // --close-forms-after N closes every other form N seconds after it opened (2 by default under --run).
 // Under Mono, start it through revit.sh, so that its process goes by the name Revit.
 using System;
@@ -35,11 +39,13 @@ namespace RevitHost
     private static int Main(string[] args)
     {
       string addin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IxviRio.UpdateBIM.addin"), documento = null, ejecutar = null;
+      var seleccionar = new List<string>();
       double cerrarTras = -1;
       for (int i = 0; i < args.Length; i++)
       {
         if (args[i] == "--addin" && i + 1 < args.Length) addin = args[++i];
         else if (args[i] == "--run" && i + 1 < args.Length) ejecutar = args[++i];
+        else if (args[i] == "--select" && i + 1 < args.Length) seleccionar.Add(args[++i]);
         else if (args[i] == "--close-forms-after" && i + 1 < args.Length) cerrarTras = double.Parse(args[++i], CultureInfo.InvariantCulture);
         else documento = args[i];
       }
@@ -91,10 +97,16 @@ namespace RevitHost
       Document doc = documento != null ? app.OpenDocumentFile(Path.GetFullPath(documento)) : app.NewProjectDocument(UnitSystem.Metric);
       Console.WriteLine("Documento: " + doc.Title + " (" + doc.Elements.Count() + " elementos)");
       Lanzar("ViewActivated", () => uiapp.ActivateDocument(doc));
+      if (seleccionar.Count > 0)
+      {
+        var ids = doc.Elements.Where(e => seleccionar.Any(n => e.Id.IntegerValue.ToString() == n || (e.Name == n && !(e is ElementType)))).Select(e => e.Id).ToList();
+        uiapp.ActiveUIDocument.Selection.SetElementIds(ids);
+        Console.WriteLine("Seleccionados: " + string.Join(", ", ids.Select(id => doc.GetElement(id).Name + " (" + id.IntegerValue + ")")));
+      }
 
       // The ribbon window.
-      ventana = new Form { Text = "Revit - " + doc.Title, Width = 1000, Height = 200 };
-      var pestanas = new TabControl { Dock = DockStyle.Fill };
+      ventana = new Form { Text = "Revit - " + doc.Title, Width = 1000, Height = 600 };
+      var pestanas = new TabControl { Dock = DockStyle.Top, Height = 150 };
       var ayuda = new ToolTip { ShowAlways = true };
       var botones = new List<PushButton>();
       foreach (string tab in uictl.RibbonTabNames)
@@ -130,6 +142,37 @@ namespace RevitHost
         pagina.Controls.Add(fila);
         pestanas.TabPages.Add(pagina);
       }
+      var lista = new ListView { Dock = DockStyle.Fill, View = System.Windows.Forms.View.Details, FullRowSelect = true, HideSelection = false };
+      foreach (string columna in new[] { "Categoría", "Familia y tipo, o nombre", "Id", "Clase" }) lista.Columns.Add(columna, 200);
+      string filasMostradas = null;
+      bool poniendo = false;
+      refrescar.Add(() =>
+      {
+        UIDocument uidoc = uiapp.ActiveUIDocument;
+        if (uidoc == null) return;
+        poniendo = true;
+        var filas = uidoc.Document.Elements.Select(e => new[] { e.Category?.Name ?? "", Descripcion(e), e.Id.IntegerValue.ToString(), e.GetType().Name }).ToList();
+        string texto = string.Join("\n", filas.Select(f => string.Join("|", f)));
+        if (texto != filasMostradas)
+        {
+          filasMostradas = texto;
+          ventana.Text = "Revit - " + uidoc.Document.Title;
+          lista.BeginUpdate();
+          lista.Items.Clear();
+          lista.Items.AddRange(filas.Select(f => new ListViewItem(f)).ToArray());
+          lista.EndUpdate();
+        }
+        var seleccion = new HashSet<string>(uidoc.Selection.GetElementIds().Select(id => id.IntegerValue.ToString()));
+        foreach (ListViewItem item in lista.Items)
+          if (item.Selected != seleccion.Contains(item.SubItems[2].Text)) item.Selected = !item.Selected;
+        poniendo = false;
+      });
+      lista.SelectedIndexChanged += (s, e) =>
+      {
+        if (!poniendo && uiapp.ActiveUIDocument != null)
+          uiapp.ActiveUIDocument.Selection.SetElementIds(lista.SelectedItems.Cast<ListViewItem>().Select(i => new ElementId(int.Parse(i.SubItems[2].Text))).ToList());
+      };
+      ventana.Controls.Add(lista);
       ventana.Controls.Add(pestanas);
       refrescar.ForEach(a => a());
 
@@ -168,6 +211,13 @@ namespace RevitHost
       }
       catch (Exception ex) { Informar(boton.ClassName, ex); return null; }
       finally { enComando = false; }
+    }
+
+    /// <summary>What Revit's project browser shows of an element: its family and type, or its name.</summary>
+    private static string Descripcion(Element e)
+    {
+      ElementType tipo = e as ElementType ?? e.Document.GetElement(e.GetTypeId()) as ElementType;
+      return tipo == null ? e.Name : tipo.FamilyName + " : " + tipo.Name;
     }
 
     /// <summary>Raises an event of the add-in; what it throws is said (once, for Idling) and the host goes on.</summary>

@@ -16,7 +16,7 @@
 //   LEVEL <name>[|<elevation>]
 //   MATERIAL <name>[|<class>]
 //   WALLTYPE|FLOORTYPE|ROOFTYPE|CEILINGTYPE <name>[|<function>:<width>:<material name>;...]
-//   WALL|FLOOR|ROOF|CEILING <type name>[|<level name>]
+//   WALL|FLOOR|ROOF|CEILING <type name>[|<level name>[|<area>]]   area in square feet (HostObject.SetArea)
 //   FAMILY, PARAM and TYPE lines as above (a family loaded in the project), or
 //   FAMILYFILE <path of a .rfa, relative to this file>
 //   INSTANCE <family>|<type>[|<level name>]
@@ -360,7 +360,8 @@ namespace Autodesk.Revit.DB
       if (!familia) { doc.Elementos.RemoveAll(e => !(e is Phase || e is ViewFamilyType)); doc.ActiveView = null; }
       Document fd = familia ? doc : null;
       Element ultimo = null;
-      Level NivelDe(string[] c, int i) => c.Length > i ? doc.Elementos.OfType<Level>().First(l => l.Name == c[i]) : doc.Elementos.OfType<Level>().FirstOrDefault();
+      Level NivelDe(string[] c, int i) => c.Length <= i ? doc.Elementos.OfType<Level>().FirstOrDefault()
+                                          : c[i].Length > 0 ? doc.Elementos.OfType<Level>().First(l => l.Name == c[i]) : null;
       void CerrarFamilia()
       {
         if (fd == null || fd == doc) return;
@@ -430,6 +431,7 @@ namespace Autodesk.Revit.DB
               HostObject h = clave == "WALL" ? new Wall((WallType)ht) : clave == "FLOOR" ? new Floor((FloorType)ht)
                 : clave == "ROOF" ? (HostObject)new FootPrintRoof((RoofType)ht) : new Ceiling((CeilingType)ht);
               h.SetLevelId(NivelDe(c, 1)?.Id ?? ElementId.InvalidElementId);
+              if (c.Length > 2) h.SetArea(double.Parse(c[2], Inv));
               doc.AddElement(ultimo = h);
               break;
             case "FAMILYFILE":
@@ -532,7 +534,7 @@ namespace Autodesk.Revit.DB
               linea = Categorias.Clave(t.Category) + "TYPE " + t.Name + "|" + string.Join(";", (t.estructura?.capas ?? new List<CompoundStructureLayer>())
                         .Select(c => c.Function + ":" + Txt(c.Width) + ":" + Nombre(c.MaterialId)));
               break;
-            case HostObject h: linea = Categorias.Clave(h.Category) + " " + h.tipo.Name + nivel; break;
+            case HostObject h: linea = Categorias.Clave(h.Category) + " " + h.tipo.Name + (h.area != 0 ? "|" + Nombre(h.LevelId) + "|" + Txt(h.area) : nivel); break;
             case Family f:
               Familia(f, f.parametrosFamilia, f.Simbolos().Select(s => (s.Name, s.ValoresFamilia())));
               foreach (FamilySymbol s in f.Simbolos().Where(s => s.parametros.Any(p => p.vinculado && p.valor != null)))

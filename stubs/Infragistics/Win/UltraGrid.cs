@@ -437,6 +437,15 @@ namespace Infragistics.Win.UltraWinGrid
         void DesdeVista(object sender, EventArgs e)
         {
             if (pintando || Disposing || IsDisposed) return;
+            // Once shown, after the DataGridView has finished its own move: a handler of the form that
+            // changes the active row or the rows must not do it under the DataGridView's feet.
+            if (vista.IsHandleCreated) vista.BeginInvoke((Action)AplicarDesdeVista);
+            else AplicarDesdeVista();
+        }
+
+        void AplicarDesdeVista()
+        {
+            if (pintando || Disposing || IsDisposed) return;
             FijarSeleccion(vista.SelectedRows.Cast<DataGridViewRow>().Select(f => (UltraGridRow)f.Tag).Where(r => r.Activation != Activation.Disabled).ToList());
             if (vista.CurrentRow?.Tag is UltraGridRow actual) ActiveRow = actual;
         }
