@@ -742,14 +742,9 @@ namespace Autodesk.Revit.DB
     public IEnumerator GetEnumerator() => lista.Values.GetEnumerator();
   }
 
-  public class CategoryNameMapIterator : APIObject
+  public class CategoryNameMapIterator : IteradorLista<Category>
   {
-    private readonly List<Category> lista;
-    private int pos = -1;
-    internal CategoryNameMapIterator(List<Category> l) { lista = l; }
-    public object Current => lista[pos];
-    public bool MoveNext() => ++pos < lista.Count;
-    public void Reset() { pos = -1; }
+    internal CategoryNameMapIterator(List<Category> l) : base(l) { }
   }
 
   public class CategorySet : APIObject, IEnumerable

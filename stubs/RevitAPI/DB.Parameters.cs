@@ -425,14 +425,9 @@ namespace Autodesk.Revit.DB
     public IEnumerator GetEnumerator() => lista.GetEnumerator();
   }
 
-  public class FamilyTypeSetIterator : APIObject
+  public class FamilyTypeSetIterator : IteradorLista<FamilyType>
   {
-    private readonly List<FamilyType> lista;
-    private int pos = -1;
-    internal FamilyTypeSetIterator(List<FamilyType> l) { lista = l; }
-    public object Current => lista[pos];
-    public bool MoveNext() => ++pos < lista.Count;
-    public void Reset() { pos = -1; }
+    internal FamilyTypeSetIterator(List<FamilyType> l) : base(l) { }
   }
 
   /// <summary>The parameters and types of a family document.</summary>
