@@ -1,4 +1,5 @@
 using IxviRio.UpdateBIM.Core;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
 using System;
@@ -24,7 +25,15 @@ namespace IxviRio.UpdateBIM.Auth.Wordpress
             string password = decoded.Split(':')[1];
             request.AddJsonBody(new { username = email, password = password });
             var response = client.ExecutePost(request);
-            JObject contentResponse = JObject.Parse(response.Content);
+            JObject contentResponse;
+            try
+            {
+                contentResponse = JObject.Parse(response.Content ?? "");
+            }
+            catch (JsonReaderException)
+            {
+                contentResponse = new JObject();
+            }
             if (contentResponse != null)
             {
                 if (response.StatusCode == HttpStatusCode.Unauthorized)
