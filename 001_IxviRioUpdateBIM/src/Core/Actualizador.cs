@@ -199,7 +199,7 @@ namespace IxviRio.UpdateBIM.Core
         private static bool DescargarFichero(string uri, string destino, ActualizarProgresoDelegate progreso)
         {
             System.Net.WebRequest request; //the web location
-            System.Net.WebResponse response; //the web location response
+            System.Net.WebResponse response = null; //the web location response
             System.IO.Stream stream = null; //used  to read server response
             long lng = 0; //used to update the UI progressbar
 
@@ -260,13 +260,15 @@ namespace IxviRio.UpdateBIM.Core
                     fs.Write(buffer, 0, size);
                     pos += size;
                     //update UI
-                    if (progreso != null) progreso((int)((pos * 100.0) / lng));
+                    if (progreso != null && lng > 0) progreso((int)((pos * 100.0) / lng));
                     //because we don't always come up to even 2048
-                    if (pos < lng) size = stream.Read(buffer, 0, chnk);
+                    if (lng <= 0 || pos < lng) size = stream.Read(buffer, 0, chnk);
                     else size = 0;
                 }
                 //close memory streams 
                 fs.Close();
+                stream.Close();
+                response.Close();
                 if (progreso != null) progreso(100);
             }
             return true;
@@ -306,7 +308,17 @@ namespace IxviRio.UpdateBIM.Core
         private void LeerActualizaciones()
         {
             //primero bajamos el fichero de actualizaciones (si hay conexion)
-            if (!modoDesconectado) modoDesconectado = !DescargarFichero("actualizaciones.info");
+            if (!modoDesconectado)
+            {
+                try
+                {
+                    modoDesconectado = !DescargarFichero("actualizaciones.info");
+                }
+                catch (System.Net.WebException)
+                {
+                    modoDesconectado = true;
+                }
+            }
             //ponemos la lista de actualizaciones vacía
             ListaActualizaciones = new List<InfoActualizacion>();
             //Cargamos la lista de actualizaciones

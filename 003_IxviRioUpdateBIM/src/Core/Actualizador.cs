@@ -256,6 +256,8 @@ namespace IxviRio.UpdateBIM.Core
                 }
 
                 outputStream.Close();
+                stream.Close();
+                response.Close();
                 if (progreso != null)
                     progreso(100);
             }
