@@ -48,8 +48,10 @@ namespace IxviRio.UpdateBIM.Core
             // Both checks must pass. A null reader means the query failed, because
             // EjecutarConsulta swallows its errors. The HTTP probe runs first and can block for up
             // to its 10-second timeout.
-            if (IsConnectedToInternet() && this.EjecutarConsulta("SELECT 1") != null)
+            SqlDataReader reader = null;
+            if (IsConnectedToInternet() && (reader = this.EjecutarConsulta("SELECT 1")) != null)
             {
+                reader.Close();
                 return true;
             }
             else
