@@ -38,7 +38,7 @@ namespace IxviRio.UpdateBIM.Core
             {
                 if (valor.Contains('.') == false && valor.Contains(',') == false)
                 {
-                    value = Convert.ToDouble(valor);
+                    double.TryParse(valor, out value);
                 }
 
                 // When the current culture cannot parse the text, the separator is swapped so that
@@ -77,9 +77,10 @@ namespace IxviRio.UpdateBIM.Core
                             // double.
                             if (Convert.ToDouble(valor.Remove(valor.IndexOf('.'), 1)) == Convert.ToDouble(valor))
                             {
-                                if (double.TryParse(valor.Replace('.', ','), out value) == false)
+                                double releido;
+                                if (double.TryParse(valor.Replace('.', ','), out releido))
                                 {
-
+                                    value = releido;
                                 }
                             }
                         }
