@@ -66,7 +66,7 @@ namespace IxviRio.UpdateBIM.Core.Model.Repositories
                         {
                         }
                         //INSERT subCategorias del documento
-                        if (manageFamilyItem.Clasifica.SubCategoryFamily != null && manageFamilyItem.Clasifica.SubCategoryFamily.Count > 0)
+                        if (manageFamilyItem.Clasifica != null)
                         {
                             sSQL = "SELECT Id from DocumentSubcategory WHERE IdDocument = '" + sId + "'";
                             try
@@ -101,7 +101,7 @@ namespace IxviRio.UpdateBIM.Core.Model.Repositories
                             // give @Type0..@Type2 sharing one @IdDocument, all sent as a single
                             // batch.
                             int indice = 0;
-                            foreach (ManageSubCategoryFamily document in manageFamilyItem.Clasifica.SubCategoryFamily)
+                            foreach (ManageSubCategoryFamily document in manageFamilyItem.Clasifica.SubCategoryFamily ?? Enumerable.Empty<ManageSubCategoryFamily>())
                             {
                                 sSQL = sSQL + "INSERT INTO DocumentSubcategory (IdDocument, Type, Subcategory, Value) "
                                     + "VALUES (@IdDocument, @Type" + indice + ", @Subcategory" + indice + ", @Value" + indice + ") ";
@@ -123,6 +123,10 @@ namespace IxviRio.UpdateBIM.Core.Model.Repositories
                                 {
                                     throw;
                                 }
+                            }
+                            else
+                            {
+                                devolver = true;
                             }
                         }
                     }
