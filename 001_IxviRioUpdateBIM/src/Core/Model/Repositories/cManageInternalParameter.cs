@@ -24,10 +24,11 @@ namespace IxviRio.UpdateBIM.Core.Model.Repositories
             bool devolver = false;
             lstManageInternalParameter = new List<ManageInternalParameter>();
 
-            string sSql = _SELECT;
+            string sSql = _SELECT + " WHERE Id = @Id";
+            Dictionary<string, object> parametros = new Dictionary<string, object> { { "@Id", Id } };
             try
             {
-                using (SqlDataReader dr = AppCore.BdMelvilia.EjecutarConsulta(sSql, null, false))
+                using (SqlDataReader dr = AppCore.BdMelvilia.EjecutarConsulta(sSql, parametros, false))
                 {
                     if (dr != null)
                     {
