@@ -299,11 +299,10 @@ namespace IxviRio.UpdateBIM.Core.Model.Repositories
             foreach (ManageFamilyTypes type in types)
             {
 
-                // A type without parameters ends the whole method early, skipping the final batch
-                // flush and leaving Variables.ActualizandoFamilia unchanged.
+                // A type without parameters is skipped; the other types are still processed.
                 if (type.parametros == null)
                 {
-                    return modify;
+                    continue;
                 }
                 var param = new ParameterManufacturer();
                 foreach (ParameterInType parameter in type.parametros)
@@ -340,7 +339,7 @@ namespace IxviRio.UpdateBIM.Core.Model.Repositories
                         // Flushes the accumulated batch every 100 parameters so the SQL text and
                         // parameter count of one command stay bounded; count is reset to 0 so
                         // parameter names restart at @IdTipo0.
-                        if (count == 100 && !string.IsNullOrEmpty(strConsulta))
+                        if (count >= 100 && !string.IsNullOrEmpty(strConsulta))
                         {
 
                             try
@@ -398,8 +397,8 @@ namespace IxviRio.UpdateBIM.Core.Model.Repositories
                         }
                     }
                     // Incremented for every parameter, including skipped reserved names and
-                    // unresolved ones, so suffixes can have gaps; the batch check above may then
-                    // see count pass 100 without equalling it and the batch keeps growing.
+                    // unresolved ones, so suffixes can have gaps; the batch check above therefore
+                    // flushes once count has reached or passed 100.
                     count++;
                 }
             }
