@@ -1387,6 +1387,11 @@ namespace IxviRio.UpdateBIM.Core
                             bool parametroAnyadidoMaterial = map.Insert(myDefinition, instanceBinding, GroupTypeId.IdentityData);
 
                             t.Commit();
+
+                            if (parametroAnyadidoMaterial)
+                            {
+                                parametro = ParametroCompartido.Existe(element, sNombreParam);
+                            }
                         }
 
                     }
@@ -1412,7 +1417,8 @@ namespace IxviRio.UpdateBIM.Core
 
         }
         /// <summary>
-        /// The value's text is tried first as an integer, then as a double, then by its runtime
+        /// A text parameter gets the value's text as is. Otherwise the value's text is tried first
+        /// as an integer, then as a double, then by its runtime
         /// type. So a string "12" is set as the integer 12, "3.5" is set as a double (parsed with
         /// the current culture), and "abc" is set as text. The Set overload must match the
         /// parameter's storage type.
@@ -1430,7 +1436,11 @@ namespace IxviRio.UpdateBIM.Core
                 {
                     valorString = "";
                 }
-                if (int.TryParse(valorString, out valorEntero))
+                if (parametro.StorageType == StorageType.String)
+                {
+                    parametro.Set(valorString);
+                }
+                else if (int.TryParse(valorString, out valorEntero))
                 {
                     parametro.Set(valorEntero);
                 }

@@ -1100,7 +1100,7 @@ namespace IxviRio.UpdateBIM.Core
         /// <summary>
         /// Binds a Text parameter to the element's category, or to Materials when the element is a
         /// Material. Opens its own transaction, so it must not run inside an open one. It returns
-        /// the parameter found before binding, which is null when it was missing.
+        /// the parameter, read again after binding when it was missing.
         /// </summary>
         public Parameter CrearEnMaterial(Element element, string sNombreGrupo, string sNombreParam, UIApplication uiapp, UIDocument uidoc)
         {
@@ -1145,6 +1145,7 @@ namespace IxviRio.UpdateBIM.Core
                             map_Ty.Insert(definicion, enlaceInstancia, Autodesk.Revit.DB.BuiltInParameterGroup.PG_DATA);
                             newTransaction.Commit();
                         }
+                        param = ParametroCompartido.Existe(element, sNombreParam);
 
                     }
                     catch (Exception e)
