@@ -47,7 +47,7 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
             {
                 if (Revit.App._esAutorizado)
                 {
-                    sql = sql + "WHERE(Manufacturer.IsPublic = 'false' AND Users.Id = '" + Revit.App._idUser.ToString() + "') OR(Manufacturer.IsPublic = 'true')";
+                    sql = sql + "WHERE((Manufacturer.IsPublic = 'false' AND Users.Id = '" + Revit.App._idUser.ToString() + "') OR(Manufacturer.IsPublic = 'true'))";
                 }
                 else
                 {
