@@ -1168,7 +1168,7 @@ namespace IxviRio.UpdateBIM.Revit
         private void LimpiarElementoDuplicado(Element elem)
         {
             string version = string.Empty;
-            Element elementoTipo = Document.GetElement(elem.GetTypeId());
+            Element elementoTipo = elem as ElementType ?? Document.GetElement(elem.GetTypeId());
             ElementType elementotipo1 = elementoTipo as ElementType;
             if (elementotipo1 != null)
             {
