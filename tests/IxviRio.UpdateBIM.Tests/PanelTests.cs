@@ -102,6 +102,41 @@ namespace IxviRio.UpdateBIM.Tests
     }
 
     [Fact]
+    public void LosDocumentosDeUnaSeleccionSiguenTrasUnTipoQueElCatalogoNoConoce()
+    {
+      var app = new Autodesk.Revit.ApplicationServices.Application();
+      var uiapp = new UIApplication(app);
+      var doc = new Document(app, "Documentos");
+      var familia = new Family("Silla", BuiltInCategory.OST_Furniture);
+      doc.AddElement(familia);
+      var tipo = new FamilySymbol(familia, "Borrada del catálogo");
+      doc.AddElement(tipo);
+      tipo.AddParameter(new Parameter(new InternalDefinition("IxviRioVersionFile", ParameterType.Text), Guid.NewGuid() + "_" + Guid.NewGuid() + "_md5"));
+      var silla = new FamilyInstance(tipo);
+      doc.AddElement(silla);
+      var tipoGrupo = new GroupType("Grupo nube");
+      doc.AddElement(tipoGrupo);
+      tipoGrupo.AddParameter(new Parameter(new InternalDefinition("IxviRioGroupFile", ParameterType.Text), Guid.NewGuid() + "_" + Guid.NewGuid()));
+      var grupo = new Group(tipoGrupo);
+      doc.AddElement(grupo);
+      UIApplication anterior = App.UIApplication;
+      App.UIApplication = uiapp;
+      uiapp.ActivateDocument(doc);
+      try
+      {
+        // MainWindow's SelectionChanged handler with both selected (the page itself is WPF).
+        var panel = (MainWindow)FormatterServices.GetUninitializedObject(typeof(MainWindow));
+        List<Model_Document> modelos = AnalizarDocumentosEnObjetos.Analizar(new List<ElementId> { silla.Id, grupo.Id }, panel);
+        Assert.Equal(grupo.Id, Assert.Single(modelos).Element.Id);
+      }
+      finally
+      {
+        Variables.ElementosParaEliminarParametrosMDN.Remove(silla);
+        App.UIApplication = anterior;
+      }
+    }
+
+    [Fact]
     public void UnJsonSubidoAlPortalApareceEntreLosAdjuntosDelObjeto()
     {
       Guid fabricante = Guid.NewGuid(), objeto = Guid.NewGuid();

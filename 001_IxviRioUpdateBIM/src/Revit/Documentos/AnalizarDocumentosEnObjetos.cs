@@ -32,6 +32,7 @@ namespace IxviRio.UpdateBIM.Revit.Documentos
                 {
                     // This local hides the static vFile field, so the field is never written here.
                     String vFile = string.Empty;
+                    fueEliminado = false;
                     Autodesk.Revit.DB.Element itm = App.Document.GetElement(item);
                     if (itm != null && itm.IsValidObject)
                     {
@@ -49,8 +50,7 @@ namespace IxviRio.UpdateBIM.Revit.Documentos
                                 // for parameter cleanup and the tag is discarded.
                                 if (!ParametroCompartido.ExisteTypoEnUpdateBIM(itm, vFile)) //BIM360 elimina parámetro "MDN_Version_Tipo" del Typo, así que lo borro todo
                                 {  
-                                    // This flag is never reset. After the first stale type, no
-                                    // later element in the same call is added to the result.
+                                    // This flag keeps the current element out of the result.
                                     fueEliminado = true;
                                     vFile = "";
                                     Variables.ElementosParaEliminarParametrosMDN.Add(itm);
@@ -76,8 +76,8 @@ namespace IxviRio.UpdateBIM.Revit.Documentos
                         }
                     }
 
-                    // Only tagged elements are kept. Once fueEliminado is set, everything that
-                    // follows is excluded.
+                    // Only tagged elements are kept. An element whose type was flagged above is
+                    // excluded.
                     if (itm != null && itm.IsValidObject && !string.IsNullOrEmpty(vFile) && !fueEliminado)
                     {
                         Model_Document modelDocument = new Model_Document();
