@@ -194,7 +194,7 @@ namespace IxviRio.UpdateBIM.Revit.Documentos
                                                 if (listaObjetosIxviRio[0].Element is FamilyInstance && listaObjetosIxviRio[0].Element.IsValidObject)
                                                 {
                                                     FamilyInstance element = listaObjetosIxviRio[0].Element as FamilyInstance;
-                                                    if (element.MEPModel.ConnectorManager is not null)
+                                                    if (element.MEPModel?.ConnectorManager is not null)
                                                     {
                                                         btnCrearJson.Visibility = Visibility.Visible;
                                                     }
@@ -507,20 +507,12 @@ namespace IxviRio.UpdateBIM.Revit.Documentos
         {
 
             // If the user declines to overwrite, nothing is deleted or uploaded. If the user
-            // accepts, every matching attachment is deleted before the new file is sent.
+            // accepts, every matching attachment is deleted once the new file is stored.
             if (ExisteJsonEnBD(ficheroJson, out List<DocumentAttachment> documents))
             {
                 if (!Mensajes.PreguntarSiNo(Conversion.Idioma("Ya existe el archivo Json \n¿Quiere Sobreescribirlo?")))
                 {
                     return;
-                }
-                else
-                {
-
-                    foreach (DocumentAttachment docAtt in documents)
-                    {
-                        DeleteDocumentAttachment(docAtt);
-                    }
                 }
             }
 
@@ -550,6 +542,10 @@ namespace IxviRio.UpdateBIM.Revit.Documentos
             // selection happen only then.
             if (response.StatusCode == System.Net.HttpStatusCode.OK)
             {
+                foreach (DocumentAttachment docAtt in documents)
+                {
+                    DeleteDocumentAttachment(docAtt);
+                }
                 Mensajes.MostrarInfo(Conversion.Idioma("Se ha completado la generación del archivo .json"));
                 App.UIApplication.ActiveUIDocument.Selection.SetElementIds(new List<ElementId>());
             }
