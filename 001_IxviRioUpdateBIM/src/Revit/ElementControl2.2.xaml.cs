@@ -369,8 +369,7 @@ namespace IxviRio.UpdateBIM.Revit {
             // The boolean result of Select is ignored. An empty or null list is handled just
             // below.
             cManageFamilyItem.Select(out manageFamilyItems, idItem, idManufacturer, false, false, new List<Guid>(), Guid.Empty, null);
-            // Groups skip the missing-item check. If a group has no catalogue entry,
-            // manageFamilyItems[0] below throws.
+            // Groups skip the missing-item check; a group with no catalogue entry is left as it is.
             if (!IsGroup && ((manageFamilyItems == null) || (manageFamilyItems != null && manageFamilyItems.Count == 0))) {
                 if (!string.IsNullOrEmpty(NombreTipo)) {
                     // Obsolete entries are not deduplicated, unlike versionActualizar. The same
@@ -380,6 +379,9 @@ namespace IxviRio.UpdateBIM.Revit {
                 else {
                     obsoletos.Add(version);
                 }
+            }
+            else if (manageFamilyItems == null || manageFamilyItems.Count == 0) {
+                return;
             }
             else {
                 ManageFamilyItem manageFamilyItem = manageFamilyItems[0];

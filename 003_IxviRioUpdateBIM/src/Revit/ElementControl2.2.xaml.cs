@@ -248,10 +248,10 @@ namespace IxviRio.UpdateBIM.Revit
                 BoundingBoxXYZ bb_crop = v.CropBox;
                 BoundingBoxXYZ bb_el = e.get_BoundingBox(v);
 
-                if (bb_el.Min.X > bb_crop.Min.X ||
-                  bb_el.Max.X < bb_crop.Max.X ||
-                  bb_el.Min.Y > bb_crop.Min.Y ||
-                  bb_el.Max.Y < bb_crop.Max.Y)
+                if (!(bb_el.Min.X > bb_crop.Min.X &&
+                  bb_el.Max.X < bb_crop.Max.X &&
+                  bb_el.Min.Y > bb_crop.Min.Y &&
+                  bb_el.Max.Y < bb_crop.Max.Y))
                 {
                     return true;
                 }
@@ -261,7 +261,7 @@ namespace IxviRio.UpdateBIM.Revit
 
         /// <summary>
         /// Returns the first view, in list order, that contains every element of the selection and
-        /// passes IsElementHiddenInView for each one. One failing element rejects the view.
+        /// shows each one (IsElementHiddenInView is false). One failing element rejects the view.
         /// </summary>
         private View getViewPlan(List<View> planos, List<ElementId> seleccion)
         {
@@ -280,7 +280,7 @@ namespace IxviRio.UpdateBIM.Revit
                 {
                     foreach (ElementId el in seleccion)
                     {
-                        if (elementseninView.Contains(el) && IsElementHiddenInView(el, plano))
+                        if (elementseninView.Contains(el) && !IsElementHiddenInView(el, plano))
                         {
                             viewPlan = plano;
                         }
