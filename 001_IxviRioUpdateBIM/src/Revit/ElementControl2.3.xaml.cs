@@ -259,8 +259,8 @@ namespace IxviRio.UpdateBIM.Revit
         }
 
         /// <summary>
-        /// Returns the first non-template view in which every selected id is collected and passes
-        /// IsElementHiddenInView. One failing id resets vista to null and moves on to the next
+        /// Returns the first non-template view in which every selected id is collected and is not
+        /// hidden per IsElementHiddenInView. One failing id resets vista to null and moves on to the next
         /// view. The outer else stops the loop as soon as a view has been chosen.
         /// </summary>
         private View getViewPlan(List<View> planos, List<ElementId> seleccion)
@@ -277,7 +277,7 @@ namespace IxviRio.UpdateBIM.Revit
                         {
                             foreach (var s in seleccion)
                             {
-                                if (idelements.Contains(s) && IsElementHiddenInView(s, vv))
+                                if (idelements.Contains(s) && !IsElementHiddenInView(s, vv))
                                 {
                                     vista = vv;
                                 }
@@ -376,8 +376,8 @@ namespace IxviRio.UpdateBIM.Revit
 
                                 Element ele = document.GetElement(listIdDetalles[0]);
                                 // Groups are skipped. The category is switched visible only when
-                                // the view does not already allow visibility control for it.
-                                if (ele.GetType() != typeof(Group) &&ele.Category != null && !ele.Category.get_AllowsVisibilityControl(viewFinal))
+                                // the view allows visibility control for it.
+                                if (ele.GetType() != typeof(Group) &&ele.Category != null && ele.Category.get_AllowsVisibilityControl(viewFinal))
                                 {
                                     ele.Category.set_Visible(viewFinal, true);
                                 }
