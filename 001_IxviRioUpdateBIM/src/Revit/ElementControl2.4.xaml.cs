@@ -212,9 +212,9 @@ namespace IxviRio.UpdateBIM.Revit
                         var fic = new FilteredElementCollector(document);
                         fic.OfClass(typeof(FamilyInstance));
 
-                        // Only the instance's type name is matched, so instances of any family
-                        // with a type of that name are repointed.
-                        List<Element> instances = fic.Where(x => x.Name == nombreTipo).ToList();
+                        // Only instances of the given type name in the placed family are
+                        // repointed.
+                        List<Element> instances = fic.Where(x => x.Name == nombreTipo && x is FamilyInstance fiOrigen && fiOrigen.Symbol.FamilyName == nombreFamilia).ToList();
                         // This takes the first loaded symbol of the family named in the database.
                         // If that family is not loaded, nothing is repointed, but the item id is
                         // still returned below.
@@ -363,9 +363,9 @@ namespace IxviRio.UpdateBIM.Revit
                                     lManageFamilyItemObjectsParameters.Add(manageFamilyItemObjectsToUpdate);
                                 }
                             }
-                            // This repeats the first untyped test, so an untyped row due for a
-                            // file update is queued twice.
-                            if (dataItem.Version != "NONUBE" && versionActualizar.Contains(dataItem.Version))
+                            // This repeats the first untyped test. As an else branch it never
+                            // queues an untyped row due for a file update a second time.
+                            else if (dataItem.Version != "NONUBE" && versionActualizar.Contains(dataItem.Version))
                             {
                                 ManageFamilyItem manageFamilyItemObjectsToUpdate = GetObjectsToUpdate(Guid.Parse(dataItem.IdItem), Guid.Parse(dataItem.IdManufacturer), dataItem.IsSystemFamily, dataItem.Type);
                                 if (manageFamilyItemObjectsToUpdate != null && manageFamilyItemObjectsToUpdate.IdItem != Guid.Empty)
