@@ -603,10 +603,13 @@ namespace IxviRio.UpdateBIM.Revit
                                     UtilParameter.GenerarArchivoTemporalParametrosCompartidos(parametros, uiapp, uiapp.ActiveUIDocument, out tempPath);
                                     if (File.Exists(tempPath))
                                     {
+                                        List<string> gruposAnadidos = new List<string>();
                                         foreach (UtilParameter.DefinicionParametro p in parametros)
                                         {
+                                            if (gruposAnadidos.Contains(p.Grupo)) continue;
+                                            gruposAnadidos.Add(p.Grupo);
                                             // Guarda la ruta original del archivo de parámetros compartidos
-                                            originalPath = tempPath != application.SharedParametersFilename ? application.SharedParametersFilename : "";
+                                            originalPath = tempPath != application.SharedParametersFilename ? application.SharedParametersFilename : originalPath;
                                             // Cambia la ruta del archivo de parámetros compartidos
                                             application.SharedParametersFilename = tempPath;
                                             // Abre el archivo de parámetros compartidos
@@ -635,11 +638,8 @@ namespace IxviRio.UpdateBIM.Revit
                                                     }
                                                 }
                                             }
-                                            // The loop ends after the first definition, but the
-                                            // inner loops already add every definition in that
-                                            // group, so a single pass covers all the parameters of
-                                            // that group.
-                                            break;
+                                            // The inner loops already add every definition in
+                                            // this group, so each group is processed only once.
                                         }
 
                                         // Restaura la ruta original del archivo de parámetros compartidos
@@ -693,6 +693,9 @@ namespace IxviRio.UpdateBIM.Revit
                             }
                             t.Commit();
                         }
+                        Family familiaRecargada = mFamDoc.LoadFamily(mDoc, new LoadOpts());
+                        if (familiaRecargada != null) family = familiaRecargada;
+                        mFamDoc.Close(false);
                     }
 
                     result = false;
@@ -1199,14 +1202,13 @@ namespace IxviRio.UpdateBIM.Revit
                         {
 
                             elemento = comparados[0];
-                            // The version is read from the element in the source file, not from
-                            // the project's matching type.
-                            miVersionEnProyecto = ParametroCompartido.ObtenerValorComoString(element, NombreParametroCompartido.IxviRioVersionFile.ToString()); // version of project
+                            // The version is read from the project's matching type.
+                            miVersionEnProyecto = ParametroCompartido.ObtenerValorComoString(elemento, NombreParametroCompartido.IxviRioVersionFile.ToString()); // version of project
 
                         }
                         // The existing project type is reused when the item is obsolete, the
                         // versions are equal, or neither side has a cloud version.
-                        if (obsoleto || miVersionEnProyecto == version || (version == Guid.Empty.ToString() + "_" + Guid.Empty.ToString() + "_" && (miVersionEnProyecto == null || string.IsNullOrEmpty(miVersionEnProyecto))) || (fromProject && string.IsNullOrEmpty(miVersionEnProyecto) && string.IsNullOrEmpty(version)))
+                        if (comparados.Count > 0 && (obsoleto || miVersionEnProyecto == version || (version == Guid.Empty.ToString() + "_" + Guid.Empty.ToString() + "_" && (miVersionEnProyecto == null || string.IsNullOrEmpty(miVersionEnProyecto))) || (fromProject && string.IsNullOrEmpty(miVersionEnProyecto) && string.IsNullOrEmpty(version))))
                         {
                             tipoElementType = comparados[0];
                         }
@@ -1545,7 +1547,7 @@ namespace IxviRio.UpdateBIM.Revit
                                         miVersionEnProyecto = ParametroCompartido.ObtenerValorComoString(elemento, NombreParametroCompartido.IxviRioVersionFile2.ToString());
                                     }
 
-                                    if (obsoleto || miVersionEnProyecto == version)
+                                    if (comparados.Count > 0 && (obsoleto || miVersionEnProyecto == version))
                                     {
                                         resultElement = comparados[0];
 
@@ -2005,16 +2007,6 @@ namespace IxviRio.UpdateBIM.Revit
                             List<Document> drs = new List<Document>();
                             foreach (Document doc in uiapp.Application.Documents)
                             {
-                                // Every open document except the temporary one is saved to a
-                                // random temp .rvt file and reopened before the temporary one is
-                                // closed.
-                                if (doc.Title.ToString().ToUpper() != projectTemp.Title.ToString().ToUpper())
-                                {
-                                    string tempRFaName = Path.ChangeExtension(Path.GetRandomFileName(), "rvt");
-                                    string tempFile = Path.Combine(Path.GetTempPath(), tempRFaName);
-                                    doc.SaveAs(tempFile);
-                                    uiapp.Application.OpenDocumentFile(tempFile);
-                                }
                                 drs.Add(doc);
                             }
                             projectTemp.Close(false);
@@ -2171,7 +2163,7 @@ namespace IxviRio.UpdateBIM.Revit
                     {
                         try
                         {
-                            documetProject.Close(false);
+                            projectTemp.Close(false);
                         }
                         catch (Exception es)
                         {
@@ -2227,7 +2219,7 @@ namespace IxviRio.UpdateBIM.Revit
                     {
                         try
                         {
-                            documetProject.Close(false);
+                            projectTemp.Close(false);
                         }
                         catch (Exception es)
                         {
@@ -3471,10 +3463,9 @@ namespace IxviRio.UpdateBIM.Revit
                             ordenedItems.Add(item);
                         }
 
-                        // InsertTypeInList may have appended a new entry, and the parsed values
-                        // are attached to whatever is last in the list. If the name already
-                        // existed, nothing is appended and the last entry receives them instead.
-                        types.Last().parametros = ordenedItems;
+                        // The parsed values are attached to the entry with this type name,
+                        // whether InsertTypeInList appended it or it already existed.
+                        types.Find(x => x.TiposNameOriginal == kvp.Key).parametros = ordenedItems;
                     }
                     ExisteTxt = true;
 

@@ -726,16 +726,15 @@ namespace IxviRio.UpdateBIM.Revit
                                     if (File.Exists(nombreArchivo))
                                     {
 
+                                        List<string> gruposAnadidos = new List<string>();
                                         foreach (IxviRio.UpdateBIM.Revit.VersionParameter.UtilParameter.DefinicionParametro item in definicionesParaNube)
                                         {
+                                            if (gruposAnadidos.Contains(item.Grupo)) continue;
+                                            gruposAnadidos.Add(item.Grupo);
                                             // si ya hay un archivo compartido en el proyecto lo guardo en la rutaAntigua
                                             if (nombreArchivo != app.SharedParametersFilename)
                                             {
                                                 rutaAntigua = app.SharedParametersFilename;
-                                            }
-                                            else
-                                            {
-                                                rutaAntigua = "";
                                             }
                                             // aplico el archivo temporal
                                             app.SharedParametersFilename = nombreArchivo;
@@ -745,10 +744,8 @@ namespace IxviRio.UpdateBIM.Revit
                                             Definition definition = myDefinitionFile.Groups.get_Item(item.Grupo).Definitions.get_Item(item.NombreParametro);
                                             List<FamilyParameter> fps = new List<FamilyParameter>();
 
-                                            // Adds every definition in the group of the first
-                                            // item. The break below ends the outer loop after that
-                                            // group, so items in other groups are not processed
-                                            // here.
+                                            // Adds every definition in this item's group, so each
+                                            // group is processed only once.
                                             foreach (var g in myDefinitionFile.Groups)
                                             {
                                                 foreach (ExternalDefinition item3 in (from ExternalDefinition d in ((DefinitionGroup)g).Definitions
@@ -761,7 +758,6 @@ namespace IxviRio.UpdateBIM.Revit
 
                                                 }
                                             }
-                                            break;
                                         }
 
                                         if (!string.IsNullOrEmpty(rutaAntigua))
@@ -1767,7 +1763,7 @@ namespace IxviRio.UpdateBIM.Revit
 
                                     // The material is used as is when it is obsolete or the
                                     // versions are equal.
-                                    if (obsoleto || OldAplVersionMaterial == version)
+                                    if (matches.Count > 0 && (obsoleto || OldAplVersionMaterial == version))
                                     {
                                         material = matches[0];
                                     }
