@@ -347,7 +347,7 @@ namespace IxviRio.UpdateBIM.Revit
             btnClase.IsEnabled = false;
             btnEditarClase.IsEnabled = false;
             btnBorrarClase.IsEnabled = false;
-            XamDataTreeNode node = e.CurrentSelectedNodes[0];
+            XamDataTreeNode node = e.CurrentSelectedNodes.Count > 0 ? e.CurrentSelectedNodes[0] : null;
             if (node is not null)
             {
                 // A node with no Data but a Nivel in its control's DataContext is handled by
@@ -399,9 +399,10 @@ namespace IxviRio.UpdateBIM.Revit
                     if (idsClaseFiltro.Count > 0)
                     {
                         filtrado = true;
-                        // Resetting DataSource before adding the filter drops the previous class
-                        // filter. Without it, the RecordFilters would pile up across selections.
+                        // The previous class filter is removed before adding the new one. Without
+                        // it, the RecordFilters would pile up across selections.
                         grdArchivos.DataSource = manageFamilyItems;
+                        RemoveGridFilter("IdClase");
 
                         RecordFilter recordFilter1 = new RecordFilter();
                         recordFilter1.FieldName = "IdClase";
