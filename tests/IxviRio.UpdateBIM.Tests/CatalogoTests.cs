@@ -296,6 +296,33 @@ namespace IxviRio.UpdateBIM.Tests
 
     private static PropertyInfo IdUsuario => typeof(User).GetProperty("_id", BindingFlags.NonPublic | BindingFlags.Static);
 
+    [Fact]
+    public void LosTiposDeUnTxtSeListanAunqueCadaUnoTengaSusPropiosParametros()
+    {
+      // FrmInfoFamiliaTxt, as InsertarTipo opens it for an item with a .txt: "Mesa 80" carries only
+      // Ancho and "Mesa 90" only Alto.
+      Guid objeto = Guid.NewGuid(), ancho = Guid.NewGuid(), alto = Guid.NewGuid();
+      Catalogo.Ejecutar("INSERT INTO FamilyItem (Id, Name, IdManufacturer, Usetxt) VALUES (@p0, 'Mesa txt', @p1, true)", objeto, fabricante);
+      Catalogo.Ejecutar("INSERT INTO Parameter_Manufacturer (Id, Name, IdManufacturer) VALUES (@p0, 'Ancho', @p2), (@p1, 'Alto', @p2)", ancho, alto, fabricante);
+      foreach (var (nombre, parametro) in new[] { ("Mesa 80", ancho), ("Mesa 90", alto) })
+      {
+        Guid tipo = Guid.NewGuid();
+        Catalogo.Ejecutar("INSERT INTO Tipos (Id, Name) VALUES (@p0, @p1)", tipo, nombre);
+        Catalogo.Ejecutar("INSERT INTO FamilyItem_Tipos (IdFamilyItem, IdTipos) VALUES (@p0, @p1)", objeto, tipo);
+        Catalogo.Ejecutar("INSERT INTO Parameter_Tipos (IdTipo, IdParameter_Manufacturer, Valor, Usetxt) VALUES (@p0, @p1, '80', true)", tipo, parametro);
+      }
+
+      FrmInfoFamiliaTxt formulario = null;
+      List<string> avisos = Ventanas.Cerrando(() => formulario = new FrmInfoFamiliaTxt(new ManageFamilyItem { IdItem = objeto, ItemName = "Mesa txt" }, new List<string>()));
+      using (formulario)
+      {
+        Assert.Empty(avisos);
+        var tabla = (System.Data.DataTable)((Infragistics.Win.UltraWinGrid.UltraGrid)typeof(FrmInfoFamiliaTxt)
+          .GetField("grdTiposTxt", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(formulario)).DataSource;
+        Assert.Equal(new[] { "Mesa 80", "Mesa 90" }, tabla.Rows.Cast<System.Data.DataRow>().Select(r => (string)r["Name"]).OrderBy(n => n));
+      }
+    }
+
     /// <summary>cargarItems: the published items of the manufacturer, with the user's favourites.</summary>
     private List<ManageFamilyItem> ObjetosDelFabricante()
     {

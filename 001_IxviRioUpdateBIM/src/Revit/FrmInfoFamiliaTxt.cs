@@ -57,9 +57,8 @@ namespace IxviRio.UpdateBIM.Revit
                             var query = row["ListaDeParametros"].ToString().Split('|');
 
                             // The grid columns come from the first row that parses to at least one
-                            // pair. Every later row must use only those parameter names, because
-                            // assigning an unknown column throws and the empty catch leaves the
-                            // grid unbound.
+                            // pair. A parameter name first seen in a later row gets its own column
+                            // when that row is added.
                             if (!headersAdded)
                             {
                                 parameters = ParseParameterString(row["ListaDeParametros"].ToString());
@@ -103,6 +102,8 @@ namespace IxviRio.UpdateBIM.Revit
                                 newRow["Name"] = row["Name"].ToString();
                                 foreach (var parameter in parameters2)
                                 {
+                                    if (!dtTipos.Columns.Contains(parameter.Parameter))
+                                        dtTipos.Columns.Add(parameter.Parameter, typeof(string));
                                     newRow[parameter.Parameter] = parameter.Value;
                                 }
 
@@ -114,7 +115,10 @@ namespace IxviRio.UpdateBIM.Revit
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                Mensajes.MostrarAviso(Conversion.Idioma("Error al cargar los tipos de la familia", null) + ": " + ex.Message);
+            }
         }
 
         /// <summary>
