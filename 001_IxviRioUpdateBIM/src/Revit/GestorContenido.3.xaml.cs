@@ -343,7 +343,7 @@ namespace IxviRio.UpdateBIM.Revit
                             // cards shrink more than the extra column alone would make them.
                             fieldWidth = (modelImageElement - ((interCardSpacing * 2) * (numberOfColumns + 4))) / numberOfColumns;
                         }
-                        else if (fieldWidth < grd.FieldLayouts[0].Fields[6].CellMinWidthResolved)
+                        else if (fieldWidth < grd.FieldLayouts[0].Fields[6].CellMinWidthResolved && numberOfColumns > 1)
                         {
                             // Si el campo es demasiado estrecho, reduce el número de columnas
                             numberOfColumns--;
