@@ -69,9 +69,9 @@ namespace IxviRio.UpdateBIM.Revit
                 }
                 else
                 {
-                    // If the service returns null while no parameters are set, this loop throws
-                    // because familias is null.
-                    foreach (var familia in familias)
+                    // If the service returns null while no parameters are set, it is treated as
+                    // an empty list.
+                    foreach (var familia in familias ?? new List<string>())
                     {
                         ComparisonCondition comparisonCondition = new ComparisonCondition(ComparisonOperator.Equals, familia);
                         recordFilter.Conditions.Add(comparisonCondition);
