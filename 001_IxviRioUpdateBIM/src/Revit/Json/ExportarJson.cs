@@ -544,13 +544,13 @@ namespace IxviRio.UpdateBIM.Revit.Json
                                                     XYZ startPoint = line.GetEndPoint(0);
                                                     XYZ endPoint = line.GetEndPoint(1);
 
-                                                    double x1 = startPoint.X;
-                                                    double y1 = startPoint.Y;
-                                                    double z1 = startPoint.Z;
+                                                    double x1 = Math.Min(startPoint.X, endPoint.X);
+                                                    double y1 = Math.Min(startPoint.Y, endPoint.Y);
+                                                    double z1 = Math.Min(startPoint.Z, endPoint.Z);
 
-                                                    double x2 = endPoint.X;
-                                                    double y2 = endPoint.Y;
-                                                    double z2 = endPoint.Z;
+                                                    double x2 = Math.Max(startPoint.X, endPoint.X);
+                                                    double y2 = Math.Max(startPoint.Y, endPoint.Y);
+                                                    double z2 = Math.Max(startPoint.Z, endPoint.Z);
 
                                                     if (x1 < minX)
                                                     {
@@ -587,7 +587,8 @@ namespace IxviRio.UpdateBIM.Revit.Json
                                                     System.Drawing.PointF centro = new System.Drawing.PointF((float)center.X, (float)center.Y);
 
                                                     // Calcular los puntos del arco.
-                                                    System.Drawing.PointF[] puntos = CalcularPuntosArco(centro, (float)radio, (float)arc.Length);
+                                                    XYZ[] extremosArco = ExtremosArco(arc);
+                                                    System.Drawing.PointF[] puntos = { new System.Drawing.PointF((float)extremosArco[0].X, (float)extremosArco[0].Y), new System.Drawing.PointF((float)extremosArco[1].X, (float)extremosArco[1].Y) };
 
                                                     // Encontrar el Bounding Box 2D.
                                                     System.Drawing.RectangleF boundingBox = EncontrarBoundingBox(puntos);
@@ -595,12 +596,12 @@ namespace IxviRio.UpdateBIM.Revit.Json
                                                     // Esquina inferior izquierda del BoundingBox.
                                                     double arcMinX = boundingBox.Location.X;
                                                     double arcMinY = boundingBox.Location.Y;
-                                                    double arcMinZ = 0;
+                                                    double arcMinZ = extremosArco[0].Z;
 
                                                     // Esquina superior derecha del BoundingBox.
                                                     double arcMaxX = boundingBox.Location.X + boundingBox.Width;
                                                     double arcMaxY = boundingBox.Location.Y + boundingBox.Height;
-                                                    double arcMaxZ = 0;
+                                                    double arcMaxZ = extremosArco[1].Z;
 
                                                     // Verifica y actualiza los valores mínimos.
                                                     if (arcMinX < minX)
@@ -695,13 +696,13 @@ namespace IxviRio.UpdateBIM.Revit.Json
                                     XYZ startPoint = line.GetEndPoint(0);
                                     XYZ endPoint = line.GetEndPoint(1);
 
-                                    double x1 = startPoint.X;
-                                    double y1 = startPoint.Y;
-                                    double z1 = startPoint.Z;
+                                    double x1 = Math.Min(startPoint.X, endPoint.X);
+                                    double y1 = Math.Min(startPoint.Y, endPoint.Y);
+                                    double z1 = Math.Min(startPoint.Z, endPoint.Z);
 
-                                    double x2 = endPoint.X;
-                                    double y2 = endPoint.Y;
-                                    double z2 = endPoint.Z;
+                                    double x2 = Math.Max(startPoint.X, endPoint.X);
+                                    double y2 = Math.Max(startPoint.Y, endPoint.Y);
+                                    double z2 = Math.Max(startPoint.Z, endPoint.Z);
 
                                     if (x1 < minX)
                                     {
@@ -740,7 +741,8 @@ namespace IxviRio.UpdateBIM.Revit.Json
                                     System.Drawing.PointF centro = new System.Drawing.PointF((float)center.X, (float)center.Y);
 
                                     // Calcular los puntos del arco.
-                                    System.Drawing.PointF[] puntos = CalcularPuntosArco(centro, (float)radio, (float)arc.Length);
+                                    XYZ[] extremosArco = ExtremosArco(arc);
+                                    System.Drawing.PointF[] puntos = { new System.Drawing.PointF((float)extremosArco[0].X, (float)extremosArco[0].Y), new System.Drawing.PointF((float)extremosArco[1].X, (float)extremosArco[1].Y) };
 
                                     // Encontrar el Bounding Box 2D.
                                     System.Drawing.RectangleF boundingBox = EncontrarBoundingBox(puntos);
@@ -748,12 +750,12 @@ namespace IxviRio.UpdateBIM.Revit.Json
                                     // Esquina inferior izquierda del BoundingBox.
                                     double arcMinX = boundingBox.Location.X;
                                     double arcMinY = boundingBox.Location.Y;
-                                    double arcMinZ = 0;
+                                    double arcMinZ = extremosArco[0].Z;
 
                                     // Esquina superior derecha del BoundingBox.
                                     double arcMaxX = boundingBox.Location.X + boundingBox.Width;
                                     double arcMaxY = boundingBox.Location.Y + boundingBox.Height;
-                                    double arcMaxZ = 0;
+                                    double arcMaxZ = extremosArco[1].Z;
 
 
                                     // Verifica y actualiza los valores mínimos.
@@ -796,6 +798,18 @@ namespace IxviRio.UpdateBIM.Revit.Json
             puntosGeometria.Add(new XYZ(maxX, maxY, maxZ));
             return puntosGeometria;
         }
+        private static XYZ[] ExtremosArco(Arc arc)
+        {
+            double minX = double.MaxValue, minY = double.MaxValue, minZ = double.MaxValue;
+            double maxX = double.MinValue, maxY = double.MinValue, maxZ = double.MinValue;
+            foreach (XYZ p in arc.Tessellate())
+            {
+                minX = Math.Min(minX, p.X); minY = Math.Min(minY, p.Y); minZ = Math.Min(minZ, p.Z);
+                maxX = Math.Max(maxX, p.X); maxY = Math.Max(maxY, p.Y); maxZ = Math.Max(maxZ, p.Z);
+            }
+            return new XYZ[] { new XYZ(minX, minY, minZ), new XYZ(maxX, maxY, maxZ) };
+        }
+
         public static System.Drawing.PointF[] CalcularPuntosArco(System.Drawing.PointF centro, float radio, float longitud)
         {
             // Convierte la longitud del arco a radianes.
@@ -849,6 +863,7 @@ namespace IxviRio.UpdateBIM.Revit.Json
             slugName = slugName.Replace(">", "");
             slugName = slugName.Replace(":", "");
             slugName = slugName.Replace("“", "");
+            slugName = slugName.Replace("\"", "");
             slugName = slugName.Replace("|", "");
             slugName = slugName.Replace("?", "");
             slugName = slugName.Replace("*", "");
