@@ -109,7 +109,7 @@ namespace IxviRio.UpdateBIM.Revit.Quarovia
                     {
                         // Only the first model element whose name equals the type name is
                         // examined. The loop breaks after it whether or not a change was found.
-                        if (element != null && element.IsValidObject && !string.IsNullOrEmpty(element.Name) && element.Name.Equals(Path.GetFileNameWithoutExtension(nombreTipo)))
+                        if (element != null && element.IsValidObject && !string.IsNullOrEmpty(element.Name) && element.Name.Equals(nombreTipo))
                         {
                             string idDonaTexto = ParametrosQuarovia.ObtenerValorComoStringPorGuid(element, Variables.Guid_Quarovia_DonaNombresTipo);
                             // The value is first read by the shared-parameter GUID. If that is
@@ -450,6 +450,12 @@ namespace IxviRio.UpdateBIM.Revit.Quarovia
                                     }
 
                                     ChangeNewFamilySymbol(uiapp, cambio, document, nombrenuevo, elementsFamilyInstance, version);
+
+                                    // If instances still use the old type, the change did not happen.
+                                    if (cambio != null && elemento.IsValidObject && elementsFamilyInstance.OfType<FamilyInstance>().Any(i => i.IsValidObject && i.Symbol.Id.Equals(elemento.Id)))
+                                    {
+                                        return null;
+                                    }
                                 }
                             }
                             else
@@ -599,9 +605,8 @@ namespace IxviRio.UpdateBIM.Revit.Quarovia
             // The stored version has the form "<guid>_<IdFamilyItem>_<MD5>". The parameter is
             // rewritten when it is empty, when the first segment is not the fixed GUID, or when
             // the second segment differs from the database item id. The MD5 segment is not
-            // compared here. A value with no '_' makes Split return one element, so indexing [1]
-            // throws inside this condition.
-            if (string.IsNullOrEmpty(value) || !value.Split('_')[0].Equals("ed6e9beb-f0e6-45a9-b394-812094b23dd2") || !value.Split('_')[1].Equals(nombrenuevo.IdFamilyItem.ToString()))
+            // compared here. A value with no '_' is rewritten as well.
+            if (string.IsNullOrEmpty(value) || value.Split('_').Length < 2 || !value.Split('_')[0].Equals("ed6e9beb-f0e6-45a9-b394-812094b23dd2") || !value.Split('_')[1].Equals(nombrenuevo.IdFamilyItem.ToString()))
             {
                 //Seteamos en el parametro de version el id de la familia que nos va a servir para comprobar si el archivo es dona y si hace falta cambiarlo
                 using (Transaction transaction = new Transaction(document, "ReLoad Family"))
@@ -733,10 +738,16 @@ namespace IxviRio.UpdateBIM.Revit.Quarovia
                             f.Name.Equals(Path.GetFileNameWithoutExtension(familyName))) as Family;
                         var elementsFamilyInstance = new FilteredElementCollector(document).WherePasses(new FamilySymbolFilter(family.Id)).ToList();
                         Family cambiado = null;
-                        // Only the result from the last symbol decides the outcome reported below.
+                        // Only the result from the last symbol with placed instances decides the
+                        // outcome reported below.
                         foreach (Element elem in elementsFamilyInstance)
                         {
-                            cambiado = ActualizarFamilySymbol(uiapp, document, family, elem);
+                            bool tieneInstancias = new FilteredElementCollector(document).WherePasses(new FamilyInstanceFilter(document, elem.Id)).Any();
+                            Family resultado = ActualizarFamilySymbol(uiapp, document, family, elem);
+                            if (tieneInstancias)
+                            {
+                                cambiado = resultado;
+                            }
                         }
 
                         if (cambiado != null && cambiado.IsValidObject && !Variables.eliminarIxviRioVersionFilePorMdona)

@@ -370,6 +370,12 @@ namespace IxviRio.UpdateBIM.Revit.Quarovia
                                         familynuevaChange = BuscarFamiliaDibujo(document, manageFamilyItemnew);
                                     }
                                     ChangeNewFamilySymbol(uiapp, familynuevaChange, document, nombrenuevo, FamInstances, nombreversion);
+
+                                    // If instances still use the old type, the change did not happen.
+                                    if (familynuevaChange != null && symbol.IsValidObject && FamInstances.OfType<FamilyInstance>().Any(i => i.IsValidObject && i.Symbol.Id.Equals(symbol.Id)))
+                                    {
+                                        return null;
+                                    }
                                 }
                             }
                             else
@@ -498,9 +504,9 @@ namespace IxviRio.UpdateBIM.Revit.Quarovia
             string parConsulta = ParametroCompartido.ObtenerValorComoString(symbol, NombreParametroCompartido.IxviRioVersionFile.ToString());
             // The stored value has the form "<fixed id>_<family item id>_<MD5>". Only the first
             // two parts are compared here, so a type whose MD5 alone differs keeps its current
-            // value. An empty value, or one whose first two parts differ, is rewritten in a single
-            // transaction.
-            if (string.IsNullOrEmpty(parConsulta) || !parConsulta.Split('_')[0].Equals("ed6e9beb-f0e6-45a9-b394-812094b23dd2") || !parConsulta.Split('_')[1].Equals(nombrenuevo.IdFamilyItem.ToString()))
+            // value. An empty value, one with no '_', or one whose first two parts differ, is
+            // rewritten in a single transaction.
+            if (string.IsNullOrEmpty(parConsulta) || parConsulta.Split('_').Length < 2 || !parConsulta.Split('_')[0].Equals("ed6e9beb-f0e6-45a9-b394-812094b23dd2") || !parConsulta.Split('_')[1].Equals(nombrenuevo.IdFamilyItem.ToString()))
             {
                 using (Transaction transaction5 = new Transaction(document, "ReLoad Family"))
                 {
