@@ -78,8 +78,7 @@ namespace IxviRio.UpdateBIM.Revit.VersionParameter
                             {
                                 FilteredElementCollector c = new FilteredElementCollector(doc);
                                 // Looks the placed element up by UniqueId among non-type elements.
-                                // It can be null; the helper ignores null, but the stamping code
-                                // below dereferences it.
+                                // It can be null; the helper and the stamping code below skip it.
                                 Element elemento = c.WhereElementIsNotElementType().Where(x => x.UniqueId == item.UniqueId).FirstOrDefault();
                                 foreach (var num in filtroValoresBBDD)
                                 {
@@ -98,10 +97,10 @@ namespace IxviRio.UpdateBIM.Revit.VersionParameter
                                 if (!item.FamiliaSistema)
                                 {
                                     // Loadable-family items are stamped through the instance's
-                                    // FamilySymbol. The cast assumes the element is a
-                                    // FamilyInstance.
+                                    // FamilySymbol. An element that is not a FamilyInstance
+                                    // yields no symbol and is skipped.
                                     FamilyInstance familyInstance = elemento as FamilyInstance;
-                                    FamilySymbol familySymbol = familyInstance.Symbol;
+                                    FamilySymbol familySymbol = familyInstance?.Symbol;
                                     if (familySymbol != null)
                                     {
                                         // The server clock is used so that every client stamps
@@ -136,7 +135,7 @@ namespace IxviRio.UpdateBIM.Revit.VersionParameter
                                 {
                                     // System-family items have no symbol, so the type is read
                                     // through GetTypeId, using App.Document rather than doc.
-                                    Element elemType = App.Document.GetElement(elemento.GetTypeId());
+                                    Element elemType = elemento != null ? App.Document.GetElement(elemento.GetTypeId()) : null;
                                     ElementType elementType = elemType as ElementType;
                                     if (elementType != null)
                                     {
@@ -154,10 +153,10 @@ namespace IxviRio.UpdateBIM.Revit.VersionParameter
                                                 valor = (Convert.ToDateTime(selectGetdateDt.Rows[0][0])).Ticks.ToString();
                                             }
 
-                                            // The type itself is passed with familiaSistema true,
-                                            // so the helper calls GetTypeId on an ElementType and
-                                            // looks up the type of that type.
-                                            ModificarValorParametro(elementType, NombreParametroCompartido.IxviRioVersionParameter.ToString(), valor, uiapp,item.FamiliaSistema);
+                                            // The instance is passed with familiaSistema true,
+                                            // so the helper resolves its type through
+                                            // GetTypeId.
+                                            ModificarValorParametro(elemento, NombreParametroCompartido.IxviRioVersionParameter.ToString(), valor, uiapp,item.FamiliaSistema);
                                         }
                                     }
                                 }
@@ -188,7 +187,7 @@ namespace IxviRio.UpdateBIM.Revit.VersionParameter
                 if (!familiaSistema)
                 {
                     FamilyInstance familyInstance = e as FamilyInstance;
-                    FamilySymbol familySymbol = familyInstance.Symbol;
+                    FamilySymbol familySymbol = familyInstance?.Symbol;
                     if (familySymbol != null)
                     {
                         Parameter newParameter = familySymbol.LookupParameter(nombreParametro);
@@ -235,10 +234,10 @@ namespace IxviRio.UpdateBIM.Revit.VersionParameter
                                         // still fails to parse throws and aborts the whole batch.
                                         num = Convert.ToDouble(valor.Replace(',', '.'), (IFormatProvider)ci);
 
-                                        // Conversion to internal units applies only when this
-                                        // string comparison matches; otherwise the number is
-                                        // stored exactly as read.
-                                        if (newParameter.Definition.GetType().ToString() == "UT_Length")
+                                        // Conversion to internal units applies only to length
+                                        // parameters; otherwise the number is stored exactly as
+                                        // read.
+                                        if (newParameter.Definition.GetDataType() == SpecTypeId.Length)
                                         {
                                             num = UnitUtils.ConvertToInternalUnits(num, newParameter.GetUnitTypeId());
                                         }
@@ -301,7 +300,7 @@ namespace IxviRio.UpdateBIM.Revit.VersionParameter
                                         var ci = new System.Globalization.CultureInfo("en-US");
                                         num = Convert.ToDouble(valor.Replace(',', '.'), (IFormatProvider)ci);
 
-                                        if (newParameter.Definition.GetType().ToString() == "UT_Length")
+                                        if (newParameter.Definition.GetDataType() == SpecTypeId.Length)
                                         {
                                             num = UnitUtils.ConvertToInternalUnits(num, newParameter.GetUnitTypeId());
                                         }
