@@ -151,7 +151,7 @@ namespace IxviRio.UpdateBIM.Revit.VersionParameter
                                         valor = Convert.ToDouble(sValor2.Replace(",", "."), provider);
                                     }
 
-                                    if (parametro2.Definition.GetDataType().ToString() == "Length")
+                                    if (parametro2.Definition.GetDataType() == SpecTypeId.Length)
                                     {
                                         valor = UnitUtils.ConvertToInternalUnits(valor, parametro2.GetUnitTypeId());
                                     }
@@ -486,7 +486,7 @@ namespace IxviRio.UpdateBIM.Revit.VersionParameter
                                         valor = Convert.ToDouble(sValor2.Replace(",", "."), provider);
                                     }
 
-                                    if (parametro2.Definition.GetDataType().ToString() == "Length")
+                                    if (parametro2.Definition.GetDataType() == SpecTypeId.Length)
                                     {
                                         valor = UnitUtils.ConvertToInternalUnits(valor, parametro2.GetUnitTypeId());
                                     }
