@@ -49,6 +49,25 @@ namespace IxviRio.UpdateBIM.Tests
     }
 
     [Fact]
+    public void AuthUsuarioSinServidorDeEntradaNoDevuelveUsuario()
+    {
+      var libre = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+      libre.Start();
+      int puerto = ((System.Net.IPEndPoint)libre.LocalEndpoint).Port;
+      libre.Stop();
+      string anterior = AppCore.GetValorRegistroString(RutasRegistro.PathRegistro, "UrlLogin");
+      AppCore.SetValorRegistroString(RutasRegistro.PathRegistro, "UrlLogin", "http://127.0.0.1:" + puerto + "/login");
+      try
+      {
+        Assert.Null(UserWeb.authUsuario(FrmAutentificacion.getUserEncoded("ana@example.com", "Clave-1")));
+      }
+      finally
+      {
+        AppCore.SetValorRegistroString(RutasRegistro.PathRegistro, "UrlLogin", anterior);
+      }
+    }
+
+    [Fact]
     public void UserInstanceConUsuarioGuardadoEntraSinFormularioYAnotaElOrdenador()
     {
       using (var web = new WebStandIn())

@@ -136,6 +136,8 @@ namespace IxviRio.UpdateBIM.Auth.Wordpress
             #endregion
 
             IRestResponse authentication = client.Execute(request);
+            if (String.IsNullOrEmpty(authentication.Content))
+                return null;
             JObject authenticationJson = JObject.Parse(authentication.Content);
 
             if (authenticationJson != null)
