@@ -246,10 +246,10 @@ namespace IxviRio.UpdateBIM.Core
                     outputStream.Write(data, 0, readBytes);
                     accum += readBytes;
 
-                    if (progreso != null)
+                    if (progreso != null && contentLen > 0)
                         progreso((int)(accum * 100.0f / contentLen));
 
-                    if (accum < contentLen)
+                    if (contentLen <= 0 || accum < contentLen)
                         readBytes = stream.Read(data, 0, bytesToRead);
                     else
                         readBytes = 0;
@@ -301,7 +301,16 @@ namespace IxviRio.UpdateBIM.Core
         private void LeerActualizaciones()
         {
             if (!modoDesconectado)
-                modoDesconectado = !DescargarFichero("actualizaciones.info");
+            {
+                try
+                {
+                    modoDesconectado = !DescargarFichero("actualizaciones.info");
+                }
+                catch (WebException)
+                {
+                    modoDesconectado = true;
+                }
+            }
 
             this.ListaActualizaciones = new List<InfoActualizacion>();
             string fichero = Path.Combine(rutaCacheActualizaciones, "actualizaciones.info");
