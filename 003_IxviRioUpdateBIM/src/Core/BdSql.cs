@@ -59,11 +59,13 @@ namespace IxviRio.UpdateBIM.Core
         {
             // A null reader means the query threw, so a trivial SELECT serves as a liveness probe
             // for the current connection.
-            if (EjecutarConsulta("SELECT 1", null, false) == null)
+            SqlDataReader lector = EjecutarConsulta("SELECT 1", null, false);
+            if (lector == null)
             {
                 MensajeErrorConexion();
                 return false;
             }
+            lector.Close();
             return true;
         }
 
