@@ -92,7 +92,7 @@ namespace IxviRio.UpdateBIM.Core
                 if (!valor.Contains('.') && !valor.Contains(','))
                 {
                     /*Si no contiene ninguno de los dos, cogemos el texto tal cual tomando como separador decimal el coma*/
-                    numerodouble = Convert.ToDouble(valor);
+                    double.TryParse(valor, out numerodouble);
                 }
                 #endregion
 
@@ -107,9 +107,9 @@ namespace IxviRio.UpdateBIM.Core
                     // "1.5" either fails here or is read with the point as a thousands mark.
                     if (valor.Contains(','))
                     {
-                        // When the text has both a comma and a point, only the comma is swapped.
-                        // "1.234,5" becomes "1.234.5", which fails, and the result is 0.
-                        double.TryParse(valor.Replace(',', '.'), out numerodouble);
+                        // When the text has both a comma and a point, the points are dropped as
+                        // thousands marks and the comma is swapped, so "1.234,5" becomes "1234.5".
+                        double.TryParse(valor.Replace(".", string.Empty).Replace(',', '.'), out numerodouble);
                     }
                     else if (valor.Contains('.'))
                     {
@@ -142,7 +142,11 @@ namespace IxviRio.UpdateBIM.Core
                         if (Convert.ToDouble(valor.Remove(valor.IndexOf('.'), 1)) == Convert.ToDouble(valor))
                         {
                             /* Era el punto el separador millares, por tanto lo sustituimos por la coma y leemos bien el parametro */
-                            double.TryParse(valor.Replace('.', ','), out numerodouble);
+                            double releido;
+                            if (double.TryParse(valor.Replace('.', ','), out releido))
+                            {
+                                numerodouble = releido;
+                            }
                         }
                     }
                 }
