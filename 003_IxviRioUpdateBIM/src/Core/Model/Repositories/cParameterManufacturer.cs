@@ -366,13 +366,12 @@ namespace IxviRio.UpdateBIM.Core.Model.Repositories
             int i = 0;
             Dictionary<string, object> paramsBD = new Dictionary<string, object>();
 
-            // A type with a null parameter list ends the whole method. The batch built so far is
-            // not sent, and ActualizandoFamilia is not reset.
+            // A type with a null parameter list is skipped.
             foreach (var type in types)
             {
                 if (type.parametros == null)
                 {
-                    return ret;
+                    continue;
                 }
                 ParameterManufacturer parameter_manufacturer = new ParameterManufacturer();
                 foreach (var parameter in type.parametros)
@@ -400,7 +399,7 @@ namespace IxviRio.UpdateBIM.Core.Model.Repositories
                         // Every 100 counted parameters, the statements gathered so far go to the
                         // database in one call. Parameter names end in the index i (for example
                         // @Valor0..@Valor99), so i and paramsBD must be reset together with query.
-                        if (i == 100 && !string.IsNullOrEmpty(query))
+                        if (i >= 100 && !string.IsNullOrEmpty(query))
                         {
                             try
                             {
