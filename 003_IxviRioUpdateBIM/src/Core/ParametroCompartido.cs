@@ -1161,18 +1161,25 @@ namespace IxviRio.UpdateBIM.Core
         }
 
         /// <summary>
-        /// Picks the Set overload from the value's text, in this order: int, then double, then
-        /// ElementId, string and bool. The numeric tries run first, so the string "12" is stored as
-        /// the integer 12 and "1.5" as a double. A bool prints as "True" or "False", which fails
-        /// both numeric parses and reaches the bool branch, storing 1 or 0. A null parameter or
-        /// value does nothing.
+        /// Picks the Set overload from the value and the parameter's storage type, in this order:
+        /// ElementId, then int, double, string and bool. Numeric text is stored as an integer or a
+        /// double only when the parameter stores that type, so "12" on a text parameter stays
+        /// text. A bool prints as "True" or "False", which fails both numeric parses and reaches
+        /// the bool branch, storing 1 or 0. A null parameter or value does nothing.
         /// </summary>
         public static void EstablecerValorParametro(Parameter parametro, Element elemento, object valor)
         {
             if (parametro != null && valor != null)
             {
+                if (valor is ElementId)
+                {
+                    ElementId idv = valor as ElementId;
+                    parametro.Set(idv);
+                    return;
+                }
+
                 int nRes;
-                if (int.TryParse((valor != null ? valor.ToString() : null) ?? "", out nRes))
+                if (parametro.StorageType == StorageType.Integer && int.TryParse((valor != null ? valor.ToString() : null) ?? "", out nRes))
                 {
                     parametro.Set(nRes);
                     return;
@@ -1181,16 +1188,9 @@ namespace IxviRio.UpdateBIM.Core
                 double fRes;
                 // double.TryParse follows the current culture, so the decimal separator accepted
                 // depends on the user's settings.
-                if (double.TryParse((valor != null ? valor.ToString() : null) ?? "", out fRes))
+                if (parametro.StorageType == StorageType.Double && double.TryParse((valor != null ? valor.ToString() : null) ?? "", out fRes))
                 {
                     parametro.Set(fRes);
-                    return;
-                }
-
-                if (valor is ElementId)
-                {
-                    ElementId idv = valor as ElementId;
-                    parametro.Set(idv);
                     return;
                 }
 
