@@ -106,6 +106,8 @@ namespace IxviRio.UpdateBIM.Tests
         Assert.Equal(new[] { "Tipo A", "Tipo B" }, tipos.Select(t => t.TiposName).OrderBy(n => n));
         cParameterManufacturer.SelectParameterTipo(out List<ParameterManufacturer> parametros, fabricante, tipos.First(t => t.TiposName == "Tipo A").IdTipos);
         Assert.Contains(parametros, p => p.Name == "Ancho");
+        // CargarParametros skips a file of the folder upload that the catalogue already holds.
+        Assert.Equal(guardado.IdItem, cManageFamilyItem.yaEsDocumento(fabricante, guardado.MD5));
         string copia = Path.Combine(carpeta, "copia") + Path.DirectorySeparatorChar;
         Directory.CreateDirectory(copia);
         Assert.True(FamilyInteractions.GetRfaFromBD(guardado.ItemName, copia, guardado.IdData, fabricante + "_" + guardado.IdItem + "_" + guardado.MD5, ".rfa"));

@@ -128,7 +128,8 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
 
                                     // Selection rules: an exact match with the running Revit
                                     // always wins. Otherwise an older version replaces the kept
-                                    // one only if it is newer than the kept one. A newer version
+                                    // one only if it is newer than the kept one or the kept one is
+                                    // newer than the running Revit. A newer version
                                     // replaces the kept one only if it is older than the kept one.
                                     // Example: running 2023 with rows 2021, 2022 and 2025 keeps
                                     // 2022. Once 2023 is kept, neither branch can replace it.
@@ -137,7 +138,7 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
                                         item = newItem;
                                         itemsDict[newItem.DocumentName] = item;//Increment new item --> keep just the item of the current revit version.
                                     }
-                                    else if (newItemVersion < currentVersion && newItemVersion > Convert.ToInt32(itemsDict[newItem.DocumentName].VersionRevit))
+                                    else if (newItemVersion < currentVersion && (newItemVersion > Convert.ToInt32(itemsDict[newItem.DocumentName].VersionRevit) || Convert.ToInt32(itemsDict[newItem.DocumentName].VersionRevit) > currentVersion))
                                     {
                                         item = newItem;
                                         itemsDict[newItem.DocumentName] = item;
@@ -308,7 +309,7 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
                                     lstSistemas.Add(newItem);//Increment new item --> keep just the item of the current revit version.
                                     itemsDict[newItem.DocumentName] = newItem;
                                 }
-                                else if (newItemVersion < currentVersion && newItemVersion > Convert.ToInt32(itemsDict[newItem.DocumentName].VersionRevit))
+                                else if (newItemVersion < currentVersion && (newItemVersion > Convert.ToInt32(itemsDict[newItem.DocumentName].VersionRevit) || Convert.ToInt32(itemsDict[newItem.DocumentName].VersionRevit) > currentVersion))
                                 {
                                     lstSistemas.Remove(itemsDict[newItem.DocumentName]);
                                     lstSistemas.Add(newItem);
@@ -1493,7 +1494,7 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
             try
             {
                 inserted = AppCore.BdMelvilia.EjecutarComando(query, parameters);
-                if (inserted)
+                if (inserted && insertRelacion)
                 {
                     InsertRelacionItemClass(manageFamilyItem);
                 }
@@ -1765,8 +1766,7 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
                                             familyMgr.CurrentType = item;
                                             // versionFileParam is still null if creating the
                                             // parameter failed above. In that case MakeType throws
-                                            // and the catch sets escritura to false, but a few
-                                            // lines later escritura is set to true anyway.
+                                            // and the catch sets escritura to false.
                                             familyMgr.MakeType(versionFileParam);
                                             familyMgr.Set(versionFileParam, version);
                                         }
@@ -1787,10 +1787,8 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
                                 }
                                 #endregion
 
-                                // For family documents the result is reported as true whatever the
-                                // outcome of the set-value block. The saved copy is still produced
-                                // in the finally block.
-                                escritura = true;
+                                // For family documents the result is the outcome of the set-value
+                                // block. The saved copy is still produced in the finally block.
 
                             }
                             else
@@ -1898,7 +1896,10 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
                                 #endregion
                             }
 
-                            escritura = true;
+                            if (!doc.IsFamilyDocument)
+                            {
+                                escritura = true;
+                            }
                         }
                         catch (Exception)
                         {
@@ -2484,11 +2485,11 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
                                 }
 
                                 insertRelacionItemImagen(manageFamilyItem);
-                                // Without a 3D image path, every image link of the item is
-                                // deleted, including the one just linked through ImageRuta.
+                                // Without a 3D image path, only the item's 3D image link is
+                                // deleted; the one just linked through ImageRuta stays.
                                 if (string.IsNullOrEmpty(manageFamilyItem.ImageRutaRevit))
                                 {
-                                    string query = "Delete FROM FamilyItem_Image WHERE IdFamilyItem = @IdFamilyItem";
+                                    string query = "Delete FROM FamilyItem_Image WHERE IdFamilyItem = @IdFamilyItem AND PorDefecto = 'True'";
                                     var parameters = new Dictionary<string, object>
                                     {
                                         { "@idFamilyItem", manageFamilyItem.IdItem }
@@ -2877,7 +2878,7 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
             Guid guid = Guid.Empty;
             string query = "SELECT FamilyItem.Id FROM FamilyItem " +
                            "INNER JOIN FamilyItem_Document ON FamilyItem.Id = FamilyItem_Document.IdFamilyItem " +
-                           "INNER JOIN Document ON FamilyItem_Document.IdDocument = Document.Id INNER JOIN DocumentData ON Document.IdData = DocumentData.Id WHERE(FechaBaja = '' OR FechaBaja IS NULL) AND MD5 = @MD5 AND IdManufacturer = @IdManufacturer AND(Document.Name LIKE '%rvt' OR Document.Name like'%rfa') AND IdData <> NULL";
+                           "INNER JOIN Document ON FamilyItem_Document.IdDocument = Document.Id INNER JOIN DocumentData ON Document.IdData = DocumentData.Id WHERE(FechaBaja = '' OR FechaBaja IS NULL) AND MD5 = @MD5 AND IdManufacturer = @IdManufacturer AND(Document.Name LIKE '%rvt' OR Document.Name like'%rfa') AND IdData IS NOT NULL";
 
             var parameters = new Dictionary<string, object>
             {
