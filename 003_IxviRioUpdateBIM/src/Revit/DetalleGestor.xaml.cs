@@ -757,6 +757,7 @@ namespace IxviRio.UpdateBIM.Revit
         {
             Variables.ActualizandoFamilia = true;
             bool isDocOk;
+            string rutaAnterior = manageFamilyItem.DocumentRuta;
             manageFamilyItem.DocumentRuta = IxviRio.UpdateBIM.Core.AppCore.GetFilePath( manageManufacturer.Name.ToString(), this.versionNumber, out isDocOk, manageFamilyItem.IsGroup);
             if (isDocOk)
             {
@@ -773,6 +774,7 @@ namespace IxviRio.UpdateBIM.Revit
                     if (!System.IO.Path.GetFileName(manageFamilyItem.DocumentRuta).Equals(manageFamilyItem.DocumentName))
                     {
                         Mensajes.MostrarAviso(Conversion.Idioma("El documento debe tener el mismo nombre que el original."));
+                        manageFamilyItem.DocumentRuta = rutaAnterior;
 
                         return;
                     }
@@ -780,6 +782,7 @@ namespace IxviRio.UpdateBIM.Revit
                     if (manageFamilyItem.DocumentRuta.Equals(string.Empty))
                     {
                         Mensajes.MostrarAviso(Conversion.Idioma("No se ha seleccionado ningun elemento."));
+                        manageFamilyItem.DocumentRuta = rutaAnterior;
 
                         return;
                     }
@@ -1177,11 +1180,14 @@ namespace IxviRio.UpdateBIM.Revit
 
                 if (this.manageFamilyItem.IdImageRevit != null && this.manageFamilyItem.IdImageRevit != System.Guid.Empty)
                     this.image.Source = (System.Windows.Media.ImageSource)Consultas.getMainImage((System.Guid)this.manageFamilyItem.IdImageRevit, true);
+                else
+                    this.image.Source = ac.ByteArrayToBitmapImage2(null, string.Empty);
                 
                 this.btnBorrarImagen.Visibility = Visibility.Hidden;
                 this.manageFamilyItem.IdImage = System.Guid.Empty;
                 this.manageFamilyItem.ImageRuta = "";
                 this.manageFamilyItem.Image = null;
+                this.manageManufacturer.ImagePath = "";
             }
 
         }
