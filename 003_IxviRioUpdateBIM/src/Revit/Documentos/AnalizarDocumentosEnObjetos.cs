@@ -17,8 +17,8 @@ namespace IxviRio.UpdateBIM.Revit.Documentos
         //Comprobar el valor del parámetro version file para comprobar si el elemento es UpdateBim y si lo es, mostrar los documentos
         public static List<Model_Document> Analizar(ICollection<ElementId> ids, MainWindow window)
         {
-            // Set once any selected element's tag has no matching type in the catalogue; from then
-            // on no later element in the selection is added to the result either.
+            // Set when the current element's tag has no matching type in the catalogue; that
+            // element is then not added to the result.
             bool typo = false;
             List<Model_Document> models = new List<Model_Document>();
             List<string> values = new List<string>();
@@ -28,6 +28,7 @@ namespace IxviRio.UpdateBIM.Revit.Documentos
                 try
                 {
                     string graphiclevelcontent = string.Empty;
+                    typo = false;
                     Element element = App.Document.GetElement(id) as Element;
                     //Primero miro si el elemento es uno cualquiera (para cuando son todos los elementos de una categoría) y el elemento tiene dentro un tipo, ese tipo es el que tiene como lvl un graphic level
                     if (element != null && element.IsValidObject)
