@@ -50,7 +50,7 @@ namespace IxviRio.UpdateBIM.Revit.Documentos
 
         public void Dispose()
         {
-            this.Dispose();
+            GC.SuppressFinalize(this);
         }
 
         public void SetupDockablePane(DockablePaneProviderData data)
@@ -197,7 +197,7 @@ namespace IxviRio.UpdateBIM.Revit.Documentos
                                             {
                                                 if (familyInstance.IsValidObject)
                                                 {
-                                                    if(familyInstance.MEPModel.ConnectorManager != null)
+                                                    if(familyInstance.MEPModel?.ConnectorManager != null)
                                                     {
                                                         btnCrearJson.Visibility = Visibility.Visible;
                                                     }
@@ -500,7 +500,7 @@ namespace IxviRio.UpdateBIM.Revit.Documentos
         }
 
         /// <summary>
-        /// Attachments with the same file name are deleted before the upload, but only after the
+        /// Attachments with the same file name are deleted after a successful upload, but only if the
         /// user confirms. Declining stops the whole upload.
         /// </summary>
         private void AlmacenarJsonEnBD(string ficheroJson)
@@ -510,13 +510,6 @@ namespace IxviRio.UpdateBIM.Revit.Documentos
                 if (!Mensajes.PreguntarSiNo(Idioma("Ya existe el archivo Json \n¿Quiere Sobreescribirlo?")))
                 {
                     return;
-                }
-                else
-                {
-                    foreach (var document in documents)
-                    {
-                        DeleteDocumentAttachment(document);
-                    }
                 }
             }
 
@@ -540,11 +533,19 @@ namespace IxviRio.UpdateBIM.Revit.Documentos
 
             IRestResponse a = client.Execute(request);
             Console.WriteLine(a.Content);
-            // On success the Revit selection is cleared. Any other status shows no message.
+            // On success the Revit selection is cleared. Any other status shows an error.
             if (a.StatusCode == System.Net.HttpStatusCode.OK)
             {
+                foreach (var document in documents)
+                {
+                    DeleteDocumentAttachment(document);
+                }
                 Mensajes.MostrarInfo(Idioma("Se ha completado la generación del archivo .json"));
                 App.UIApplication.ActiveUIDocument.Selection.SetElementIds(new List<ElementId>());
+            }
+            else
+            {
+                Mensajes.MostrarError(Idioma("No se ha podido almacenar el archivo .json"));
             }
         }
 
