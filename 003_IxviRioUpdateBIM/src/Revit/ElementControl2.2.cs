@@ -359,9 +359,9 @@ namespace IxviRio.UpdateBIM.Revit
                                 manageFamilyItemsParamToUpdate.Add(tmpManageFamilyItem);
                             }
                         }
-                        // This repeats the check from two steps above, so a row without a type
-                        // that matches versionActualizar gets added to manageFamilyItems twice.
-                        if (item.Version != "NONUBE" && versionActualizar.Contains(item.Version))
+                        // This repeats the check from two steps above. As an else branch it never
+                        // adds a row without a type to manageFamilyItems a second time.
+                        else if (item.Version != "NONUBE" && versionActualizar.Contains(item.Version))
                         {
                             ManageFamilyItem tmpManageFamilyItem = GetObjectsToUpdate(Guid.Parse(item.IdItem), Guid.Parse(item.IdManufacturer), item.IsSystemFamily, item.Type);
 
