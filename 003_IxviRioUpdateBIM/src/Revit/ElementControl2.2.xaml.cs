@@ -268,11 +268,14 @@ namespace IxviRio.UpdateBIM.Revit
             View viewPlan = null;
             foreach (View plano in planos)
             {
-                // The scan ends at the first template view or once a match is found, so views
-                // after a template are never checked.
-                if (viewPlan != null || plano.IsTemplate)
+                // The scan ends once a match is found. Template views are skipped.
+                if (viewPlan != null)
                 {
                     break;
+                }
+                if (plano.IsTemplate)
+                {
+                    continue;
                 }
 
                 List<ElementId> elementseninView = new FilteredElementCollector(document, plano.Id).ToElementIds().ToList();
@@ -380,9 +383,9 @@ namespace IxviRio.UpdateBIM.Revit
                                 revitContext.ActiveUIDocument.ActiveView = viewPlan;
                                 Element testedElement = document.GetElement(detailApl[0]);
                                 // Groups and elements without a category are skipped. The category
-                                // is made visible only when the view reports that it does not
-                                // allow visibility control.
-                                if (testedElement.GetType() != typeof(Group) && testedElement.Category != null && !testedElement.Category.get_AllowsVisibilityControl(viewPlan))
+                                // is made visible only when the view reports that it allows
+                                // visibility control.
+                                if (testedElement.GetType() != typeof(Group) && testedElement.Category != null && testedElement.Category.get_AllowsVisibilityControl(viewPlan))
                                 {
                                     testedElement.Category.set_Visible(viewPlan, true);
                                 }
