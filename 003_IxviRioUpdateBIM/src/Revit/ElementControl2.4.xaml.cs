@@ -131,21 +131,20 @@ namespace IxviRio.UpdateBIM.Revit
                         foreach (var elem in types)
                         {
                             var fSymbol = elem as FamilySymbol;
-                            // The instances are filtered on elementType, the inserted symbol, not
-                            // on fSymbol. So every pass of this loop sees the same instances.
+                            // The instances are filtered on fSymbol, the type of this pass.
                             // Instances that belong to a group are excluded.
                             List<Element> instances = new FilteredElementCollector(document)
-                                .WherePasses(new FamilyInstanceFilter(document, elementType.Id))
+                                .WherePasses(new FamilyInstanceFilter(document, fSymbol.Id))
                                 .ToList().Where(x => x.GroupId.Equals(ElementId.InvalidElementId)).ToList();
 
                             if (instances.Count > 0)
                             {
                                 ManageItems item1 = Repositories.cManageItems.setFamilyItem(
-                                    elementType.Family.Name,
-                                    elementType.Name,
-                                    elementType.Id, instances.Count, false, null,
+                                    fSymbol.Family.Name,
+                                    fSymbol.Name,
+                                    fSymbol.Id, instances.Count, false, null,
                                     instances,
-                                    elementType, elementType.Family.Name + "_" + elementType.Name,
+                                    fSymbol, fSymbol.Family.Name + "_" + fSymbol.Name,
                                     ref obsoletos,ref versionActualizar);
                                 // This branch runs for the sibling types, which have a different
                                 // name and id from the inserted symbol. It refreshes an existing
@@ -334,7 +333,9 @@ namespace IxviRio.UpdateBIM.Revit
                                                                     CategoryType.Model &&
                                                                     lista[0].Category.Parent == null)
                                                                 {
-                                                                    List<ElementId> idsObjetosInstance = lista
+                                                                    foreach (var typeGroup in lista.GroupBy(h => h.GetTypeId().IntegerValue))
+                                                                    {
+                                                                    List<ElementId> idsObjetosInstance = typeGroup
                                                                         .Select(e => e.Id)
                                                                         .ToList();
                                                                     List<Element> elementsSub =
@@ -345,12 +346,11 @@ namespace IxviRio.UpdateBIM.Revit
                                                                                 return idsObjetosInstance.Contains(e.Id);
                                                                             })
                                                                             .ToList();
-                                                                    // Every hosted instance is treated as having the
-                                                                    // same type as the first one, so hosted parts of
-                                                                    // other types are grouped under it.
+                                                                    // Hosted instances are handled one type at a
+                                                                    // time, so each group is labeled with its own type.
                                                                     var elem2 =
                                                                         document.GetElement(
-                                                                                lista[0].GetTypeId()) as
+                                                                                typeGroup.First().GetTypeId()) as
                                                                             Autodesk.Revit.DB.ElementType;
                                                                     foreach (KeyValuePair<string, List<Element>>
                                                                         systemPair in
@@ -376,6 +376,7 @@ namespace IxviRio.UpdateBIM.Revit
                                                                             cManageItems.createCopyManageItem(
                                                                                 item1);
                                                                         listaSub.Add(sub);
+                                                                    }
                                                                     }
                                                                 }
                                                             }
@@ -451,7 +452,7 @@ namespace IxviRio.UpdateBIM.Revit
                                         {
                                             // Hosted instances are grouped by family id and
                                             // instance name, and each group is resolved
-                                            // separately. Unlike the hosted branch above, this
+                                            // separately. Like the hosted branch above, this
                                             // keeps hosted parts of different types apart.
                                             Dictionary<string, List<FamilyInstance>> dictionaryFamImpot =
                                                 new Dictionary<string, List<FamilyInstance>>();
