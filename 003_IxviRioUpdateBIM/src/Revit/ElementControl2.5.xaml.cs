@@ -342,6 +342,7 @@ namespace IxviRio.UpdateBIM.Revit
         {
             if (e.RecordFilter.Conditions.Count > 0)
             {
+                RemoveGridFilter(e.RecordFilter.FieldName, grdArchivos2);
                 foreach (ComparisonCondition condition in e.RecordFilter.Conditions)
                 {
                     Infragistics.Windows.DataPresenter.RecordFilter recordFilter = new Infragistics.Windows.DataPresenter.RecordFilter { FieldName = e.RecordFilter.FieldName };
