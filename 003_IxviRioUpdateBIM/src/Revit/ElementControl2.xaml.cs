@@ -497,6 +497,11 @@ namespace IxviRio.UpdateBIM.Revit
                 }
             }
 
+            if (manage == null || manage.Count == 0)
+            {
+                return;
+            }
+
             ManageFamilyItem manager = manage[0];
 
             //// EN ESTE CASO NO PUEDE ACTUALIZAR
@@ -533,7 +538,7 @@ namespace IxviRio.UpdateBIM.Revit
                         versionActualizar.Add(version);
                     }
 
-                    if (manager.IsGroup == true && !versionActualizar.Contains(version))
+                    if (manager.IsGroup == true && !versionActualizar.Contains(version + "_IxviRioGROUP"))
                     {
                         // Group entries are stored with the "_IxviRioGROUP" suffix. Code reading
                         // this list tells groups from single families by that suffix.
