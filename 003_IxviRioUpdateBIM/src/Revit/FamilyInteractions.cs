@@ -811,6 +811,12 @@ namespace IxviRio.UpdateBIM.Revit
                             }
                             txn.Commit();
                         }
+
+                        Family familiaRecargada = familyDoc.LoadFamily(document, new LoadOpts());
+                        if (familiaRecargada != null)
+                        {
+                            family = familiaRecargada;
+                        }
                     }
 
                     // A .txt in the catalogue means the requested type may not exist in the family
@@ -1032,19 +1038,24 @@ namespace IxviRio.UpdateBIM.Revit
 
                     foreach (FamilySymbol symbol in symbolsToDelete)
                     {
-                        try
+                        using (SubTransaction sub = new SubTransaction(doc))
                         {
-                            // Se conserva el tipo insertado
-                            if (symbol.Name != symbolo.Name)
+                            try
                             {
-                            doc.Delete(symbol.Id);
+                                sub.Start();
+                                // Se conserva el tipo insertado
+                                if (symbol.Name != symbolo.Name)
+                                {
+                                doc.Delete(symbol.Id);
+                                }
+                                sub.Commit();
                             }
-                        }
-                        catch (Exception ex)
-                        {
-                            // A failed delete rolls back the whole transaction. The loop keeps
-                            // going on the rolled-back transaction and Commit follows.
-                            trans.RollBack();
+                            catch (Exception ex)
+                            {
+                                // A failed delete rolls back only its own sub-transaction. The
+                                // loop keeps going and Commit follows.
+                                sub.RollBack();
+                            }
                         }
                     }
 
@@ -1148,11 +1159,12 @@ namespace IxviRio.UpdateBIM.Revit
                                     {
                                         int[] NumbersInString = ObtenerValoresNumericos(parameterValue);
                                         // Angles such as "90º" take the number before the degree
-                                        // sign. The value is not converted to radians here.
+                                        // sign, and that number is converted to radians.
                                         int index = parameterValue.IndexOf('º');
                                         if (index != -1)
                                         {
                                             parameterDoubleValue = Convert.ToDouble(parameterValue.Substring(0, index).Replace(',', '.'), culture);
+                                            parameterDoubleValue = UnitUtils.ConvertToInternalUnits(parameterDoubleValue, DisplayUnitType.DUT_DECIMAL_DEGREES);
                                         }
                                     }
                                 }
@@ -1383,15 +1395,15 @@ namespace IxviRio.UpdateBIM.Revit
                         if (matches.Count > 0)
                         {
                             prevElementType = matches[0];
-                            // The stored version is read from the source document's element
-                            // (coincidence), not from the matching type in the active project.
-                            OldAplVersionMaterial = ParametroCompartido.ObtenerValorComoString(coincidence, NombreParametroCompartido.IxviRioVersionFile.ToString());
+                            // The stored version is read from the matching type in the active
+                            // project.
+                            OldAplVersionMaterial = ParametroCompartido.ObtenerValorComoString(prevElementType, NombreParametroCompartido.IxviRioVersionFile.ToString());
                         }
 
                         //Si lo que hay en el proyecto ya esta actualizado no hay que comprobar nada y retornamos el tipo del proyecto
-                        if (obsoleto || OldAplVersionMaterial == version ||
+                        if (matches.Count > 0 && (obsoleto || OldAplVersionMaterial == version ||
                             (version == Guid.Empty.ToString() + "_" + Guid.Empty.ToString() + "_" && string.IsNullOrEmpty(OldAplVersionMaterial)) ||
-                            (fromProject && string.IsNullOrEmpty(OldAplVersionMaterial) && string.IsNullOrEmpty(version)))
+                            (fromProject && string.IsNullOrEmpty(OldAplVersionMaterial) && string.IsNullOrEmpty(version))))
                         {
                             return matches[0];
                         }
@@ -3721,6 +3733,7 @@ namespace IxviRio.UpdateBIM.Revit
 
             if ((types.Count > 0))
             {
+                List<ManageFamilyTypes> nuevosTipos = new List<ManageFamilyTypes>();
                 foreach (ManageFamilyTypes item in types)
                 {
                     string nametype = item.TiposNameOriginal;
@@ -3739,7 +3752,7 @@ namespace IxviRio.UpdateBIM.Revit
                                 //Lo agrego a la lista que siempre va a estar actualizada con cada tipo que agrego que existe en txt para futuras comparaciones para retornar los solo correctos
                                 tiposAgregados.Add(uniqueId);
 
-                                types.Add(new ManageFamilyTypes() { TiposName = val.Key, TiposNameOriginal = val.Key, TiposUniqueId = uniqueId, enBD = enBD, Image = imagen });
+                                nuevosTipos.Add(new ManageFamilyTypes() { TiposName = val.Key, TiposNameOriginal = val.Key, TiposUniqueId = uniqueId, enBD = enBD, Image = imagen });
                             }
                         }
 
@@ -3751,6 +3764,7 @@ namespace IxviRio.UpdateBIM.Revit
 
                 }
 
+                types.AddRange(nuevosTipos);
             }
 
             return types;
@@ -4162,8 +4176,9 @@ namespace IxviRio.UpdateBIM.Revit
 
                         
 
-                        // Assumes the type just handled is the last one in the list.
-                        types.Last().parametros = pinT;
+                        // The entry whose original name matches the type just handled receives
+                        // the values.
+                        types.Last(t => t.TiposNameOriginal == item.Key).parametros = pinT;
                     }
                     ExisteTxt = true;
                 }
