@@ -538,8 +538,8 @@ namespace IxviRio.UpdateBIM.Revit
 				}
 			}
 
-			// This runs after the branches above, whether or not Guardar closed the dialog.
-			if (!string.IsNullOrEmpty(materialASustituir))
+			// This runs after the branches above, only when Guardar accepted the change.
+			if (this.DialogResult == DialogResult.OK && !string.IsNullOrEmpty(materialASustituir))
 			{
                 int numeroCapa;
                 // Capa can be "-1" (before the first layer) or "0". Only a positive index replaces
