@@ -451,6 +451,7 @@ namespace IxviRio.UpdateBIM.Revit
 
                         string tipo = ultraGridMateriales.ActiveRow.Cells["Tipo"].Value?.ToString() ?? "";
 
+                        Cambio_nombreTipo = "";
                         if (tipo == Conversion.Idioma("Cubierta")) Cambio_nombreTipo = "Cubierta";
                         if (tipo == Conversion.Idioma("Suelo")) Cambio_nombreTipo = "Suelo";
                         if (tipo == Conversion.Idioma("Muro")) Cambio_nombreTipo = "Muro";
