@@ -281,9 +281,9 @@ namespace IxviRio.UpdateBIM.Revit
                     if (idsClaseFiltro.Count > 0)
                     {
                         filtrado = true;
-                        // Setting the data source again resets the grid before the new IdClase
-                        // filter is added.
+                        // The previous IdClase filter is removed before the new one is added.
                         grdArchivos.DataSource = manageFamilyItems;
+                        RemoveGridFilter("IdClase");
                         var filter = new RecordFilter { FieldName = "IdClase" };
                         foreach (Guid idClase in idsClaseFiltro)
                         {
