@@ -273,10 +273,9 @@ namespace IxviRio.UpdateBIM.Revit
                                 NumCol += 1;
                                 newWidth = (gridWidth - (interCardSpaceX * 2 * (NumCol + 4))) / NumCol;
                             }
-                            else if (newWidth < grd.FieldLayouts[0].Fields[6].CellMinWidthResolved)
+                            else if (NumCol > 1 && newWidth < grd.FieldLayouts[0].Fields[6].CellMinWidthResolved)
                             {
-                                // When only one column fitted this leaves NumCol at zero and the
-                                // division below yields infinity.
+                                // A single column is kept as it is, so NumCol never reaches zero.
                                 NumCol -= 1;
                                 newWidth = (gridWidth - (interCardSpaceX * 2 * (NumCol + 4))) / NumCol;
                             }
