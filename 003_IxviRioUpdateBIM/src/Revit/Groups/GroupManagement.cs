@@ -80,8 +80,8 @@ namespace IxviRio.UpdateBIM.Revit.Groups
 
             // Manufacturer names are cached per id so each is queried at most once per call.
             Dictionary<string, string> dicManufacturers = new Dictionary<string, string>();
-            // These are declared outside the loops, so a member without a version value keeps the
-            // ids and MD5 of the previous member.
+            // These are declared outside the loops and reset for each member, so a member without
+            // a version value has empty ids and MD5.
             Guid IdManufacturerxFile = Guid.Empty;
             Guid IdItem = Guid.Empty;
             string md5 = string.Empty;
@@ -101,6 +101,9 @@ namespace IxviRio.UpdateBIM.Revit.Groups
                     if (element.IsValidObject) {
 
                         var infoObjectGroup = new ObjectGroup();
+                        IdManufacturerxFile = Guid.Empty;
+                        IdItem = Guid.Empty;
+                        md5 = string.Empty;
                         // Family instances read the version from their symbol; other elements read
                         // it from their type below.
                         if (element is FamilyInstance tempElement && tempElement.IsValidObject) {
@@ -461,6 +464,11 @@ namespace IxviRio.UpdateBIM.Revit.Groups
                 manageFamilyItem = ActualizaNuevoGrupoTemporal(manageFamilyItem, uiapp, manageFamilyItem.DocumentRuta);
             }
 
+            if (manageFamilyItem == null)
+            {
+                return manageFamilyItems;
+            }
+
             ModelPath path = ModelPathUtils.ConvertUserVisiblePathToModelPath(manageFamilyItem.DocumentRuta);
             openOptions.DetachFromCentralOption = DetachFromCentralOption.DetachAndDiscardWorksets;
             // These releases open the file by path with default options; older ones detach from
@@ -747,7 +755,7 @@ namespace IxviRio.UpdateBIM.Revit.Groups
                     {
                         idFamilyItemVerMax = (Guid)reader["Id"];
 
-                        var isGroup = (bool?)reader["IsGroup"];
+                        var isGroup = reader["IsGroup"] as bool?;
                         if (!isGroup.HasValue || isGroup == false) {
                             Mensajes.MostrarError(Conversion.Idioma("Ya existe una familia con ese nombre y no es un grupo."));    
                             return false;
@@ -1043,12 +1051,16 @@ namespace IxviRio.UpdateBIM.Revit.Groups
                             // The id is kept before ColocarGrupo so the original instance can be
                             // deleted after the new one is placed.
                             var delitem = item.Id;
+                            int instancesBefore = group.Groups.Size;
                             ColocarGrupo(group, uiapp);
-                            using (Transaction transaction = new Transaction(doc, "Create Group"))
+                            if (group.Groups.Size > instancesBefore)
                             {
-                                transaction.Start();
-                                doc.Delete(delitem);
-                                transaction.Commit();
+                                using (Transaction transaction = new Transaction(doc, "Create Group"))
+                                {
+                                    transaction.Start();
+                                    doc.Delete(delitem);
+                                    transaction.Commit();
+                                }
                             }
                         }
                         break;
