@@ -41,7 +41,7 @@ namespace IxviRio.UpdateBIM.Revit.Parameters
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(_sRuta));
                 }
-                if (!File.Exists(_sRuta))
+                if (!File.Exists(_sRuta) || caraMaterial == 0)
                 {
                     if (CrearArchivoParametros(_sRuta, caraMaterial) == true)
                     {
