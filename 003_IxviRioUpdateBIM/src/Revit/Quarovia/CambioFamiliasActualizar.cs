@@ -90,7 +90,7 @@ namespace IxviRio.UpdateBIM.Revit.Quarovia
                         // Only the first element whose name equals the type name is examined.
                         // Every branch ends in a break, so later elements with the same name are
                         // not considered.
-                        if (element != null && element.IsValidObject && !string.IsNullOrEmpty(element.Name) && element.Name.Equals(Path.GetFileNameWithoutExtension(nombreTipo)))
+                        if (element != null && element.IsValidObject && !string.IsNullOrEmpty(element.Name) && element.Name.Equals(nombreTipo))
                         {
                             string valorguidmda = ParametrosQuarovia.ObtenerValorComoStringPorGuid(element, Variables.Guid_Quarovia_DonaNombresTipo);
                             if (string.IsNullOrEmpty(valorguidmda))
@@ -626,11 +626,14 @@ namespace IxviRio.UpdateBIM.Revit.Quarovia
                         //aqui buscamos elementos que pueden estar relacionados con familias sustituidas
                         FilteredElementCollector elementCollector = new FilteredElementCollector(document).WherePasses(new FamilySymbolFilter(family.Id));
                         Family familyChange = null;
+                        ret = false;
                         foreach (Autodesk.Revit.DB.Element elem in elementCollector.ToList())
                         {
                             //equivale a ActualizarElemento pero no busca elementos, busca elementos donde exista el nombre
                             //de la familia que se va a insertar, y cambia la que hay en el directorio de trabajo
-                            familyChange = ActualizarFamilySymbol(uiapp, document, family, elem);
+                            Family familyActualizada = ActualizarFamilySymbol(uiapp, document, family, elem);
+                            if (familyActualizada != null)
+                                familyChange = familyActualizada;
                         }
                         //cambiamos la nueva
                         if (familyChange != null && familyChange.IsValidObject && !Variables.eliminarIxviRioVersionFilePorAlrorio)
