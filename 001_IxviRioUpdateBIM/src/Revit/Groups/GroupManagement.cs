@@ -519,7 +519,7 @@ namespace IxviRio.UpdateBIM.Revit.Groups
             {
 
                 // ActualizaNuevoGrupoTemporal returns null when no file is picked or the MD5 is
-                // unchanged. The lines after this one then dereference that result.
+                // unchanged; nothing is edited then.
                 manageFamilyItem = ActualizaNuevoGrupoTemporal(manageFamilyItem, uiapp, string.Empty);
             }
             else
@@ -531,6 +531,10 @@ namespace IxviRio.UpdateBIM.Revit.Groups
                 }
             }
 
+            if (manageFamilyItem == null)
+            {
+                return manageFamilyItems;
+            }
 
             ModelPath file = ModelPathUtils.ConvertUserVisiblePathToModelPath(manageFamilyItem.DocumentRuta);
             openoptions.DetachFromCentralOption = DetachFromCentralOption.DetachAndDiscardWorksets;
