@@ -113,20 +113,20 @@ namespace IxviRio.UpdateBIM.Revit
                         FamilySymbol element = FI.InsertedElements[0] as FamilySymbol;
                         Family family = element.Family;
                         // All types of the same family are collected. The loop below runs once for
-                        // each of them but always queries instances of the inserted symbol.
+                        // each of them and queries the instances of that type.
                         List<Element> familySymbols = new FilteredElementCollector(document).WherePasses(new FamilySymbolFilter(family.Id)).ToList();
                         foreach (Element subElement in familySymbols)
                         {
                             FamilySymbol subFamilySymbol = subElement as FamilySymbol;
                             // Instances inside model groups are skipped: only those with an
                             // invalid GroupId are counted.
-                            List<Element> instances = new FilteredElementCollector(document).WherePasses(new FamilyInstanceFilter(document, element.Id)).ToList().Where(x => x.GroupId.Equals(ElementId.InvalidElementId)).ToList();
+                            List<Element> instances = new FilteredElementCollector(document).WherePasses(new FamilyInstanceFilter(document, subFamilySymbol.Id)).ToList().Where(x => x.GroupId.Equals(ElementId.InvalidElementId)).ToList();
                             if (instances.Count > 0)
                             {
                                 // This first call builds the candidate item only for comparison or
                                 // reassignment. The later branch overwrites it before it is ever
                                 // added.
-                                ManageItems fi = Repositories.cManageItems.setFamilyItem(element.Family.Name, element.Name, element.Id, instances.Count, false, null, instances, element, element.Family.Name + "_" + element.Name, ref obsoletos, ref versionActualizar);
+                                ManageItems fi = Repositories.cManageItems.setFamilyItem(subFamilySymbol.Family.Name, subFamilySymbol.Name, subFamilySymbol.Id, instances.Count, false, null, instances, subFamilySymbol, subFamilySymbol.Family.Name + "_" + subFamilySymbol.Name, ref obsoletos, ref versionActualizar);
                                 
                                 // For a sibling type of the same family, the data of the new build
                                 // is copied onto the existing row with the same Family and Type
@@ -240,13 +240,14 @@ namespace IxviRio.UpdateBIM.Revit
                                                         List<FamilyInstance> instancesHosted = new FilteredElementCollector(host.Document).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Where(instances => instances.Host != null && idsObjetos.Contains(instances.Host.Id)).ToList();
                                                         if (instancesHosted.Count > 0 && instancesHosted[0].Category != null && instancesHosted[0].Category.CategoryType == CategoryType.Model && instancesHosted[0].Category.Parent == null)
                                                         {
-                                                            List<ElementId> idsObjetosInstance = instancesHosted.Select(e => e.Id).ToList();
+                                                            foreach (var typeGroup in instancesHosted.GroupBy(h => h.GetTypeId().IntegerValue))
+                                                            {
+                                                            List<ElementId> idsObjetosInstance = typeGroup.Select(e => e.Id).ToList();
                                                             List<Element> hosted = new FilteredElementCollector(host.Document).WhereElementIsNotElementType().ToElements().Where(e => idsObjetosInstance.Contains(e.Id)).ToList();
-                                                            ElementType hostedType = document.GetElement(instancesHosted[0].GetTypeId()) as ElementType;
-                                                            // Every hosted instance is treated as having the
-                                                            // type of the first one; the result is stored as
-                                                            // subcomponents to be attached to their host row
-                                                            // later.
+                                                            ElementType hostedType = document.GetElement(typeGroup.First().GetTypeId()) as ElementType;
+                                                            // Hosted instances are handled one type at a time;
+                                                            // the result is stored as subcomponents to be
+                                                            // attached to their host row later.
                                                             Dictionary<string, List<Element>> hostedParents = Repositories.cManageItems.GetSystemFamilySuperComponent(hostedType, hosted);
                                                             foreach (KeyValuePair<string, List<Element>> hostedParent in hostedParents)
                                                             {
@@ -255,6 +256,7 @@ namespace IxviRio.UpdateBIM.Revit
                                                                 fi = Repositories.cManageItems.setFamilyItem(hostedType.Category.Name, hostedType.Name, hostedType.Id, hostedParent.Value.Count, true, HostFamilies, hostedParent.Value, null, hostedParent.Key, ref obsoletos, ref versionActualizar);
                                                                 ManageItemsSub subFi = Repositories.cManageItems.createCopyManageItem(fi);
                                                                 subComponents.Add(subFi);
+                                                            }
                                                             }
                                                         }
                                                     }
