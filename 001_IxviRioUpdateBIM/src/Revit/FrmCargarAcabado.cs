@@ -550,10 +550,10 @@ namespace IxviRio.UpdateBIM.Revit
 
             }
 
-            // This runs after the button's work whenever materialASustituir was set at
-            // construction, whether or not Guardar succeeded or the name prompt was cancelled. A
-            // positive Capa overrides tipoPosicion; "", "0" and "-1" keep it.
-            if (!string.IsNullOrEmpty(materialASustituir))
+            // This runs after the button's work when materialASustituir was set at construction
+            // and Guardar accepted the change. A positive Capa overrides tipoPosicion; "", "0"
+            // and "-1" keep it.
+            if (this.DialogResult == DialogResult.OK && !string.IsNullOrEmpty(materialASustituir))
             {
                 if (int.TryParse(capa, out int capaSeleccionada) && capaSeleccionada > 0)
                 {
