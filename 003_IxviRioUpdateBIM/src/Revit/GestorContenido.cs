@@ -501,9 +501,8 @@ namespace IxviRio.UpdateBIM.Revit
 				}
 				else
 				{
-					// With no parameters and a null response body this loop throws, because only
-					// the branch above checks familyIdItem for null.
-					foreach (var guid in familyIdItem)
+					// With no parameters, a null response body is treated as an empty list.
+					foreach (var guid in familyIdItem ?? new List<string>())
 					{
 						var cond = new ComparisonCondition(ComparisonOperator.Equals, guid);
 						rf.Conditions.Add(cond);
