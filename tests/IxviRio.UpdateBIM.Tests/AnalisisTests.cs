@@ -18,7 +18,7 @@ using Xunit;
 namespace IxviRio.UpdateBIM.Tests
 {
   /// <summary>
-  /// "Analizar Proyecto" (J13-J15) on a stand-in project with two catalogue families: A is current,
+  /// "Analizar Proyecto" on a stand-in project with two catalogue families: A is current,
   /// B was inserted from an older file of its item. The window (WPF) can't open under Mono, so each
   /// test calls the non-WPF code that the window calls, as it calls it.
   /// </summary>

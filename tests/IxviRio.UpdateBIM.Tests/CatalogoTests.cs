@@ -22,7 +22,7 @@ using Xunit;
 namespace IxviRio.UpdateBIM.Tests
 {
   /// <summary>
-  /// "Acceso Nube" (J4-J7) on a public manufacturer of the test: classes Mobiliario > Sillas and
+  /// "Acceso Nube" on a public manufacturer of the test: classes Mobiliario > Sillas and
   /// Iluminación, the items Silla (Sillas; types "Silla 45" and "Silla 50" with Material Roble and
   /// Haya), Mesa (Mobiliario, Material Roble) and Lámpara (Iluminación). GestorContenido is WPF
   /// and can't open under Mono: each test makes the calls the window makes, with its arguments.

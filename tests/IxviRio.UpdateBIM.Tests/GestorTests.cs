@@ -19,7 +19,7 @@ using Xunit;
 namespace IxviRio.UpdateBIM.Tests
 {
   /// <summary>
-  /// The content manager (J8, J9) of a manufacturer of the test's own. GestorContenido and
+  /// The content manager of a manufacturer of the test's own. GestorContenido and
   /// DetalleGestor are WPF and can't open under Mono: each test calls the repository, request and
   /// document code that their handlers call, as they call it, behind the paid-account and storage
   /// checks.
