@@ -90,7 +90,7 @@ namespace IxviRio.UpdateBIM.Tests
       if (App.thisApp == null) App.thisApp = new App();
       string mensaje = "";
       Assert.Equal(Result.Succeeded, new CmdMateriales().Execute(new ExternalCommandData(uiapp), ref mensaje, new ElementSet()));
-      FrmMateriales form = App.m_MyForm3;
+      FrmMateriales form = App.m_FrmMateriales;
       try
       {
         var grid = Campo<UltraGrid>(form, "ultraGridMateriales");
@@ -138,7 +138,7 @@ namespace IxviRio.UpdateBIM.Tests
       finally
       {
         form.Close();
-        App.m_MyForm3 = null;
+        App.m_FrmMateriales = null;
         uiapp.RaiseIdling();
       }
     }

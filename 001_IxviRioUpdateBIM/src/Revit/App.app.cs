@@ -40,9 +40,9 @@ namespace IxviRio.UpdateBIM.Revit
         #region Campos
         private static UIApplication uIApplication = null;
         internal static App thisApp = null;
-        public static ElementControl2 m_MyForm;
-        public static GestorContenido m_MyForm2;
-        public static FrmMateriales m_MyForm3;
+        public static ElementControl2 m_ElementControl;
+        public static GestorContenido m_GestorContenido;
+        public static FrmMateriales m_FrmMateriales;
         public bool enEspera = false;
         public bool enEspera2 = false;
         static string _namespace_prefix = typeof(App).Namespace + ".";
@@ -430,9 +430,9 @@ namespace IxviRio.UpdateBIM.Revit
                         #region Abrir Form y eliminar datos
                         if (deletedIds != null && deletedIds.Count > 0)
                         {
-                            if(m_MyForm != null && m_MyForm.manageItems != null && m_MyForm.manageItems.Count > 0)
+                            if(m_ElementControl != null && m_ElementControl.manageItems != null && m_ElementControl.manageItems.Count > 0)
                             {
-                                List<ManageItems> manageItemsold = m_MyForm.manageItems;
+                                List<ManageItems> manageItemsold = m_ElementControl.manageItems;
 
                                 for (int i = manageItemsold.Count -1; i >= 0; i--)
                                 {
@@ -453,10 +453,10 @@ namespace IxviRio.UpdateBIM.Revit
                                         manageItemsold.RemoveAt(i);
                                     }
                                 }
-                                m_MyForm.manageItems = manageItemsold;
+                                m_ElementControl.manageItems = manageItemsold;
 
                                 var filtro = new List<ManageFamilyItem>();
-                                m_MyForm.Reload(filtro, false);
+                                m_ElementControl.Reload(filtro, false);
 
                             }
                            
@@ -612,13 +612,13 @@ namespace IxviRio.UpdateBIM.Revit
                         Mensajes.MostrarAviso(Conversion.Idioma("Se ha iniciado sesión con su usuario en otro ordenador.") +
                             "\n " + Conversion.Idioma("Deberá volver a iniciar sesión para poder seguir usando el PlugIn."));
                         IxviRio.UpdateBIM.Auth.Wordpress.User.CerrarSesion();
-                        if (m_MyForm != null)
+                        if (m_ElementControl != null)
                         {
-                            m_MyForm.Close();
+                            m_ElementControl.Close();
                         }
-                        if (m_MyForm2 != null)
+                        if (m_GestorContenido != null)
                         {
-                            m_MyForm2.Close();
+                            m_GestorContenido.Close();
                         }
                     }
                 }
@@ -710,16 +710,16 @@ namespace IxviRio.UpdateBIM.Revit
         }
         public Result OnShutdown(UIControlledApplication application)
         {
-            if (m_MyForm != null && m_MyForm.IsLoaded)
+            if (m_ElementControl != null && m_ElementControl.IsLoaded)
             {
-                m_MyForm.Close();
-                m_MyForm = null;
+                m_ElementControl.Close();
+                m_ElementControl = null;
                 application.Idling -= IdlingHandler;
             }
-            if (m_MyForm2 != null && m_MyForm2.IsLoaded)
+            if (m_GestorContenido != null && m_GestorContenido.IsLoaded)
             {
-                m_MyForm2.Close();
-                m_MyForm2 = null;
+                m_GestorContenido.Close();
+                m_GestorContenido = null;
                 application.Idling -= IdlingHandler2;
             }
             application.ControlledApplication.DocumentChanged -= OnDocumentChanged;
@@ -776,37 +776,37 @@ namespace IxviRio.UpdateBIM.Revit
             {
                 string query = "INSERT INTO MetricsData (IdMetric, Value1, Value2, Value3, Date, IdUser, programVersion) VALUES ('4f201670-69fa-4d03-9915-071c05bf4ca7', '" + EscaparSql(AppCore.Usuario) + "', '" + EscaparSql(AppCore.Maquina) + "', '" + EscaparSql(AppCore.Ip) + "', GETDATE(), '" + IxviRio.UpdateBIM.Auth.Wordpress.User.id.ToString() + "', 2025022400)";
                 Conexiones.ConsultaSql(query);
-                if (m_MyForm == null || !(m_MyForm.IsLoaded))
+                if (m_ElementControl == null || !(m_ElementControl.IsLoaded))
                 {
                     // Creamos el ElementControl2 para que muestre el contenido de nuestros modelos.
-                    m_MyForm = new ElementControl2(uiapp, uiapp.ActiveUIDocument.Document);
+                    m_ElementControl = new ElementControl2(uiapp, uiapp.ActiveUIDocument.Document);
 
-                    if (m_MyForm != null)
+                    if (m_ElementControl != null)
                     {
                         // Lo mostramos en pantalla.
-                        m_MyForm.Show();
+                        m_ElementControl.Show();
                         uiapp.Idling += IdlingHandler;
                     }
 
                     // Si no se ha logrado abrir el ElementControl2 es que es la primera vez que se muestra el Plugin.
-                    if (m_MyForm == null || !(m_MyForm.IsLoaded))
+                    if (m_ElementControl == null || !(m_ElementControl.IsLoaded))
                     {
                         // Mostramos el gestor de contenido para que el usuario se acostumbre al entorno y lo configure.
 
-                        if (m_MyForm2 == null || !(m_MyForm2.IsLoaded))
+                        if (m_GestorContenido == null || !(m_GestorContenido.IsLoaded))
                         {
-                            m_MyForm2 = new GestorContenido(uiapp, false);
-                            m_MyForm2.Show();
+                            m_GestorContenido = new GestorContenido(uiapp, false);
+                            m_GestorContenido.Show();
                         }
 
 #if DEBUG
 #else
                         // Mostramos de nuevo el ElementControl2 que contiene los modelos relacionados con este.
-                        m_MyForm = new ElementControl2(uiapp, uiapp.ActiveUIDocument.Document);
+                        m_ElementControl = new ElementControl2(uiapp, uiapp.ActiveUIDocument.Document);
 
-                        if (m_MyForm != null)
+                        if (m_ElementControl != null)
                         {
-                            m_MyForm.Show();
+                            m_ElementControl.Show();
                             uiapp.Idling += IdlingHandler;
                         }
 #endif
@@ -814,21 +814,21 @@ namespace IxviRio.UpdateBIM.Revit
                 }
                 else
                 {
-                    m_MyForm.Request.Make(RequestId.BringToFront1);
+                    m_ElementControl.Request.Make(RequestId.BringToFront1);
                 }
             }
             catch (Exception)
             {
-                if (m_MyForm == null || !(m_MyForm.IsLoaded))
+                if (m_ElementControl == null || !(m_ElementControl.IsLoaded))
                 {
-                    if (m_MyForm2 == null || !(m_MyForm2.IsLoaded))
+                    if (m_GestorContenido == null || !(m_GestorContenido.IsLoaded))
                     {
-                        m_MyForm2 = new GestorContenido(uiapp, false);
+                        m_GestorContenido = new GestorContenido(uiapp, false);
                     }
-                    m_MyForm = new ElementControl2(uiapp, uiapp.ActiveUIDocument.Document);
-                    if (m_MyForm != null)
+                    m_ElementControl = new ElementControl2(uiapp, uiapp.ActiveUIDocument.Document);
+                    if (m_ElementControl != null)
                     {
-                        m_MyForm.Show();
+                        m_ElementControl.Show();
                         uiapp.Idling += IdlingHandler;
                     }
                 }
@@ -853,24 +853,24 @@ namespace IxviRio.UpdateBIM.Revit
                     query = "INSERT INTO MetricsData (IdMetric, Value1, Value2, Value3, Date, IdUser, programVersion) VALUES ('5582086e-14f1-45ab-8a44-bc8235fa825f', '" + EscaparSql(AppCore.Usuario) + "', '" + EscaparSql(AppCore.Maquina) + "', '" + EscaparSql(AppCore.Ip) + "', GETDATE(), '" + IxviRio.UpdateBIM.Auth.Wordpress.User.id.ToString() + "', 2025022400)";
                     Conexiones.ConsultaSql(query);
                 }
-                if (m_MyForm2 == null || !(m_MyForm2.IsLoaded))
+                if (m_GestorContenido == null || !(m_GestorContenido.IsLoaded))
                 {
                     // Creamos el formulario y lo mostramos.
-                    m_MyForm2 = new GestorContenido(uiapp, gestor);
-                    m_MyForm2.Show();
+                    m_GestorContenido = new GestorContenido(uiapp, gestor);
+                    m_GestorContenido.Show();
 
                     // Para poder realizar acciones en Revit necesitamos que sea el propio Revit que las ejecute por eso debemos usar el IdlingHandler.
                     uiapp.Idling += IdlingHandler2;
                 }
                 else
                 {
-                    if (gestor != m_MyForm2.gestor)
+                    if (gestor != m_GestorContenido.gestor)
                     {
-                        m_MyForm2.ChangeForm(gestor);
+                        m_GestorContenido.ChangeForm(gestor);
                     }
 
                     GestorContenido.FormularioGestorAbierto = gestor; // Variable global para hacer saber que formulario está abierto.
-                    m_MyForm2.Request.Make(RequestId.BringToFront2);
+                    m_GestorContenido.Request.Make(RequestId.BringToFront2);
 
                 }
 
@@ -883,11 +883,11 @@ namespace IxviRio.UpdateBIM.Revit
         {
             try
             {
-                if (m_MyForm3 == null)
+                if (m_FrmMateriales == null)
                 {
                     // Creamos el formulario y lo mostramos.
-                    m_MyForm3 = new FrmMateriales(uiapp);
-                    m_MyForm3.Show();
+                    m_FrmMateriales = new FrmMateriales(uiapp);
+                    m_FrmMateriales.Show();
 
                     // Para poder realizar acciones en Revit necesitamos que sea el propio Revit que las ejecute por eso debemos usar el IdlingHandler.
                     uiapp.Idling += IdlingHandler3;
@@ -895,10 +895,10 @@ namespace IxviRio.UpdateBIM.Revit
                 else
                 {
 
-                    m_MyForm3.Close();
-                    m_MyForm3 = null;
-                    m_MyForm3 = new FrmMateriales(uiapp);
-                    m_MyForm3.Show();
+                    m_FrmMateriales.Close();
+                    m_FrmMateriales = null;
+                    m_FrmMateriales = new FrmMateriales(uiapp);
+                    m_FrmMateriales.Show();
 
                     uiapp.Idling += IdlingHandler3;
 
@@ -920,16 +920,16 @@ namespace IxviRio.UpdateBIM.Revit
                 // Obtenemos la información para poder trabajar con Revit.
                 UIApplication uiapp = sender as UIApplication;
 
-                if (!(m_MyForm.IsLoaded))
+                if (!(m_ElementControl.IsLoaded))
                 {
                     uiapp.Idling -= IdlingHandler;
                     return;
                 }
 
-                if (m_MyForm != null && m_MyForm.IsLoaded && enEspera2)
+                if (m_ElementControl != null && m_ElementControl.IsLoaded && enEspera2)
                 {
                     enEspera2 = false;
-                    m_MyForm.Reload(m_MyForm.manageFamilyItemsComunicacion, false);
+                    m_ElementControl.Reload(m_ElementControl.manageFamilyItemsComunicacion, false);
                 }
                 else
                 {
@@ -951,7 +951,7 @@ namespace IxviRio.UpdateBIM.Revit
                         Variables.FirstInsertGroup = false;
                     }
                     // Recuperamos el ID de la petición realizada para realiza la acción correspondiente de entre las opciones disponibles.
-                    RequestId request = m_MyForm.Request.Take();
+                    RequestId request = m_ElementControl.Request.Take();
 
                     if (request != RequestId.None && request != RequestId.BringToFront2)
                     {
@@ -964,8 +964,8 @@ namespace IxviRio.UpdateBIM.Revit
                         try
                         {
                             // Función que tiene un switch enorme con todas las posibles acciones.
-                            var actualizado = RequestHandler.Execute(uiapp, request, m_MyForm.manageFamilyItemComunicacion, m_MyForm.ManageFamilyTypesComunicacion, m_MyForm.manageFamilyItemsComunicacion);
-                            m_MyForm.manageFamilyItemsComunicacion = actualizado;
+                            var actualizado = RequestHandler.Execute(uiapp, request, m_ElementControl.manageFamilyItemComunicacion, m_ElementControl.ManageFamilyTypesComunicacion, m_ElementControl.manageFamilyItemsComunicacion);
+                            m_ElementControl.manageFamilyItemsComunicacion = actualizado;
                         }
                         catch (Exception)
                         {
@@ -974,13 +974,13 @@ namespace IxviRio.UpdateBIM.Revit
                         {
                             if (request != RequestId.BringToFront1 && request != RequestId.BringToFront2)
                             {
-                                if (!m_MyForm.manageFamilyItemComunicacion.IsRVT || request == RequestId.ActualizarFamilias)
+                                if (!m_ElementControl.manageFamilyItemComunicacion.IsRVT || request == RequestId.ActualizarFamilias)
                                 {
-                                    if (request == RequestId.LoadFamilia && m_MyForm.manageFamilyItemsComunicacion.Count > 0)
+                                    if (request == RequestId.LoadFamilia && m_ElementControl.manageFamilyItemsComunicacion.Count > 0)
                                     {
-                                        m_MyForm.manageFamilyItemComunicacion = m_MyForm.manageFamilyItemsComunicacion[0];
+                                        m_ElementControl.manageFamilyItemComunicacion = m_ElementControl.manageFamilyItemsComunicacion[0];
                                     }
-                                    m_MyForm.Reload(m_MyForm.manageFamilyItemsComunicacion, false);
+                                    m_ElementControl.Reload(m_ElementControl.manageFamilyItemsComunicacion, false);
                                 }
                                 else
                                 {
@@ -988,29 +988,29 @@ namespace IxviRio.UpdateBIM.Revit
                                 }
 
                                 // ÚlTIMO PASO: Traer al frente la ventana una vez ha realizado la acción.
-                                m_MyForm.WakeUp();
+                                m_ElementControl.WakeUp();
 
                             }
                             else if (request == RequestId.BringToFront1)
                             {
-                                m_MyForm.WakeUp();
+                                m_ElementControl.WakeUp();
                             }
                         }
                     }
                 }
 
                 // En caso de que se detecten cambios en el modelo se actualizar los datos se muestran.
-                if (!m_MyForm.document.IsValidObject || m_MyForm.document.PathName != uiapp.ActiveUIDocument.Document.PathName)
+                if (!m_ElementControl.document.IsValidObject || m_ElementControl.document.PathName != uiapp.ActiveUIDocument.Document.PathName)
                 {
                     // Comprobamos que hay un documento abierto
                     if (uiapp.ActiveUIDocument != null)
                     {
-                        m_MyForm.document = uiapp.ActiveUIDocument.Document;
-                        m_MyForm.RecargarInfo(uiapp);
+                        m_ElementControl.document = uiapp.ActiveUIDocument.Document;
+                        m_ElementControl.RecargarInfo(uiapp);
                     }
                     else
                     {
-                        m_MyForm.Close();
+                        m_ElementControl.Close();
                     }
                 }
 
@@ -1030,26 +1030,26 @@ namespace IxviRio.UpdateBIM.Revit
 
                 List<ManageFamilyItem> manageFamilyItemsComunicacion = new List<ManageFamilyItem>();
 
-                if (!(m_MyForm2.IsLoaded))
+                if (!(m_GestorContenido.IsLoaded))
                 {
                     uiapp.Idling -= IdlingHandler2;
                     return;
                 }
 
-                if (m_MyForm != null && m_MyForm.IsLoaded && enEspera)
+                if (m_ElementControl != null && m_ElementControl.IsLoaded && enEspera)
                 {
                     enEspera = false;
-                    m_MyForm.Reload(m_MyForm2.manageFamilyItemsComunicacion, false);
+                    m_ElementControl.Reload(m_GestorContenido.manageFamilyItemsComunicacion, false);
                 }
                 else
                 {
                     if (Variables.FirstInsertGroup)
                     {
-                        m_MyForm2.btnInsertarGrupo.Content = Conversion.Idioma("Insert Group");
-                        m_MyForm2.lblTextoGrupos.Text = "";
+                        m_GestorContenido.btnInsertarGrupo.Content = Conversion.Idioma("Insert Group");
+                        m_GestorContenido.lblTextoGrupos.Text = "";
                     }
                     // Recuperamos el ID de la petición realizada para realiza la acción correspondiente de entre las opciones disponibles.
-                    RequestId request = m_MyForm2.Request.Take();
+                    RequestId request = m_GestorContenido.Request.Take();
                     if (request != RequestId.None)
                     {
                         if (ComprobarUsuarioOrdenador())
@@ -1060,21 +1060,21 @@ namespace IxviRio.UpdateBIM.Revit
                         try
                         {
                             // Función que tiene un switch enorme con todas las posibles acciones.
-                            manageFamilyItemsComunicacion = RequestHandler.Execute2(uiapp, request, m_MyForm2.manageFamilyItemComunicacion, m_MyForm2.manageFamilyTypesComunicacion, m_MyForm2.manageFamilyClassComunicacion,m_MyForm2.cargaDirecta);
+                            manageFamilyItemsComunicacion = RequestHandler.Execute2(uiapp, request, m_GestorContenido.manageFamilyItemComunicacion, m_GestorContenido.manageFamilyTypesComunicacion, m_GestorContenido.manageFamilyClassComunicacion,m_GestorContenido.cargaDirecta);
 
                             
 
-                            m_MyForm2.manageFamilyItemsComunicacion = manageFamilyItemsComunicacion;
+                            m_GestorContenido.manageFamilyItemsComunicacion = manageFamilyItemsComunicacion;
                         }
 
                         finally
                         {
-                            if (m_MyForm != null && m_MyForm.IsLoaded && request != RequestId.GetProjectInfo && request != RequestId.BringToFront1 && request != RequestId.BringToFront2 && m_MyForm2.manageFamilyItemsComunicacion != null && m_MyForm2.manageFamilyItemsComunicacion.Count > 0)
+                            if (m_ElementControl != null && m_ElementControl.IsLoaded && request != RequestId.GetProjectInfo && request != RequestId.BringToFront1 && request != RequestId.BringToFront2 && m_GestorContenido.manageFamilyItemsComunicacion != null && m_GestorContenido.manageFamilyItemsComunicacion.Count > 0)
                             {
-                                m_MyForm.manageFamilyItemComunicacion = m_MyForm2.manageFamilyItemsComunicacion[0];
-                                if (m_MyForm2.manageFamilyItemComunicacion != null && !m_MyForm2.manageFamilyItemComunicacion.IsRVT)
+                                m_ElementControl.manageFamilyItemComunicacion = m_GestorContenido.manageFamilyItemsComunicacion[0];
+                                if (m_GestorContenido.manageFamilyItemComunicacion != null && !m_GestorContenido.manageFamilyItemComunicacion.IsRVT)
                                 {
-                                    m_MyForm.Reload(m_MyForm2.manageFamilyItemsComunicacion, false);
+                                    m_ElementControl.Reload(m_GestorContenido.manageFamilyItemsComunicacion, false);
                                 }
                                 else
                                 {
@@ -1085,35 +1085,35 @@ namespace IxviRio.UpdateBIM.Revit
                             {
                                 if (manageFamilyItemsComunicacion[0] != null)
                                 {
-                                    m_MyForm2.Reload(manageFamilyItemsComunicacion[0]);
+                                    m_GestorContenido.Reload(manageFamilyItemsComunicacion[0]);
                                 }
                             }
-                            else if (request == RequestId.GetProjectInfo && m_MyForm2.cargaDirecta)
+                            else if (request == RequestId.GetProjectInfo && m_GestorContenido.cargaDirecta)
                             {
-                                m_MyForm2.ReloadCargaDirecta();
+                                m_GestorContenido.ReloadCargaDirecta();
 
                             }
 
 
                             if (request == RequestId.BringToFront2)
                             {
-                                m_MyForm2.WakeUp();
+                                m_GestorContenido.WakeUp();
                             }
                             if (request == RequestId.LoadFamilia)
                             {
-                                m_MyForm2.WakeUp();
+                                m_GestorContenido.WakeUp();
                             }
                             if (request == RequestId.LoadFamiliaMultiple)
                             {
-                                m_MyForm2.WakeUp();
+                                m_GestorContenido.WakeUp();
                             }
                             if (request == RequestId.TraducirContenido)
                             {
-                                m_MyForm2.WakeUp();
+                                m_GestorContenido.WakeUp();
                             }
                             if (request == RequestId.GetProjectInfo)
                             {
-                                m_MyForm2.WakeUp();
+                                m_GestorContenido.WakeUp();
                             }
                         }
                     }
@@ -1122,14 +1122,14 @@ namespace IxviRio.UpdateBIM.Revit
                         if (Variables.FirstInsertGroup)
                         {
                             Variables.FirstInsertGroup = false;
-                            if (m_MyForm2.cmbFabricante.SelectedItem != null && m_MyForm2.cmbFabricante.SelectedItem.GetType() == typeof(ManageManufacturer))
+                            if (m_GestorContenido.cmbFabricante.SelectedItem != null && m_GestorContenido.cmbFabricante.SelectedItem.GetType() == typeof(ManageManufacturer))
                             {
-                                ManageManufacturer manageManufacturer = m_MyForm2.cmbFabricante.SelectedItem as ManageManufacturer;
-                                if (((Infragistics.Windows.DataPresenter.DataPresenterBase)m_MyForm2.grdArchivos).SelectedItems.Count() == 1)
+                                ManageManufacturer manageManufacturer = m_GestorContenido.cmbFabricante.SelectedItem as ManageManufacturer;
+                                if (((Infragistics.Windows.DataPresenter.DataPresenterBase)m_GestorContenido.grdArchivos).SelectedItems.Count() == 1)
                                 {
-                                    DataRecord selectedRecord = ((Infragistics.Windows.DataPresenter.DataPresenterBase)m_MyForm2.grdArchivos).SelectedItems.Records[0] as DataRecord;
+                                    DataRecord selectedRecord = ((Infragistics.Windows.DataPresenter.DataPresenterBase)m_GestorContenido.grdArchivos).SelectedItems.Records[0] as DataRecord;
                                     Guid idSelected = (Guid)selectedRecord.Cells[1].Value;
-                                    m_MyForm2.cargarItems(manageManufacturer, idSelected, Guid.Empty);
+                                    m_GestorContenido.cargarItems(manageManufacturer, idSelected, Guid.Empty);
                                 }
                             }
                         }
@@ -1155,7 +1155,7 @@ namespace IxviRio.UpdateBIM.Revit
 
                 if (uiapp.ActiveUIDocument == null)
                 {
-                    m_MyForm2.Close();
+                    m_GestorContenido.Close();
                 }
             }
             catch (Exception)
@@ -1221,34 +1221,34 @@ namespace IxviRio.UpdateBIM.Revit
                 // Obtenemos la información para poder trabajar con Revit.
                 UIApplication uiapp = sender as UIApplication;
 
-                if (m_MyForm3 == null)
+                if (m_FrmMateriales == null)
                 {
                     uiapp.Idling -= IdlingHandler3;
                     return;
                 }
 
 
-                if (m_MyForm3.Request != null)
+                if (m_FrmMateriales.Request != null)
                 {
                     // Recuperamos el ID de la petición realizada para realiza la acción correspondiente de entre las opciones disponibles.
-                    RequestId request = m_MyForm3.Request.Take();
+                    RequestId request = m_FrmMateriales.Request.Take();
 
                     switch (request)
                     {
                         case RequestId.CargarMaterial:
-                            Funciones.AplicarASolucionConstructiva(uiapp, m_MyForm3.materialSeleccionado);
-                            m_MyForm3.Reload();
+                            Funciones.AplicarASolucionConstructiva(uiapp, m_FrmMateriales.materialSeleccionado);
+                            m_FrmMateriales.Reload();
                             break;
 
                         case RequestId.CambiarMaterial:
                             Funciones.CambiarSolucionConstructiva(
-                                uiapp, m_MyForm3.Cambio_nombreMaterial,
-                                m_MyForm3.Cambio_nombreMaterialSeleccionado,
-                                m_MyForm3.Cambio_solucionConstructiva,
-                                m_MyForm3.Cambio_nombreTipo,
-                                m_MyForm3.NombreFabricanteInicial,
-                                m_MyForm3.NombreFabricanteFinal);
-                            m_MyForm3.Reload();
+                                uiapp, m_FrmMateriales.Cambio_nombreMaterial,
+                                m_FrmMateriales.Cambio_nombreMaterialSeleccionado,
+                                m_FrmMateriales.Cambio_solucionConstructiva,
+                                m_FrmMateriales.Cambio_nombreTipo,
+                                m_FrmMateriales.NombreFabricanteInicial,
+                                m_FrmMateriales.NombreFabricanteFinal);
+                            m_FrmMateriales.Reload();
                             break;
 
                         default:
@@ -1260,7 +1260,7 @@ namespace IxviRio.UpdateBIM.Revit
 
                 if (uiapp.ActiveUIDocument == null)
                 {
-                    m_MyForm3.Close();
+                    m_FrmMateriales.Close();
                 }
             }
             catch (Exception)
@@ -1275,27 +1275,27 @@ namespace IxviRio.UpdateBIM.Revit
                 // Obtenemos la información para poder trabajar con Revit.
                 UIApplication uiapp = sender as UIApplication;
 
-                if (m_MyForm3.Request != null)
+                if (m_FrmMateriales.Request != null)
                 {
                     // Recuperamos el ID de la petición realizada para realiza la acción correspondiente de entre las opciones disponibles.
-                    RequestId request = m_MyForm3.Request.Take();
+                    RequestId request = m_FrmMateriales.Request.Take();
 
                     switch (request)
                     {
                         case RequestId.CargarMaterial:
-                            Funciones.AplicarASolucionConstructiva(uiapp, m_MyForm3.materialSeleccionado);
-                            m_MyForm3.Reload();
+                            Funciones.AplicarASolucionConstructiva(uiapp, m_FrmMateriales.materialSeleccionado);
+                            m_FrmMateriales.Reload();
                             break;
 
                         case RequestId.CambiarMaterial:
                             Funciones.CambiarSolucionConstructiva(
-                                uiapp, m_MyForm3.Cambio_nombreMaterial,
-                                m_MyForm3.Cambio_nombreMaterialSeleccionado,
-                                m_MyForm3.Cambio_solucionConstructiva,
-                                m_MyForm3.Cambio_nombreTipo,
-                                m_MyForm3.NombreFabricanteInicial,
-                                m_MyForm3.NombreFabricanteFinal);
-                            m_MyForm3.Reload();
+                                uiapp, m_FrmMateriales.Cambio_nombreMaterial,
+                                m_FrmMateriales.Cambio_nombreMaterialSeleccionado,
+                                m_FrmMateriales.Cambio_solucionConstructiva,
+                                m_FrmMateriales.Cambio_nombreTipo,
+                                m_FrmMateriales.NombreFabricanteInicial,
+                                m_FrmMateriales.NombreFabricanteFinal);
+                            m_FrmMateriales.Reload();
                             break;
 
                         default:
@@ -1307,7 +1307,7 @@ namespace IxviRio.UpdateBIM.Revit
 
                 if (uiapp.ActiveUIDocument == null)
                 {
-                    m_MyForm3.Close();
+                    m_FrmMateriales.Close();
                 }
             }
             catch (Exception)
@@ -1320,13 +1320,13 @@ namespace IxviRio.UpdateBIM.Revit
         {
             try
             {
-                if (m_MyForm != null && m_MyForm.IsLoaded)
+                if (m_ElementControl != null && m_ElementControl.IsLoaded)
                 {
-                    m_MyForm.CambioIdioma();
+                    m_ElementControl.CambioIdioma();
                 }
-                if (m_MyForm2 != null && m_MyForm2.IsLoaded)
+                if (m_GestorContenido != null && m_GestorContenido.IsLoaded)
                 {
-                    m_MyForm2.CambioIdioma();
+                    m_GestorContenido.CambioIdioma();
                 }
             }
             catch (Exception)

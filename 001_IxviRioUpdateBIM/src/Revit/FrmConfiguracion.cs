@@ -200,8 +200,8 @@ namespace IxviRio.UpdateBIM.Revit
                 groupBox1.Visible = false;
 
                 // The other add-in windows are closed too, so none stays open after the logout.
-                App.m_MyForm?.Close();
-                App.m_MyForm2?.Close();
+                App.m_ElementControl?.Close();
+                App.m_GestorContenido?.Close();
             }
             else
             {

@@ -34,9 +34,9 @@ namespace IxviRio.UpdateBIM.Revit
     public bool enEspera2 = false;
     private static UIApplication uIApplication = null;
     internal static App thisApp = null;
-    public static ElementControl2 m_MyForm;
-    public static GestorContenido m_MyForm2;
-    public static FrmMateriales m_MyForm3;
+    public static ElementControl2 m_ElementControl;
+    public static GestorContenido m_GestorContenido;
+    public static FrmMateriales m_FrmMateriales;
     private static bool? esAutorizado;
 
 
@@ -412,9 +412,9 @@ namespace IxviRio.UpdateBIM.Revit
             }
 
             //Si hay elementos borrados, tengo que ver si está en lso ItemsContainer, si es así, tengo que cambiar el container.Cantidad--
-            if (deletedIds != null && deletedIds.Count > 0 && m_MyForm != null && m_MyForm.manageItems != null && m_MyForm.manageItems.Count > 0)
+            if (deletedIds != null && deletedIds.Count > 0 && m_ElementControl != null && m_ElementControl.manageItems != null && m_ElementControl.manageItems.Count > 0)
             {
-              List<ManageItems> items = m_MyForm.manageItems;
+              List<ManageItems> items = m_ElementControl.manageItems;
               for (int i = items.Count - 1; i >= 0; i--)
               {
                 ManageItems itemcont = items[i];
@@ -438,11 +438,11 @@ namespace IxviRio.UpdateBIM.Revit
                   items.RemoveAt(i);
                 }
               }
-              m_MyForm.manageItems = items;
+              m_ElementControl.manageItems = items;
               List<ManageFamilyItem> manageFamilyItems = new List<ManageFamilyItem>();
               // An empty list is passed here, so the form reloads from its updated manageItems and
               // no new family items are added.
-              m_MyForm.Reload(manageFamilyItems, false);
+              m_ElementControl.Reload(manageFamilyItems, false);
             }
           }
         }
@@ -639,11 +639,11 @@ namespace IxviRio.UpdateBIM.Revit
           abrirForm = true;
           Mensajes.MostrarAviso(Conversion.Idioma("Se ha iniciado sesión con su usuario en otro ordenador.", null) + "\n " + Conversion.Idioma("Deberá volver a iniciar sesión para poder seguir usando el PlugIn.", null));
           User.CerrarSesion();
-          if (m_MyForm != null)
-            m_MyForm.Close();
+          if (m_ElementControl != null)
+            m_ElementControl.Close();
 
-          if (m_MyForm2 != null)
-            m_MyForm2.Close();
+          if (m_GestorContenido != null)
+            m_GestorContenido.Close();
         }
       }
       catch (Exception)
@@ -750,19 +750,19 @@ namespace IxviRio.UpdateBIM.Revit
     /// <returns></returns>
     public Result OnShutdown(UIControlledApplication application)
     {
-      if (m_MyForm != null && m_MyForm.IsLoaded == true)
+      if (m_ElementControl != null && m_ElementControl.IsLoaded == true)
       {
-        m_MyForm.Close();
-        m_MyForm = null;
+        m_ElementControl.Close();
+        m_ElementControl = null;
         // The handlers are only detached when their form is still loaded; handlers for closed
         // forms detach themselves in their own idling handlers.
         application.Idling -= new EventHandler<IdlingEventArgs>(IdlingHandler);
 
       }
-      if (m_MyForm2 != null && m_MyForm2.IsLoaded == true)
+      if (m_GestorContenido != null && m_GestorContenido.IsLoaded == true)
       {
-        m_MyForm2.Close();
-        m_MyForm2 = null;
+        m_GestorContenido.Close();
+        m_GestorContenido = null;
         application.Idling -= new EventHandler<IdlingEventArgs>(IdlingHandler2);
       }
 
@@ -849,27 +849,27 @@ namespace IxviRio.UpdateBIM.Revit
       {
         // A usage metric is logged every time this form is requested, even if it is already open.
         Conexiones.ConsultaSql("INSERT INTO MetricsData (IdMetric, Value1, Value2, Value3, Date, IdUser, programVersion) VALUES ('4f201670-69fa-4d03-9915-071c05bf4ca7', '" + EscaparSql(AppCore.Usuario) + "', '" + EscaparSql(AppCore.Maquina) + "', '" + EscaparSql(AppCore.Ip) + "', GETDATE(), '" + User.id.ToString() + "', 2025022400)");
-        if (m_MyForm == null || m_MyForm.IsLoaded == false)
+        if (m_ElementControl == null || m_ElementControl.IsLoaded == false)
         {
-          m_MyForm = new ElementControl2(uiapp, uiapp.ActiveUIDocument.Document);
-          if (m_MyForm != null)
+          m_ElementControl = new ElementControl2(uiapp, uiapp.ActiveUIDocument.Document);
+          if (m_ElementControl != null)
           {
-            m_MyForm.Show();
+            m_ElementControl.Show();
             uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingHandler);
           }
           // This second attempt only runs if the first form failed to load, and opens
           // GestorContenido first.
-          if (m_MyForm == null || m_MyForm.IsLoaded == false)
+          if (m_ElementControl == null || m_ElementControl.IsLoaded == false)
           {
-            if (m_MyForm2 == null || m_MyForm2.IsLoaded == false)
+            if (m_GestorContenido == null || m_GestorContenido.IsLoaded == false)
             {
-              m_MyForm2 = new GestorContenido(uiapp, false);
-              m_MyForm2.Show();
+              m_GestorContenido = new GestorContenido(uiapp, false);
+              m_GestorContenido.Show();
             }
-            m_MyForm = new ElementControl2(uiapp, uiapp.ActiveUIDocument.Document);
-            if (m_MyForm != null)
+            m_ElementControl = new ElementControl2(uiapp, uiapp.ActiveUIDocument.Document);
+            if (m_ElementControl != null)
             {
-              m_MyForm.Show();
+              m_ElementControl.Show();
               uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingHandler);
             }
           }
@@ -878,21 +878,21 @@ namespace IxviRio.UpdateBIM.Revit
         {
           // If the form is already open, a request asks it to come to the front instead of opening
           // another.
-          m_MyForm.Request.Make(RequestId.BringToFront1);
+          m_ElementControl.Request.Make(RequestId.BringToFront1);
         }
       }
       catch (Exception)
       {
-        if (m_MyForm == null || m_MyForm.IsLoaded == false)
+        if (m_ElementControl == null || m_ElementControl.IsLoaded == false)
         {
-          if (m_MyForm2 == null || m_MyForm2.IsLoaded == false)
+          if (m_GestorContenido == null || m_GestorContenido.IsLoaded == false)
           {
-            m_MyForm2 = new GestorContenido(uiapp, false);
+            m_GestorContenido = new GestorContenido(uiapp, false);
           }
-          m_MyForm = new ElementControl2(uiapp, uiapp.ActiveUIDocument.Document);
-          if (m_MyForm != null)
+          m_ElementControl = new ElementControl2(uiapp, uiapp.ActiveUIDocument.Document);
+          if (m_ElementControl != null)
           {
-            m_MyForm.Show();
+            m_ElementControl.Show();
             uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingHandler);
           }
         }
@@ -919,23 +919,23 @@ namespace IxviRio.UpdateBIM.Revit
           Conexiones.ConsultaSql("INSERT INTO MetricsData (IdMetric, Value1, Value2, Value3, Date, IdUser, programVersion) VALUES ('5582086e-14f1-45ab-8a44-bc8235fa825f', '" + EscaparSql(AppCore.Usuario) + "', '" + EscaparSql(AppCore.Maquina) + "', '" + EscaparSql(AppCore.Ip) + "', GETDATE(), '" + User.id.ToString() + "', 2025022400)");
         }
 
-        if (m_MyForm2 == null || m_MyForm2.IsLoaded == false)
+        if (m_GestorContenido == null || m_GestorContenido.IsLoaded == false)
         {
-          m_MyForm2 = new GestorContenido(uiapp, gestor); //Todas las opciones para el primer intento
-          m_MyForm2.Show();
+          m_GestorContenido = new GestorContenido(uiapp, gestor); //Todas las opciones para el primer intento
+          m_GestorContenido.Show();
           uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingHandler2);
         }
         else
         {
           // Calling with a different mode switches the open form rather than creating a second
           // one.
-          if (gestor != m_MyForm2.gestor)
+          if (gestor != m_GestorContenido.gestor)
           {
-            m_MyForm2.ChangeForm(gestor);
+            m_GestorContenido.ChangeForm(gestor);
           }
 
           GestorContenido.FormularioGestorAbierto = gestor;
-          m_MyForm2.Request.Make(RequestId.BringToFront2); //Sin estas opciones para el segundo y próximos intentos
+          m_GestorContenido.Request.Make(RequestId.BringToFront2); //Sin estas opciones para el segundo y próximos intentos
         }
       }
       catch (Exception)
@@ -954,20 +954,20 @@ namespace IxviRio.UpdateBIM.Revit
     {
       try
       {
-        if (m_MyForm3 == null)
+        if (m_FrmMateriales == null)
         {
-          m_MyForm3 = new FrmMateriales(uiapp); //Todas las opciones para el primer intento
-          m_MyForm3.Show();
+          m_FrmMateriales = new FrmMateriales(uiapp); //Todas las opciones para el primer intento
+          m_FrmMateriales.Show();
           uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingHandler3);
         }
         else
         {
           // Calling again always closes and recreates the materials form, and subscribes
           // IdlingHandler3 once more.
-          m_MyForm3.Close();
-          m_MyForm3 = null;
-          m_MyForm3 = new FrmMateriales(uiapp);
-          m_MyForm3.Show();
+          m_FrmMateriales.Close();
+          m_FrmMateriales = null;
+          m_FrmMateriales = new FrmMateriales(uiapp);
+          m_FrmMateriales.Show();
           uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingHandler3);
         }
       }
@@ -996,23 +996,23 @@ namespace IxviRio.UpdateBIM.Revit
       try
       {
         UIApplication uiApp = sender as UIApplication;
-        // m_MyForm is read before its null check, so a null form throws and the catch below
+        // m_ElementControl is read before its null check, so a null form throws and the catch below
         // swallows it.
-        if (m_MyForm.IsLoaded == false) //Si el formulario no está cargado nos desengcanchamos del idling
+        if (m_ElementControl.IsLoaded == false) //Si el formulario no está cargado nos desengcanchamos del idling
         {
           uiApp.Idling -= new EventHandler<IdlingEventArgs>(IdlingHandler);
           return;
         }
 
         // enEspera2 holds back a reload for an RVT load until the next idle cycle.
-        if (m_MyForm != null && m_MyForm.IsLoaded == true && enEspera2 == true)
+        if (m_ElementControl != null && m_ElementControl.IsLoaded == true && enEspera2 == true)
         {
           enEspera2 = false;
-          m_MyForm.Reload(m_MyForm.manageFamilyItemsComunicacion, false);
+          m_ElementControl.Reload(m_ElementControl.manageFamilyItemsComunicacion, false);
         }
         else
         {
-          RequestId request = m_MyForm.Request.Take();
+          RequestId request = m_ElementControl.Request.Take();
           // BringToFront2 belongs to the content-manager form and is ignored here.
           if (request != RequestId.None && request != RequestId.BringToFront2)
           {
@@ -1024,8 +1024,8 @@ namespace IxviRio.UpdateBIM.Revit
             try
             {
               // Se ejecuta el proceso de cargar elementos en Revit
-              List<ManageFamilyItem> manageFamilyItems = RequestHandler.Execute(uiApp, request, m_MyForm.manageFamilyItemComunicacion, m_MyForm.ManageFamilyTypesComunicacion, m_MyForm.manageFamilyItemsComunicacion); // Se necesita poco tiempo.
-              m_MyForm.manageFamilyItemsComunicacion = manageFamilyItems;
+              List<ManageFamilyItem> manageFamilyItems = RequestHandler.Execute(uiApp, request, m_ElementControl.manageFamilyItemComunicacion, m_ElementControl.ManageFamilyTypesComunicacion, m_ElementControl.manageFamilyItemsComunicacion); // Se necesita poco tiempo.
+              m_ElementControl.manageFamilyItemsComunicacion = manageFamilyItems;
             }
             catch (Exception)
             {
@@ -1036,26 +1036,26 @@ namespace IxviRio.UpdateBIM.Revit
               {
                 // Non-RVT loads and family updates reload right away; RVT loads wait one idle
                 // cycle through enEspera2.
-                if (m_MyForm.manageFamilyItemComunicacion.IsRVT == false || request == RequestId.ActualizarFamilias)
+                if (m_ElementControl.manageFamilyItemComunicacion.IsRVT == false || request == RequestId.ActualizarFamilias)
                 {
                   if (request == RequestId.LoadFamilia)
                   {
-                    if (m_MyForm.manageFamilyItemsComunicacion.Count > 0)
+                    if (m_ElementControl.manageFamilyItemsComunicacion.Count > 0)
                     {
-                      m_MyForm.manageFamilyItemComunicacion = m_MyForm.manageFamilyItemsComunicacion[0];
+                      m_ElementControl.manageFamilyItemComunicacion = m_ElementControl.manageFamilyItemsComunicacion[0];
                     }
                   }
-                  m_MyForm.Reload(m_MyForm.manageFamilyItemsComunicacion, false); // Requiere un poco mas de tiempo
+                  m_ElementControl.Reload(m_ElementControl.manageFamilyItemsComunicacion, false); // Requiere un poco mas de tiempo
                 }
                 else
                 {
                   enEspera2 = true; //A la espera de ser llamado posteriormente
                 }
-                m_MyForm.WakeUp();
+                m_ElementControl.WakeUp();
               }
               else if (request == RequestId.BringToFront1)
               {
-                m_MyForm.WakeUp();
+                m_ElementControl.WakeUp();
               }
             }
           }
@@ -1063,16 +1063,16 @@ namespace IxviRio.UpdateBIM.Revit
 
         // When the active document changes, the form is pointed at it and refreshed; with no
         // active document the form closes.
-        if (m_MyForm.document.IsValidObject == false || m_MyForm.document.PathName != uiApp.ActiveUIDocument.Document.PathName)
+        if (m_ElementControl.document.IsValidObject == false || m_ElementControl.document.PathName != uiApp.ActiveUIDocument.Document.PathName)
         {
           if (uiApp.ActiveUIDocument != null)
           {
-            m_MyForm.document = uiApp.ActiveUIDocument.Document;
-            m_MyForm.RecargarInfo(uiApp);
+            m_ElementControl.document = uiApp.ActiveUIDocument.Document;
+            m_ElementControl.RecargarInfo(uiApp);
           }
           else
           {
-            m_MyForm.Close();
+            m_ElementControl.Close();
           }
         }
       }
@@ -1094,16 +1094,16 @@ namespace IxviRio.UpdateBIM.Revit
         UIApplication uiApp = sender as UIApplication;
         List<ManageFamilyItem> manageFamilyItems = new List<ManageFamilyItem>();
 
-        if (m_MyForm2.IsLoaded == false) //Si el formulario no está cargado nos desengcanchamos del idling
+        if (m_GestorContenido.IsLoaded == false) //Si el formulario no está cargado nos desengcanchamos del idling
         {
           uiApp.Idling -= new EventHandler<IdlingEventArgs>(IdlingHandler2);
           return;
         }
 
-        if (m_MyForm != null && m_MyForm.IsLoaded == true && enEspera == true)
+        if (m_ElementControl != null && m_ElementControl.IsLoaded == true && enEspera == true)
         {
           enEspera = false;
-          m_MyForm.Reload(m_MyForm2.manageFamilyItemsComunicacion, false);
+          m_ElementControl.Reload(m_GestorContenido.manageFamilyItemsComunicacion, false);
         }
         else
         {
@@ -1111,11 +1111,11 @@ namespace IxviRio.UpdateBIM.Revit
           if (Variables.FirstInsertGroup)
           {
             // The group button text is reset while a group insert is being finished.
-            m_MyForm2.btnInsertarGrupo.Content = Conversion.Idioma("Insert Group", null);
-            m_MyForm2.lblTextoGrupos.Text = "";
+            m_GestorContenido.btnInsertarGrupo.Content = Conversion.Idioma("Insert Group", null);
+            m_GestorContenido.lblTextoGrupos.Text = "";
           }
 
-          RequestId request = m_MyForm2.Request.Take();
+          RequestId request = m_GestorContenido.Request.Take();
 
           if (request != RequestId.None)
           {
@@ -1127,19 +1127,19 @@ namespace IxviRio.UpdateBIM.Revit
             try
             {
               // Se ejecuta el proceso de cargar elementos en Revit
-              manageFamilyItems = RequestHandler.Execute2(uiApp, request, m_MyForm2.manageFamilyItemComunicacion, m_MyForm2.manageFamilyTypesComunicacion, m_MyForm2.manageFamilyClassComunicacion, m_MyForm2.cargaDirecta); // Se necesita poco tiempo.
-              m_MyForm2.manageFamilyItemsComunicacion = manageFamilyItems;
+              manageFamilyItems = RequestHandler.Execute2(uiApp, request, m_GestorContenido.manageFamilyItemComunicacion, m_GestorContenido.manageFamilyTypesComunicacion, m_GestorContenido.manageFamilyClassComunicacion, m_GestorContenido.cargaDirecta); // Se necesita poco tiempo.
+              m_GestorContenido.manageFamilyItemsComunicacion = manageFamilyItems;
             }
             finally
             {
               // Results passed from the manager form into ElementControl2 use the first item; RVT
               // items wait for the next idle cycle through enEspera.
-              if (m_MyForm != null && m_MyForm.IsLoaded == true && request != RequestId.GetProjectInfo && request != RequestId.BringToFront1 && request != RequestId.BringToFront2 && m_MyForm2.manageFamilyItemsComunicacion != null && m_MyForm2.manageFamilyItemsComunicacion.Count > 0)
+              if (m_ElementControl != null && m_ElementControl.IsLoaded == true && request != RequestId.GetProjectInfo && request != RequestId.BringToFront1 && request != RequestId.BringToFront2 && m_GestorContenido.manageFamilyItemsComunicacion != null && m_GestorContenido.manageFamilyItemsComunicacion.Count > 0)
               {
-                m_MyForm.manageFamilyItemComunicacion = m_MyForm2.manageFamilyItemsComunicacion[0];
-                if (m_MyForm2.manageFamilyItemComunicacion != null && m_MyForm2.manageFamilyItemComunicacion.IsRVT == false)
+                m_ElementControl.manageFamilyItemComunicacion = m_GestorContenido.manageFamilyItemsComunicacion[0];
+                if (m_GestorContenido.manageFamilyItemComunicacion != null && m_GestorContenido.manageFamilyItemComunicacion.IsRVT == false)
                 {
-                  m_MyForm.Reload(m_MyForm2.manageFamilyItemsComunicacion, false); // Requiere un poco mas de tiempo
+                  m_ElementControl.Reload(m_GestorContenido.manageFamilyItemsComunicacion, false); // Requiere un poco mas de tiempo
                 }
                 else
                 { enEspera = true; }
@@ -1148,33 +1148,33 @@ namespace IxviRio.UpdateBIM.Revit
               {
                 if (manageFamilyItems[0] != null)
                 {
-                  m_MyForm2.Reload(manageFamilyItems[0]);
+                  m_GestorContenido.Reload(manageFamilyItems[0]);
                 }
               }
-              else if (request == RequestId.GetProjectInfo && m_MyForm2.cargaDirecta == true)
+              else if (request == RequestId.GetProjectInfo && m_GestorContenido.cargaDirecta == true)
               {
-                m_MyForm2.ReloadCargaDirecta();
+                m_GestorContenido.ReloadCargaDirecta();
               }
 
               if (request == RequestId.BringToFront2)
               {
-                m_MyForm2.WakeUp();
+                m_GestorContenido.WakeUp();
               }
               if (request == RequestId.LoadFamilia)
               {
-                m_MyForm2.WakeUp();
+                m_GestorContenido.WakeUp();
               }
               if (request == RequestId.LoadFamiliaMultiple)
               {
-                m_MyForm2.WakeUp();
+                m_GestorContenido.WakeUp();
               }
               if (request == RequestId.TraducirContenido)
               {
-                m_MyForm2.WakeUp();
+                m_GestorContenido.WakeUp();
               }
               if (request == RequestId.GetProjectInfo)
               {
-                m_MyForm2.WakeUp();
+                m_GestorContenido.WakeUp();
               }
             }
           }
@@ -1185,14 +1185,14 @@ namespace IxviRio.UpdateBIM.Revit
             if (Variables.FirstInsertGroup)
             {
               Variables.FirstInsertGroup = false;
-              if (m_MyForm2.cmbFabricante.SelectedItem != null && m_MyForm2.cmbFabricante.SelectedItem.GetType() == typeof(ManageManufacturer))
+              if (m_GestorContenido.cmbFabricante.SelectedItem != null && m_GestorContenido.cmbFabricante.SelectedItem.GetType() == typeof(ManageManufacturer))
               {
-                var manufacturer = m_MyForm2.cmbFabricante.SelectedItem as ManageManufacturer;
-                if (m_MyForm2.grdArchivos.SelectedItems.Count() == 1)
+                var manufacturer = m_GestorContenido.cmbFabricante.SelectedItem as ManageManufacturer;
+                if (m_GestorContenido.grdArchivos.SelectedItems.Count() == 1)
                 {
                   // The file id is read from the second cell of the single selected record.
-                  var idArchivo = (Guid?)((m_MyForm2.grdArchivos.SelectedItems.Records[0] as DataRecord).Cells[1].Value);
-                  m_MyForm2.cargarItems(manufacturer, (Guid)idArchivo, Guid.Empty);
+                  var idArchivo = (Guid?)((m_GestorContenido.grdArchivos.SelectedItems.Records[0] as DataRecord).Cells[1].Value);
+                  m_GestorContenido.cargarItems(manufacturer, (Guid)idArchivo, Guid.Empty);
                 }
               }
             }
@@ -1200,7 +1200,7 @@ namespace IxviRio.UpdateBIM.Revit
         }
         if (uiApp.ActiveUIDocument == null)
         {
-          m_MyForm2.Close();
+          m_GestorContenido.Close();
         }
       }
       catch (Exception)
@@ -1336,30 +1336,30 @@ namespace IxviRio.UpdateBIM.Revit
       try
       {
         UIApplication uiApp = sender as UIApplication;
-        if (m_MyForm3 == null) //Si el formulario no está cargado nos desengcanchamos del idling
+        if (m_FrmMateriales == null) //Si el formulario no está cargado nos desengcanchamos del idling
         {
           uiApp.Idling -= new EventHandler<IdlingEventArgs>(IdlingHandler3);
           return;
         }
 
-        if (m_MyForm3.Request != null)
+        if (m_FrmMateriales.Request != null)
         {
-          RequestId request = m_MyForm3.Request.Take();
+          RequestId request = m_FrmMateriales.Request.Take();
           switch (request)
           {
             case RequestId.CargarMaterial:
-              Funciones.AplicarASolucionConstructiva(uiApp, m_MyForm3.materialSeleccionado, Funciones.GetIdTipoMaterial(uiApp.ActiveUIDocument.Document, m_MyForm3.materialSeleccionado));
-              m_MyForm3.Reload();
+              Funciones.AplicarASolucionConstructiva(uiApp, m_FrmMateriales.materialSeleccionado, Funciones.GetIdTipoMaterial(uiApp.ActiveUIDocument.Document, m_FrmMateriales.materialSeleccionado));
+              m_FrmMateriales.Reload();
               break;
             case RequestId.CambiarMaterial:
-              Funciones.CambiarSolucionConstructiva(uiApp, m_MyForm3.Cambio_nombreMaterial, m_MyForm3.Cambio_nombreMaterialSeleccionado, m_MyForm3.Cambio_solucionConstructiva, m_MyForm3.Cambio_nombreTipo, m_MyForm3.NombreFabricanteInicial, m_MyForm3.NombreFabricanteFinal);
-              m_MyForm3.Reload();
+              Funciones.CambiarSolucionConstructiva(uiApp, m_FrmMateriales.Cambio_nombreMaterial, m_FrmMateriales.Cambio_nombreMaterialSeleccionado, m_FrmMateriales.Cambio_solucionConstructiva, m_FrmMateriales.Cambio_nombreTipo, m_FrmMateriales.NombreFabricanteInicial, m_FrmMateriales.NombreFabricanteFinal);
+              m_FrmMateriales.Reload();
               break;
           }
         }
         if (uiApp.ActiveUIDocument == null)
         {
-          m_MyForm3.Close();
+          m_FrmMateriales.Close();
         }
       }
       catch (Exception)
@@ -1380,20 +1380,20 @@ namespace IxviRio.UpdateBIM.Revit
       try
       {
         UIApplication uiApp = sender as UIApplication;
-        // m_MyForm3 is not checked for null here; if it is null the call throws and the catch
+        // m_FrmMateriales is not checked for null here; if it is null the call throws and the catch
         // swallows it.
-        if (m_MyForm3.Request != null)
+        if (m_FrmMateriales.Request != null)
         {
-          RequestId request = m_MyForm3.Request.Take();
+          RequestId request = m_FrmMateriales.Request.Take();
           switch (request)
           {
             case RequestId.CargarMaterial:
-              Funciones.AplicarASolucionConstructiva(uiApp, m_MyForm3.materialSeleccionado, Funciones.GetIdTipoMaterial(uiApp.ActiveUIDocument.Document, m_MyForm3.materialSeleccionado));
-              m_MyForm3.Reload();
+              Funciones.AplicarASolucionConstructiva(uiApp, m_FrmMateriales.materialSeleccionado, Funciones.GetIdTipoMaterial(uiApp.ActiveUIDocument.Document, m_FrmMateriales.materialSeleccionado));
+              m_FrmMateriales.Reload();
               break;
             case RequestId.CambiarMaterial:
-              Funciones.CambiarSolucionConstructiva(uiApp, m_MyForm3.Cambio_nombreMaterial, m_MyForm3.Cambio_nombreMaterialSeleccionado, m_MyForm3.Cambio_solucionConstructiva, m_MyForm3.Cambio_nombreTipo, m_MyForm3.NombreFabricanteInicial, m_MyForm3.NombreFabricanteFinal);
-              m_MyForm3.Reload();
+              Funciones.CambiarSolucionConstructiva(uiApp, m_FrmMateriales.Cambio_nombreMaterial, m_FrmMateriales.Cambio_nombreMaterialSeleccionado, m_FrmMateriales.Cambio_solucionConstructiva, m_FrmMateriales.Cambio_nombreTipo, m_FrmMateriales.NombreFabricanteInicial, m_FrmMateriales.NombreFabricanteFinal);
+              m_FrmMateriales.Reload();
               break;
             case RequestId.None:
               break;
@@ -1421,7 +1421,7 @@ namespace IxviRio.UpdateBIM.Revit
         }
         if (uiApp.ActiveUIDocument == null)
         {
-          m_MyForm3.Close();
+          m_FrmMateriales.Close();
         }
       }
       catch (Exception)
@@ -1439,19 +1439,19 @@ namespace IxviRio.UpdateBIM.Revit
     {
       try
       {
-        if (m_MyForm != null)
+        if (m_ElementControl != null)
         {
-          if (m_MyForm.IsLoaded)
+          if (m_ElementControl.IsLoaded)
           {
-            m_MyForm.CambioIdioma();
+            m_ElementControl.CambioIdioma();
           }
         }
 
-        if (m_MyForm2 != null)
+        if (m_GestorContenido != null)
         {
-          if (m_MyForm2.IsLoaded)
+          if (m_GestorContenido.IsLoaded)
           {
-            m_MyForm2.CambioIdioma();
+            m_GestorContenido.CambioIdioma();
           }
         }
       }

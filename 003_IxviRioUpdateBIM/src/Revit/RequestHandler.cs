@@ -298,7 +298,7 @@ namespace IxviRio.UpdateBIM.Revit
         private static List<ManageFamilyItem> CambiarFamiliasQuarovia(UIApplication uiapp)
         {
             // Con filtros en la tabla del análisis solo se cambian las filas filtradas.
-            if (App.m_MyForm != null && ((Infragistics.Windows.DataPresenter.FieldLayout)App.m_MyForm.grdArchivos.FieldLayouts[0]).RecordFilters.Sum(recordFilter => recordFilter.Conditions.Count) > 0)
+            if (App.m_ElementControl != null && ((Infragistics.Windows.DataPresenter.FieldLayout)App.m_ElementControl.grdArchivos.FieldLayouts[0]).RecordFilters.Sum(recordFilter => recordFilter.Conditions.Count) > 0)
             {
                 return CambioFamiliasActualizar.CambiarFamiliasDonaFiltradas(uiapp);
             }

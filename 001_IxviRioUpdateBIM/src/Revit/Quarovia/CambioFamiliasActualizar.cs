@@ -197,7 +197,7 @@ namespace IxviRio.UpdateBIM.Revit.Quarovia
             List<ManageFamilyItem> lista = new List<ManageFamilyItem>();
             List<string> familiasMiradasTodas = new List<string>();
             Document document = uiapp.ActiveUIDocument.Document;
-            foreach (ManageItems item in App.m_MyForm.grdArchivos.RecordManager.FilteredInDataItems)
+            foreach (ManageItems item in App.m_ElementControl.grdArchivos.RecordManager.FilteredInDataItems)
             {
                 // Elements are matched to the grid rows by name equal to the row's Type, and only
                 // the rows left visible by the grid filter are processed.

@@ -153,7 +153,7 @@ namespace IxviRio.UpdateBIM.Revit.Quarovia
             Autodesk.Revit.DB.Document doc = uiapp.ActiveUIDocument.Document;
             // Only rows left visible by the grid filter are processed, matched to elements by type
             // name.
-            foreach (var itemgrd in App.m_MyForm.grdArchivos.RecordManager.FilteredInDataItems)
+            foreach (var itemgrd in App.m_ElementControl.grdArchivos.RecordManager.FilteredInDataItems)
             {
                 ManageItems item = (ManageItems)itemgrd;
                 // Elements of both kinds whose name equals the row type are sent to
