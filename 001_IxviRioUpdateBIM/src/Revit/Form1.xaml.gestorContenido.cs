@@ -165,7 +165,7 @@ namespace IxviRio.UpdateBIM.Revit
             }
         }
 
-        private IEnumerable<Nivel> GetCountries(DataTable dtNiveles, Guid id)
+        private IEnumerable<Nivel> GetNivelesHijos(DataTable dtNiveles, Guid id)
         {
             // This returns the children of id, building each one's subtree recursively. Only
             // classes already in idClases are kept, and a child that is filtered out also hides
@@ -179,7 +179,7 @@ namespace IxviRio.UpdateBIM.Revit
             {
                 Name = row.Field<string>("Name"),
                 Id = row.Field<Guid>("Id"),
-                SubNivel = GetCountries(dtNiveles, row.Field<Guid>("Id")),
+                SubNivel = GetNivelesHijos(dtNiveles, row.Field<Guid>("Id")),
                 IdSubNiveles = GetSubNiveles(dtNiveles, row.Field<Guid>("Id"), new List<Guid>()),
                 Visibilidad = Visibility.Visible,
             };

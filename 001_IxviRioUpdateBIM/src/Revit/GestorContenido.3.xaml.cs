@@ -721,14 +721,14 @@ namespace IxviRio.UpdateBIM.Revit
                         if (dtNiveles != null && dtNiveles.Rows.Count > 0)
                         {
                             // Only rows with IdNivel 1 become roots. Their descendants are
-                            // attached through GetCountries and GetSubNiveles.
+                            // attached through GetNivelesHijos and GetSubNiveles.
                             List<Nivel> niveles = dtNiveles.AsEnumerable()
                                 .Where(row => row.Field<int>("IdNivel") == 1)
                                 .Select(row => new Nivel
                                 {
                                     Name = row.Field<string>("Name"),
                                     Id = row.Field<Guid>("Id"),
-                                    SubNivel = GetCountries(dtNiveles, row.Field<Guid>("Id")),
+                                    SubNivel = GetNivelesHijos(dtNiveles, row.Field<Guid>("Id")),
                                     IdSubNiveles = GetSubNiveles(dtNiveles, row.Field<Guid>("Id"), new List<Guid>()),
                                     Visibilidad = Visibility.Visible
                                 }).ToList();

@@ -371,8 +371,8 @@ namespace IxviRio.UpdateBIM.Core
                 Microsoft.Win32.RegistryKey ClaveHKLM = Microsoft.Win32.Registry.LocalMachine;
                 var ClaveHKUCurrent = Microsoft.Win32.Registry.CurrentUser;
 
-                var RegistyKey1234 = ClaveHKUCurrent.CreateSubKey(ruta);
-                RegistyKey1234.SetValue(claveRegistro, value, Microsoft.Win32.RegistryValueKind.String);
+                var ClaveRuta = ClaveHKUCurrent.CreateSubKey(ruta);
+                ClaveRuta.SetValue(claveRegistro, value, Microsoft.Win32.RegistryValueKind.String);
                 valor = true;
 
             }

@@ -63,7 +63,7 @@ namespace IxviRio.UpdateBIM.Core
             // Each call opens its own connection from the connection string, independent of the
             // shared BdSql connection and its transactions.
             SqlConnection myConnection = new SqlConnection(conexion);
-            SqlDataAdapter myCommand = new SqlDataAdapter();
+            SqlDataAdapter myAdapter = new SqlDataAdapter();
             DataTable myDataTable = new DataTable();
 
             try
@@ -74,10 +74,10 @@ namespace IxviRio.UpdateBIM.Core
                 {
                     CommandType = CommandType.Text
                 };
-                myCommand.SelectCommand = myCommandSQL;
+                myAdapter.SelectCommand = myCommandSQL;
                 // Fill loads the whole result into memory, so the connection can be closed before
                 // returning.
-                myCommand.Fill(myDataTable);
+                myAdapter.Fill(myDataTable);
                 myConnection.Close();
                 // Logging happens only after a successful query.
                 guardarLog(conexion, sql);
@@ -97,8 +97,6 @@ namespace IxviRio.UpdateBIM.Core
             {
                 string sql = "INSERT INTO LogsPlugin (consulta, usuario, ip, email) values (@consulta, @usuario, @ip, @email)";
                 SqlConnection myConnection = new SqlConnection(conexion);
-                SqlDataAdapter myCommand = new SqlDataAdapter();
-                DataTable myDataTable = new DataTable();
 
                 try
                 {

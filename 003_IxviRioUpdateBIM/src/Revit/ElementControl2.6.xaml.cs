@@ -17,15 +17,15 @@ namespace IxviRio.UpdateBIM.Revit
         public static List<string> versionActualizarParametros = new List<string>();
         public static List<string> versionActualizarMD5 = new List<string>();
     }
-    public class j<T>
+    public class Contenedor<T>
     {
         /// <summary>
         /// Wraps one value of any type.
         /// </summary>
-        public j(T s)
+        public Contenedor(T valor)
         {
-            ss = s;
+            Valor = valor;
         }
-        public T ss { get; set; }
+        public T Valor { get; set; }
     }
 }

@@ -20,14 +20,14 @@ namespace IxviRio.UpdateBIM.Revit
         /// <param name="dtNiveles"></param>
         /// <param name="id"></param>
         /// <returns></returns>
-        private IEnumerable<Nivel> GetCountries(System.Data.DataTable dtNiveles, Guid id)
+        private IEnumerable<Nivel> GetNivelesHijos(System.Data.DataTable dtNiveles, Guid id)
         {
             // Builds the child levels of the level with this id, keeping only rows whose own Id is
             // already in idClases. It recurses once per row, so an IdSubNivel cycle in the table
             // would never end.
             return (from row in dtNiveles.AsEnumerable().Where(r => r.Field<Guid>("IdSubNivel") == id).Select(dr => dr).ToList()
                     where idClases.Contains(row.Field<Guid>("Id"))
-                    select new Nivel() { Name = row.Field<string>("Name"), Id = row.Field<Guid>("Id"), SubNivel = GetCountries(dtNiveles, row.Field<Guid>("Id")), IdSubNiveles = GetSubNiveles(dtNiveles, row.Field<Guid>("Id"), new List<Guid>()), Visibilidad = System.Windows.Visibility.Visible })
+                    select new Nivel() { Name = row.Field<string>("Name"), Id = row.Field<Guid>("Id"), SubNivel = GetNivelesHijos(dtNiveles, row.Field<Guid>("Id")), IdSubNiveles = GetSubNiveles(dtNiveles, row.Field<Guid>("Id"), new List<Guid>()), Visibilidad = System.Windows.Visibility.Visible })
                   .ToList();
         }
         internal void CambioIdioma()
@@ -523,24 +523,24 @@ namespace IxviRio.UpdateBIM.Revit
         {
             // Searches depth-first and stops at the first match. It returns an empty string if no
             // level has that id.
-            string fruta = string.Empty;
+            string ruta = string.Empty;
 
             foreach (XamDataTreeNode item in Nodes)
             {
                 // A path found in a subtree ends the loop over the siblings.
-                if (!string.IsNullOrEmpty(fruta)) { break; }
+                if (!string.IsNullOrEmpty(ruta)) { break; }
 
                 if (item.Data.GetType() == typeof(Nivel))
                 {
                     if ((item.Data as Nivel).Id.ToString() == idClase)
                     {
-                        fruta = nodoDelArbol(item, carperta);
-                        return fruta;
+                        ruta = nodoDelArbol(item, carperta);
+                        return ruta;
                     }
-                    else if (item.HasChildren) { fruta = obtenerRutaDelArbol(idClase, item.Nodes, carperta); }
+                    else if (item.HasChildren) { ruta = obtenerRutaDelArbol(idClase, item.Nodes, carperta); }
                 }
             }
-            return fruta;
+            return ruta;
         }
         /// <summary>
         /// Obtener ids de clases desplegadas.
@@ -627,19 +627,19 @@ namespace IxviRio.UpdateBIM.Revit
         /// <returns></returns>
         private string nodoDelArbol(XamDataTreeNode node, bool carpeta)
         {
-            string fruta = string.Empty;
+            string ruta = string.Empty;
             if (carpeta == true)
             {
                 ManageManufacturer manufacturer = cmbFabricante.SelectedItem as ManageManufacturer;
                 // With carpeta set, the path starts at the family folder for the manufacturer.
                 // Otherwise it starts with a backslash followed by the root level.
-                fruta = Conexiones.FamilyFolder + "\\" + manufacturer.Name;
+                ruta = Conexiones.FamilyFolder + "\\" + manufacturer.Name;
             }
-            List<string> frutas = new List<string>();
+            List<string> nombresNiveles = new List<string>();
             if (node.Data.GetType() == typeof(Nivel))
             {
                 Nivel nivel = node.Data as Nivel;
-                frutas.Add(nivel.Name);
+                nombresNiveles.Add(nivel.Name);
             }
             while (node.Manager.ParentNode != null)
             {
@@ -647,16 +647,16 @@ namespace IxviRio.UpdateBIM.Revit
                 if (node.Data.GetType() == typeof(Nivel))
                 {
                     Nivel nivel = node.Data as Nivel;
-                    frutas.Add(nivel.Name);
+                    nombresNiveles.Add(nivel.Name);
                 }
             }
             // Names were gathered from the leaf up to the root, so they are joined in reverse.
             // Example: ["C","B","A"] becomes "\A\B\C".
-            for (int i = frutas.Count - 1; i > -1; i--)
+            for (int i = nombresNiveles.Count - 1; i > -1; i--)
             {
-                fruta = fruta + "\\" + frutas[i];
+                ruta = ruta + "\\" + nombresNiveles[i];
             }
-            return fruta;
+            return ruta;
         }
         /// <summary>
         /// Calcular el número de items que se muestran.

@@ -415,7 +415,7 @@ namespace IxviRio.UpdateBIM.Revit
                             Name = row.Field<string>("Name"),
                             Id = row.Field<Guid>("Id"),
 
-                            SubNivel = GetCountries(dtNiveles, row.Field<Guid>("Id")),
+                            SubNivel = GetNivelesHijos(dtNiveles, row.Field<Guid>("Id")),
                             IdSubNiveles = GetSubNiveles(dtNiveles, row.Field<Guid>("Id"), new List<Guid>()),
                             Visibilidad = Visibility.Visible
                         }).ToList();
