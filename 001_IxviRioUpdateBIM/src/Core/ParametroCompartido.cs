@@ -144,7 +144,7 @@ namespace IxviRio.UpdateBIM.Core
         /// their type, while ceilings, footprint roofs and roof types write to the element passed
         /// in. It returns true after the first successful write and false if nothing was written.
         /// </summary>
-        internal static bool EstablecerValor2(Element elem, String sNombre, String sValor)
+        internal static bool EstablecerValorEnTipo(Element elem, String sNombre, String sValor)
         {
             bool res = false;
 

@@ -128,7 +128,7 @@ namespace IxviRio.UpdateBIM.Core
         }
 
         //intenta modificar a nivel de tipo cuando es posible, y es de tipo string
-        internal static bool EstablecerValor2(Element elem, string sNombre, string sValor)
+        internal static bool EstablecerValorEnTipo(Element elem, string sNombre, string sValor)
         {
             bool modif = false;
 

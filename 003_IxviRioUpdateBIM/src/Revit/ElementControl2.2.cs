@@ -669,20 +669,20 @@ namespace IxviRio.UpdateBIM.Revit
             Variables.TiposExistentesCopiados.Clear();
 
             //Si en los datos de dibujo hay un puntero a datosActuales
-            DatosDibujo.Datos ddd = App.datosDibujo[App.Document];
+            DatosDibujo.Datos datos = App.datosDibujo[App.Document];
             // An empty cached list counts as no data, so the scan runs again.
-            if (ddd.datosActuales != null && ddd.datosActuales.Count > 0)
+            if (datos.datosActuales != null && datos.datosActuales.Count > 0)
             {
-                InicializarVistaConDatos(uiapp, ddd.datosActuales, ddd.versionActualizar, ddd.obsoletos, ddd.groups, ddd.yaProcesadas);
+                InicializarVistaConDatos(uiapp, datos.datosActuales, datos.versionActualizar, datos.obsoletos, datos.groups, datos.yaProcesadas);
                 return;
             }
             else
             {
-                if (ddd.yaProcesadas == null)
+                if (datos.yaProcesadas == null)
                 {
-                    ddd.yaProcesadas = new Dictionary<string, bool>();
+                    datos.yaProcesadas = new Dictionary<string, bool>();
                 }
-                EsperaControl espera = new EsperaControl(document, ddd.yaProcesadas) { Owner = this };
+                EsperaControl espera = new EsperaControl(document, datos.yaProcesadas) { Owner = this };
                 espera.Width = Width;
                 espera.Height = Height;
                 espera.Opacity = 0.5;
@@ -692,11 +692,11 @@ namespace IxviRio.UpdateBIM.Revit
                 //Guardar datos actuales para cuando se abra de nuevo se muestre lo ultimo visto
                 if (espera.ShowDialog().GetValueOrDefault())
                 {
-                    ddd.datosActuales = espera.items;
-                    ddd.versionActualizar = espera.versionActualizar;
-                    ddd.obsoletos = espera.obsoletos;
-                    ddd.groups = espera.groups;
-                    ddd.yaProcesadas = espera.yaProcesadas;
+                    datos.datosActuales = espera.items;
+                    datos.versionActualizar = espera.versionActualizar;
+                    datos.obsoletos = espera.obsoletos;
+                    datos.groups = espera.groups;
+                    datos.yaProcesadas = espera.yaProcesadas;
                     InicializarVistaConDatos(uiapp, espera.items, espera.versionActualizar, espera.obsoletos, espera.groups, espera.yaProcesadas);
                 }
                 // The cursor is set back whatever the dialog returned, but an exception thrown by

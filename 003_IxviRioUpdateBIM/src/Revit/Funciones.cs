@@ -297,8 +297,7 @@ namespace IxviRio.UpdateBIM.Revit
                 ElementType et = doc.GetElement(el.GetTypeId()) as ElementType;
                 if (et != null)
                 {
-                    ElementType ett = et;
-                    string txtReferencia = IxviRio.UpdateBIM.Core.ParametroCompartido.ObtenerValorComoString(ett, IxviRio.UpdateBIM.Core.NombreParametroCompartido.IxviRioVersionFile.ToString());
+                    string txtReferencia = IxviRio.UpdateBIM.Core.ParametroCompartido.ObtenerValorComoString(et, IxviRio.UpdateBIM.Core.NombreParametroCompartido.IxviRioVersionFile.ToString());
 
                     if (!string.IsNullOrEmpty(txtReferencia))
                     {
@@ -3034,16 +3033,16 @@ namespace IxviRio.UpdateBIM.Revit
             string path = string.Empty;
             try
             {
-                AppearanceAssetElement aap = doc.GetElement(mat.AppearanceAssetId) as AppearanceAssetElement;
-                if (aap != null)
+                AppearanceAssetElement appearanceAsset = doc.GetElement(mat.AppearanceAssetId) as AppearanceAssetElement;
+                if (appearanceAsset != null)
                 {
-                    Autodesk.Revit.DB.Visual.Asset ass = aap.GetRenderingAsset();
+                    Autodesk.Revit.DB.Visual.Asset renderingAsset = appearanceAsset.GetRenderingAsset();
                     // Every property of the rendering asset is checked, and the last connected
                     // UnifiedBitmapSchema with a non-empty path wins.
-                    for (int i = 0; i < ass.Size; i++)
+                    for (int i = 0; i < renderingAsset.Size; i++)
                     {
 
-                        Autodesk.Revit.DB.Visual.AssetProperty prop = ass.Get(i);
+                        Autodesk.Revit.DB.Visual.AssetProperty prop = renderingAsset.Get(i);
                         if (prop.NumberOfConnectedProperties >= 1)
                         {
                             // A connected property that is not an Asset gives null here, and the

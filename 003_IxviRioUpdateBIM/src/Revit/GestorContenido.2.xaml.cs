@@ -64,7 +64,7 @@ namespace IxviRio.UpdateBIM.Revit
             AppCore appCore = new AppCore();
             // Placeholder image shown while a thumbnail loads. Its StreamSource is then no longer
             // null, so a later pass takes the reuse branch instead of loading again.
-            var bi3 = appCore.ByteArrayToBitmapImage2(null, string.Empty);
+            var imagenVacia = appCore.ByteArrayToBitmapImage2(null, string.Empty);
             if (e.CurrentCellsInView.Count > 0)
             {
                 for (int i = 0; i < e.CurrentCellsInView.Count; i++)
@@ -96,25 +96,25 @@ namespace IxviRio.UpdateBIM.Revit
                                             // once and later passes reuse it.
                                             if (item.Image != null && item.Image.StreamSource == null)
                                             {
-                                                dataRecord.Cells[0].Value = bi3;
-                                                item.Image = bi3;
-                                                BitmapImage bi4 = null;
+                                                dataRecord.Cells[0].Value = imagenVacia;
+                                                item.Image = imagenVacia;
+                                                BitmapImage miniatura = null;
                                                 // The item's own image id is tried first, and the
                                                 // image id from Revit is used only when the first
                                                 // one is empty.
                                                 if (item.IdImage != null && (Guid)item.IdImage != Guid.Empty)
                                                 {
-                                                    bi4 = Consultas.getThumbnail((Guid)item.IdImage);
+                                                    miniatura = Consultas.getThumbnail((Guid)item.IdImage);
                                                 }
                                                 else if (item.IdImageRevit != null && (Guid)item.IdImageRevit != Guid.Empty)
                                                 {
-                                                    bi4 = Consultas.getThumbnail((Guid)item.IdImageRevit);
+                                                    miniatura = Consultas.getThumbnail((Guid)item.IdImageRevit);
                                                 }
 
-                                                if (bi4 != null)
+                                                if (miniatura != null)
                                                 {
-                                                    dataRecord.Cells[0].Value = bi4;
-                                                    item.Image = bi4;
+                                                    dataRecord.Cells[0].Value = miniatura;
+                                                    item.Image = miniatura;
                                                 }
                                                 // After the thumbnail is loaded, the search over
                                                 // manageFamilyItems stops for this record.

@@ -610,18 +610,18 @@ namespace IxviRio.UpdateBIM.Revit
             {
                 if (IxviRio.UpdateBIM.Core.AppCore.insertOnlySelectedType == "1")
                 {
-                    System.Windows.Controls.Image ima1 = new System.Windows.Controls.Image();
+                    System.Windows.Controls.Image imagen = new System.Windows.Controls.Image();
                     IxviRio.UpdateBIM.Core.AppCore appCore = new IxviRio.UpdateBIM.Core.AppCore();
-                    ima1.Source = appCore.LoadImageResource("Resources.InsertarSoloTipoSeleccionado.png");
-                    btnInsertarSoloTipoSeleccionado.Content = ima1;
+                    imagen.Source = appCore.LoadImageResource("Resources.InsertarSoloTipoSeleccionado.png");
+                    btnInsertarSoloTipoSeleccionado.Content = imagen;
                     btnInsertarSoloTipoSeleccionado.ToolTip = Conversion.Idioma("Insertar solo el tipo seleccionado");
                 }
                 else
                 {
-                    System.Windows.Controls.Image ima1 = new System.Windows.Controls.Image();
+                    System.Windows.Controls.Image imagen = new System.Windows.Controls.Image();
                     IxviRio.UpdateBIM.Core.AppCore appCore = new IxviRio.UpdateBIM.Core.AppCore();
-                    ima1.Source = appCore.LoadImageResource("Resources.InsertarTodosTipos.png");
-                    btnInsertarSoloTipoSeleccionado.Content = ima1;
+                    imagen.Source = appCore.LoadImageResource("Resources.InsertarTodosTipos.png");
+                    btnInsertarSoloTipoSeleccionado.Content = imagen;
                     btnInsertarSoloTipoSeleccionado.ToolTip = Conversion.Idioma("Insertar todos los tipos");
                 }
             }
