@@ -248,8 +248,7 @@ namespace IxviRio.UpdateBIM.Core
             if (source != null)
             {
                 PngBitmapDecoder decoder = new PngBitmapDecoder(source, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-                ImageSource sc = decoder.Frames[0];
-                return sc;
+                return decoder.Frames[0];
             }
             return null;
         }

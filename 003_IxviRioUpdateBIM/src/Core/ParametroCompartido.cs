@@ -136,7 +136,7 @@ namespace IxviRio.UpdateBIM.Core
             {
                 // Walls and floors are written on WallType / FloorType, so the change affects all
                 // walls or floors of that type.
-                Element wt = (elem as Wall).WallType as Element;
+                Element wt = (elem as Wall).WallType;
                 Parameter p = wt.LookupParameter(sNombre);
                 if (null != p)
                 {
@@ -150,7 +150,7 @@ namespace IxviRio.UpdateBIM.Core
 
             if (null != (elem as Floor))
             {
-                Element wt = (elem as Floor).FloorType as Element;
+                Element wt = (elem as Floor).FloorType;
                 Parameter p = wt.LookupParameter(sNombre);
                 if (null != p)
                 {
@@ -166,7 +166,7 @@ namespace IxviRio.UpdateBIM.Core
             {
                 // For RoofType the element passed is already the type, so it is written on
                 // directly.
-                Element wt = (elem as Element);
+                Element wt = elem;
                 Parameter p = wt.LookupParameter(sNombre);
                 if (null != p)
                 {
@@ -182,7 +182,7 @@ namespace IxviRio.UpdateBIM.Core
             {
                 // FootPrintRoof and Ceiling are written on the element passed, not on a separate
                 // type.
-                Element wt = (elem as Element);
+                Element wt = elem;
                 Parameter p = wt.LookupParameter(sNombre);
                 if (null != p)
                 {
@@ -196,7 +196,7 @@ namespace IxviRio.UpdateBIM.Core
 
             if (null != (elem as Ceiling))
             {
-                Element wt = (elem as Element);
+                Element wt = elem;
                 Parameter p = wt.LookupParameter(sNombre);
                 if (null != p)
                 {

@@ -813,17 +813,17 @@ namespace IxviRio.UpdateBIM.Revit
                 // leaves the list empty and nothing is written.
                 if (tipoSolucionConstructiva == "Suelo")
                 {
-                    uvIds = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)BuiltInCategory.OST_Floors).WhereElementIsNotElementType().ToList();
+                    uvIds = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Floors).WhereElementIsNotElementType().ToList();
                 }
 
                 if (tipoSolucionConstructiva == "Muro")
                 {
-                    uvIds = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)BuiltInCategory.OST_Walls).WhereElementIsNotElementType().ToList();
+                    uvIds = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Walls).WhereElementIsNotElementType().ToList();
                 }
 
                 if (tipoSolucionConstructiva == "Cubierta")
                 {
-                    uvIds = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)BuiltInCategory.OST_Roofs).WhereElementIsNotElementType().ToList();
+                    uvIds = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Roofs).WhereElementIsNotElementType().ToList();
                 }
 
                 foreach (Element uv in uvIds)
@@ -1158,17 +1158,17 @@ namespace IxviRio.UpdateBIM.Revit
                 List<Element> uvIds = new List<Element>();
                 if (tipoSolucionConstructiva == "Suelo")
                 {
-                    uvIds = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)BuiltInCategory.OST_Floors).WhereElementIsNotElementType().ToList();
+                    uvIds = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Floors).WhereElementIsNotElementType().ToList();
                 }
 
                 if (tipoSolucionConstructiva == "Muro")
                 {
-                    uvIds = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)BuiltInCategory.OST_Walls).WhereElementIsNotElementType().ToList();
+                    uvIds = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Walls).WhereElementIsNotElementType().ToList();
                 }
 
                 if (tipoSolucionConstructiva == "Cubierta")
                 {
-                    uvIds = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)BuiltInCategory.OST_Roofs).WhereElementIsNotElementType().ToList();
+                    uvIds = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Roofs).WhereElementIsNotElementType().ToList();
                 }
                 // Stays empty when no element name matches. Convert.ToInt32 on an empty string
                 // then throws inside the loop; the catch swallows it and the transaction is not
@@ -1965,7 +1965,7 @@ namespace IxviRio.UpdateBIM.Revit
             {
                 // Returns null when the collector throws. Callers that enumerate the result inside
                 // their own try see that as an empty result.
-                return new FilteredElementCollector(doc).OfCategory((BuiltInCategory)BuiltInCategory.OST_Materials).ToList();
+                return new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Materials).ToList();
             }
             catch
             {
@@ -3084,13 +3084,13 @@ namespace IxviRio.UpdateBIM.Revit
                     switch (entidad)
                     {
                         case "Cubiertas":
-                            uvIds = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)BuiltInCategory.OST_Roofs).WhereElementIsNotElementType().ToElements().Cast<Element>().Select(r => r.Id).ToList();
+                            uvIds = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Roofs).WhereElementIsNotElementType().ToElements().Cast<Element>().Select(r => r.Id).ToList();
                             break;
                         case "Suelos":
-                            uvIds = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)BuiltInCategory.OST_Floors).WhereElementIsNotElementType().ToElements().Cast<Element>().Select(r => r.Id).ToList();
+                            uvIds = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Floors).WhereElementIsNotElementType().ToElements().Cast<Element>().Select(r => r.Id).ToList();
                             break;
                         case "Muros":
-                            uvIds = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)BuiltInCategory.OST_Walls).WhereElementIsNotElementType().ToElements().Cast<Element>().Select(r => r.Id).ToList();
+                            uvIds = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Walls).WhereElementIsNotElementType().ToElements().Cast<Element>().Select(r => r.Id).ToList();
                             break;
                     }
                 }
@@ -3207,13 +3207,13 @@ namespace IxviRio.UpdateBIM.Revit
                         List<Element> uvIdsSuelos = new List<Element>();
                         List<Element> uvIdsCubiertas = new List<Element>();
                         //Buscar Muros que contengan el material a modificar
-                        uvIdsMuros = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)BuiltInCategory.OST_Walls).WhereElementIsNotElementType().ToList();
+                        uvIdsMuros = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Walls).WhereElementIsNotElementType().ToList();
 
                         //Buscar Suelos que contengan el material a modificar
-                        uvIdsSuelos = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)BuiltInCategory.OST_Floors).WhereElementIsNotElementType().ToList();
+                        uvIdsSuelos = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Floors).WhereElementIsNotElementType().ToList();
 
                         //Buscar Cubiertas que contengan el material a modificar
-                        uvIdsCubiertas = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)BuiltInCategory.OST_Roofs).WhereElementIsNotElementType().ToList();
+                        uvIdsCubiertas = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Roofs).WhereElementIsNotElementType().ToList();
 
                         foreach (Element e in uvIdsMuros)
                         {
@@ -3720,7 +3720,7 @@ namespace IxviRio.UpdateBIM.Revit
 
                             //Muros
 
-                            FilteredElementCollector filtroMuros = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)BuiltInCategory.OST_Walls);
+                            FilteredElementCollector filtroMuros = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Walls);
                             List<Element> lstmuros = filtroMuros.ToList();
                             foreach (Element el in lstmuros)
                             {
@@ -3888,7 +3888,7 @@ namespace IxviRio.UpdateBIM.Revit
 
                             //Cubiertas
 
-                            filtroMuros = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)BuiltInCategory.OST_Roofs);
+                            filtroMuros = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Roofs);
                             lstmuros = filtroMuros.ToList();
                             foreach (Element el in lstmuros)
                             {
@@ -4010,7 +4010,7 @@ namespace IxviRio.UpdateBIM.Revit
 
                             //Suelos
 
-                            filtroMuros = new FilteredElementCollector(doc).OfCategory((BuiltInCategory)BuiltInCategory.OST_Floors);
+                            filtroMuros = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Floors);
                             lstmuros = filtroMuros.ToList();
                             foreach (Element el in lstmuros)
                             {
@@ -4604,7 +4604,7 @@ namespace IxviRio.UpdateBIM.Revit
 					
 					// Cargar los datos de la instancia para escribir
 					// parámetros compartidos..
-					ElementId idRevit = new ElementId(Convert.ToInt32(obj.IntegerValue.ToString()));
+					ElementId idRevit = new ElementId(obj.IntegerValue);
 					Element m = uiapp.ActiveUIDocument.Document.GetElement(idRevit);
 					using (Transaction trans = new Transaction(uiapp.ActiveUIDocument.Document))
                     {

@@ -1282,8 +1282,7 @@ namespace IxviRio.UpdateBIM.Revit.Groups
             using (var form = new FrmActualizarGrupos(groupstoUpdate))
             {
                 form.ShowDialog();
-                var resulado = form.GrupoActualizado;
-                return resulado;
+                return form.GrupoActualizado;
             }
         }
     }
