@@ -329,7 +329,7 @@ namespace IxviRio.UpdateBIM.Revit
             {
                 if (cmbFabricante.SelectedItem != null
                     &&
-                    ((cmbFabricante.SelectedItem as IxviRio.UpdateBIM.Manage.Model.ManageManufacturer).Id.ToString() ?? "") == "ed6e9beb-f0e6-45a9-b394-812094b23dd2")
+                    ((cmbFabricante.SelectedItem as IxviRio.UpdateBIM.Manage.Model.ManageManufacturer).Id.ToString() ?? "") == Quarovia.Constantes.idManufacturer.ToString())
                 {
                     btnDescarga.Visibility = Visibility.Visible;
                     return;

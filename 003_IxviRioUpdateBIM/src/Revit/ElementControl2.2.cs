@@ -540,7 +540,7 @@ namespace IxviRio.UpdateBIM.Revit
                                 {
                                     Guid idItem = (Guid)reader["Id"];
                                     string type = (string)reader["Name"];
-                                    ManageFamilyItem tmpObjectToUpdate = GetObjectsToUpdate(idItem, new Guid("ed6e9beb-f0e6-45a9-b394-812094b23dd2"), false, type.Substring(0, type.Length - 4));
+                                    ManageFamilyItem tmpObjectToUpdate = GetObjectsToUpdate(idItem, Quarovia.Constantes.idManufacturer, false, type.Substring(0, type.Length - 4));
 
                                     if (tmpObjectToUpdate != null && tmpObjectToUpdate.IdItem != Guid.Empty)
                                     {

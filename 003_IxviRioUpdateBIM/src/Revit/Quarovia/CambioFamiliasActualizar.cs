@@ -506,7 +506,7 @@ namespace IxviRio.UpdateBIM.Revit.Quarovia
             // two parts are compared here, so a type whose MD5 alone differs keeps its current
             // value. An empty value, one with no '_', or one whose first two parts differ, is
             // rewritten in a single transaction.
-            if (string.IsNullOrEmpty(parConsulta) || parConsulta.Split('_').Length < 2 || !parConsulta.Split('_')[0].Equals("ed6e9beb-f0e6-45a9-b394-812094b23dd2") || !parConsulta.Split('_')[1].Equals(nombrenuevo.IdFamilyItem.ToString()))
+            if (string.IsNullOrEmpty(parConsulta) || parConsulta.Split('_').Length < 2 || !parConsulta.Split('_')[0].Equals(Constantes.idManufacturer.ToString()) || !parConsulta.Split('_')[1].Equals(nombrenuevo.IdFamilyItem.ToString()))
             {
                 using (Transaction transaction5 = new Transaction(document, "ReLoad Family"))
                 {
@@ -516,7 +516,7 @@ namespace IxviRio.UpdateBIM.Revit.Quarovia
                         // Same three-part layout that ActualizarFamiliaSistema splits on '_' and
                         // checks for exactly 3 parts. Changing the separator or the order breaks
                         // that check, and every type would then be treated as needing unification.
-                        parConsulta = "ed6e9beb-f0e6-45a9-b394-812094b23dd2" + "_" + nombrenuevo.IdFamilyItem.ToString() + "_" + nombrenuevo.MD5;
+                        parConsulta = Constantes.idManufacturer.ToString() + "_" + nombrenuevo.IdFamilyItem.ToString() + "_" + nombrenuevo.MD5;
                         ParametroCompartido parametroCompartidoCore = new ParametroCompartido();
                         parametroCompartidoCore.CrearEnTipo(symbol, NombreGrupoParametroCompartido.Version.ToString(),
                             NombreParametroCompartido.IxviRioVersionFile.ToString(), uiapp, uiapp.ActiveUIDocument);
