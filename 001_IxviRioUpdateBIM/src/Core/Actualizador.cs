@@ -1,276 +1,268 @@
+using IxviRio.UpdateBIM.Core.Enumerados;
+using IxviRio.UpdateBIM.Core.Logica;
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Runtime.InteropServices;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Windows.Forms;
 
 namespace IxviRio.UpdateBIM.Core
 {
-    #region InfoActualizacion
-    public class InfoActualizacion : IComparable
-    {
-        public int CompareTo(object obj)
-        {
-            InfoActualizacion p = (InfoActualizacion)obj;
-            return p.version.CompareTo(version);
-        }
-
-        public string aplicacion = "";
-        public string version = "";
-        public string ejecutable = "";
-        public string documentacion = "";
-        public string versionQueActualiza = "";
-        public bool obligatoria = true;
-        public string crc = "";
-
-    }
-    #endregion
-
-    #region Actualizador
     public class Actualizador
     {
-        #region ActualizacionesCamposEnum
         private enum ActualizacionesCamposEnum
         {
-            aplicacion,
-            version,
-            ejecutable,
-            documentacion,
-            versionQueActualiza,
-            obligatoria,
-            crc
+            aplicacion = 0,
+            version = 1,
+            ejecutable = 2,
+            documentacion = 3,
+            versionQueActualiza = 4,
+            obligatoria = 5,
+            crc = 6
         }
-        #endregion
+
+        private const int FLAG_ICC_FORCE_CONNECTION = 0x00000001;
+
+        [DllImport("wininet.dll")]
+        private extern static int InternetCheckConnection(string lpszUrl, int dwFlags, int dwReserved);
 
         #region Variables
+        private object condicion = null;
         private string uriServidor = "";
         private string rutaCacheActualizaciones = "";
         private string operador = "==";
         private string campo = "";
-        private object condicion;
-        private bool ElementoCumpleCondicion(Object obj)
-        {
-            Object Campo = obj.GetType().InvokeMember(campo, System.Reflection.BindingFlags.GetField, null, obj, null);
-            int result = (int)Campo.GetType().InvokeMember("CompareTo", System.Reflection.BindingFlags.InvokeMethod, null, Campo, new object[] { condicion });
-            switch (operador)
-            {
-                case "==": return result == 0;
-                case ">": return result > 0;
-                case "<": return result < 0;
-                default: return false;
-            }
-        }
 
         public List<InfoActualizacion> ListaActualizaciones = new List<InfoActualizacion>();
-
         private bool listaActualizacionesCargada = false;
+
         private bool modoDesconectado = false;
         #endregion
 
-        #region Uri servidor Update
-        public string UriServidor { get { return uriServidor; } }
+        private bool ElementoCumpleCondicion(object obj)
+        {
+            object valor = obj.GetType().InvokeMember(campo, System.Reflection.BindingFlags.GetField, null, obj, null);
+            int retorno = (int)valor.GetType().InvokeMember("CompareTo", System.Reflection.BindingFlags.InvokeMethod, null, valor, new object[] { condicion});
+            switch(operador)
+            {
+                case "==":
+                    return retorno == 0;
+                case ">":
+                    return retorno > 0;
+                case "<":
+                    return retorno < 0;
+            }
+            return false;
+        }
+
+        #region Propiedades
+        public string UriServidor
+        {
+            get { return uriServidor; }
+        }
+        public string RutaCacheActualizaciones
+        {
+            get { return rutaCacheActualizaciones; }
+        }
+
+        public bool ModoDesconectado
+        {
+            get
+            {
+                return modoDesconectado;
+            }
+        }
         #endregion
 
-        #region Carpeta Update
-        public string RutaCacheActualizaciones { get { return rutaCacheActualizaciones; } }
-        #endregion
-
-        #region ModoDesconectado
-        public bool ModoDesconectado { get { return modoDesconectado; } }
-        #endregion
-
-        #region InternetCheckConnection - Permite comprobar la conexion a internet
-        private const int FLAG_ICC_FORCE_CONNECTION = 1;
-        [DllImport("wininet.dll")]
-        private extern static int InternetCheckConnection(string lpszUrl, int dwFlags, int dwReserved);
-        #endregion
-
-        #region Inicializar
+        #region Métodos
         public void Inicializar(string uriServidor, string rutaCacheActualizaciones, bool modoDesconectado)
         {
             this.uriServidor = uriServidor;
             this.rutaCacheActualizaciones = rutaCacheActualizaciones;
             this.modoDesconectado = modoDesconectado;
-            //comprobamos el acceso a internet
-            if (!this.modoDesconectado)
-                this.modoDesconectado = InternetCheckConnection("http://www.google.com", FLAG_ICC_FORCE_CONNECTION, 0) == 0;
-        }
-        #endregion
 
-        #region BuscarActualizaciones
+            if (!this.modoDesconectado)
+            {
+                this.modoDesconectado = InternetCheckConnection("http://www.google.com", FLAG_ICC_FORCE_CONNECTION, 0) != 0 ? false : true;
+            }
+        }
+
         public List<InfoActualizacion> BuscarActualizaciones(string nombreAplicacion, string versionAplicacion)
         {
-            List<InfoActualizacion> ListaActualizacionesAplicacion = new List<InfoActualizacion>();
-            //Debemos tener una lista de actualizaciones
-            if (!listaActualizacionesCargada) LeerActualizaciones();
-            //Localizamos la primera actualización que cumpla la condición
+            List<InfoActualizacion> listaActualizaciones = new List<InfoActualizacion>();
+            if (!listaActualizacionesCargada)
+                LeerActualizaciones();
+
             while (true)
             {
-                InfoActualizacion actualzacion = BuscarActualizacion(nombreAplicacion, versionAplicacion);
-                if (actualzacion == null) break;
-                //Si la versión que hay coincide con la versión de la applicación corriente paramos
-                if (actualzacion.version == versionAplicacion) break;
-                //Si hay mas de una actualización y la siguiente no es obligatoria paramos
-                if (ListaActualizacionesAplicacion.Count > 0 && !actualzacion.obligatoria) break;
-                //Añadimos la versión que actualiza a la lista
-                ListaActualizacionesAplicacion.Add(actualzacion);
-                //Buscamos la siguiente versión a actualizar
-                versionAplicacion = actualzacion.version;
+                InfoActualizacion act = BuscarActualizacion(nombreAplicacion, versionAplicacion);
+                if (act == null || act.version == versionAplicacion || (listaActualizaciones.Count > 0 && !act.obligatoria))
+                    break;
+                
+                listaActualizaciones.Add(act);
+                versionAplicacion = act.version;
             }
-            //devolvemos la lista de actualizaciones
-            return ListaActualizacionesAplicacion;
-        }
-        #endregion
 
-        #region BuscarActualizacion
+            return listaActualizaciones;
+        }
+
         public InfoActualizacion BuscarActualizacion(string nombreAplicacion, string versionAplicacion)
         {
-            //Debemos tener una lista de actualizaciones
-            if (!listaActualizacionesCargada) LeerActualizaciones();
-            //Inicializamos a null el resulkado
-            InfoActualizacion miActualizacion = null;
-            //Normalizamos la version
-            versionAplicacion = versionAplicacion.PadRight(8, '0');
-            //Seleccionamos las actualizaciones de la aplicación corriente
+            if (!listaActualizacionesCargada)
+                LeerActualizaciones();
+
+            InfoActualizacion actualizacion = null;
+            //si no esta completa la versión la completamos con 0s y 9s en función de sise compara con una ultimaversion o con una antigua.
+
+            versionAplicacion = (versionAplicacion).PadRight(8, '0');
+            
+
             campo = "aplicacion";
             condicion = nombreAplicacion;
             operador = "==";
-            List<InfoActualizacion> actualizaciones = ListaActualizaciones.FindAll(ElementoCumpleCondicion);
-            //Ordenamos las actualizaciones de mayor a menor
-            actualizaciones.Sort();
-            //La primera actualización cuya versionQueActualiza abarque la especificada y cuya version sea mayor será el resultado
-            for (int i = 0; i < actualizaciones.Count; ++i)
+            List<InfoActualizacion> listaPosibles = this.ListaActualizaciones.FindAll(ElementoCumpleCondicion);
+            listaPosibles.Sort();
+            for (int i = 0; i < listaPosibles.Count; i++)
             {
-                var actualizacion = actualizaciones[i];
-                var versionQueActualiza = actualizacion.versionQueActualiza.PadRight(8, '*');
-                var version = actualizacion.version.PadRight(8, '0');
-                //normalizamos la versionQueActualiza
-                var versionQueActualizaMin = versionQueActualiza.Replace('*', '0');
-                var versionQueActualizaMax = versionQueActualiza.Replace('*', '9');
-                if (
-                    versionQueActualizaMin.CompareTo(versionAplicacion) <= 0 && versionQueActualizaMax.CompareTo(versionAplicacion) >= 0 && version.CompareTo(versionAplicacion) > 0
-                   )
+                InfoActualizacion act = (InfoActualizacion)listaPosibles[i];
+                string versionQueActualiza = act.versionQueActualiza.PadRight(8, '*');
+                string version = act.version.PadRight(8, '0');
+
+                string versionQueActualizaMenor = versionQueActualiza.Replace('*', '0');
+                string versionQueActualizaMayor = versionQueActualiza.Replace('*', '9');
+
+                if (versionQueActualizaMenor.CompareTo(versionAplicacion) <= 0 && versionQueActualizaMayor.CompareTo(versionAplicacion) > 0 && version.CompareTo(versionAplicacion) > 0 )
                 {
-                    miActualizacion = actualizaciones[i];
+                    actualizacion = listaPosibles[i];
                     break;
                 }
             }
-            //Devolvemos el resultado
-            return miActualizacion;
+            return actualizacion;
         }
-        #endregion
-
-        public delegate void ActualizarProgresoDelegate(int val);
 
         public bool DescargarActualizacion(InfoActualizacion actualizacion, ActualizarProgresoDelegate progreso)
         {
-            string destino = RutaEnCache(actualizacion.ejecutable);
-            if (destino == null) return false;
-            if (File.Exists(destino))
+            string ruta = Path.Combine(RutaCacheActualizaciones, actualizacion.ejecutable);
+            if (File.Exists(ruta))
             {
-                if (string.IsNullOrEmpty(actualizacion.crc) || CalcularMD5(destino) == actualizacion.crc) return true;
+                if (!string.IsNullOrEmpty(actualizacion.crc))
+                {
+                    if (this.CalcularMD5(ruta) == actualizacion.crc)
+                        return true;
+                }
+                else
+                {
+                    return true;
+                }
             }
-            if (ModoDesconectado) return false;
-            return DescargarFichero(actualizacion.ejecutable, progreso);
+            if (ModoDesconectado)
+                return false;
+
+            return this.DescargarFichero(actualizacion.ejecutable, progreso);
         }
 
-        private string RutaEnCache(string nombre)
-        {
-            string baseDir = Path.GetFullPath(string.IsNullOrEmpty(rutaCacheActualizaciones) ? "." : rutaCacheActualizaciones);
-            string ruta = Path.GetFullPath(Path.Combine(baseDir, nombre));
-            string prefijo = baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? baseDir : baseDir + Path.DirectorySeparatorChar;
-            return ruta.StartsWith(prefijo, StringComparison.OrdinalIgnoreCase) ? ruta : null;
-        }
-
+   
         private InfoActualizacion ObtenerInfoActualizacion(string linea)
         {
-            var ia = new InfoActualizacion();
-            var valores = linea.Split(';');
-            ia.aplicacion = valores[(int)ActualizacionesCamposEnum.aplicacion];
-            ia.version = valores[(int)ActualizacionesCamposEnum.version];
-            ia.ejecutable = valores[(int)ActualizacionesCamposEnum.ejecutable];
-            ia.documentacion = valores[(int)ActualizacionesCamposEnum.documentacion];
-            ia.versionQueActualiza = valores[(int)ActualizacionesCamposEnum.versionQueActualiza];
-            ia.obligatoria = int.Parse(valores[(int)ActualizacionesCamposEnum.obligatoria]) != 0;
-            ia.crc = valores[(int)ActualizacionesCamposEnum.crc];
-            return ia;
+            InfoActualizacion info = new InfoActualizacion();
+            string[] campos = linea.Split(new char[] { ';' });
+
+            info.aplicacion = campos[(int)ActualizacionesCamposEnum.aplicacion];
+            info.version = campos[(int)ActualizacionesCamposEnum.version];
+            info.ejecutable = campos[(int)ActualizacionesCamposEnum.ejecutable];
+            info.documentacion = campos[(int)ActualizacionesCamposEnum.documentacion];
+            info.versionQueActualiza = campos[(int)ActualizacionesCamposEnum.versionQueActualiza];
+            info.obligatoria = int.Parse(campos[(int)ActualizacionesCamposEnum.obligatoria]) != 0;
+            info.crc = campos[(int)ActualizacionesCamposEnum.crc];
+
+            return info;
         }
-        #region DescargarFichero
+
+        #region Descarga de ficheros
         private static bool DescargarFichero(string uri, string destino, ActualizarProgresoDelegate progreso)
         {
-            System.Net.WebRequest request; //the web location
-            System.Net.WebResponse response = null; //the web location response
-            System.IO.Stream stream = null; //used  to read server response
-            long lng = 0; //used to update the UI progressbar
+            if (progreso != null)
+                progreso(0);
 
-            if (progreso != null) progreso(0);
+            WebRequest request = WebRequest.Create(uri);
+            WebResponse response = null;
+            Stream stream = null;
+            long contentLen = 0;
 
-            request = System.Net.WebRequest.Create(uri);
-            if (request is System.Net.FtpWebRequest)
+            FtpWebRequest ftprequest = request as FtpWebRequest;
+            HttpWebRequest httprequest = request as HttpWebRequest;
+            if (ftprequest != null)
             {
-                var ftp = request as System.Net.FtpWebRequest;
-                //Primero se obtiene el tamaño del archivo a descargar con el metodo SIZE
-                ftp.Proxy = null;
-                ftp.UsePassive = true;
-                ftp.UseBinary = true;
-                ftp.Method = "SIZE";
-                //Ya tenemos el tamaño del archivo 
-                response = ftp.GetResponse();
-                if (response == null) return false;
-                //Ya no se necesita mas la conexion 
-                lng = response.ContentLength;
+                // obtenenemos los datos del archivo
+                ftprequest.Proxy = null;
+                ftprequest.UsePassive = true;
+                ftprequest.UseBinary = true;
+                ftprequest.Method = "SIZE";
+                response = ftprequest.GetResponse();
+                if (response == null)
+                    return false;
+
+                contentLen = response.ContentLength;
+                // cierro el request
                 response.Close();
-                //Ahora se procede a bajar el archivo 
-                ftp = (System.Net.FtpWebRequest)System.Net.WebRequest.Create(uri);
-                ftp.Proxy = null;
-                ftp.UsePassive = true;
-                ftp.UseBinary = true;
-                ftp.Method = "RETR";
-                //Aqui establecemos la conexion 
-                response = ftp.GetResponse();
-                if (response == null) return false;
-                //creates input stream to server location 
+
+                // lo hacemos de bajada del archivo
+                ftprequest = (FtpWebRequest)WebRequest.Create(uri);
+                ftprequest.Proxy = null;
+                ftprequest.UsePassive = true;
+                ftprequest.UseBinary = true;
+                ftprequest.Method = "RETR";
+                response = ftprequest.GetResponse();
+                if (response == null)
+                    return false;
+
                 stream = response.GetResponseStream();
             }
-            else if (request is System.Net.HttpWebRequest)
+            else if (httprequest != null)
             {
-                var http = request as System.Net.HttpWebRequest;
-                response = http.GetResponse();
-                lng = response.ContentLength;
+                response = httprequest.GetResponse();
+                contentLen = response.ContentLength;
                 stream = response.GetResponseStream();
             }
 
 
             if (stream != null)
             {
-                //Verificamos que exista el directorio destino
-                var dir = Path.GetDirectoryName(destino);
+                string dir = Path.GetDirectoryName(destino);
                 if (!Directory.Exists(dir))
                     Directory.CreateDirectory(dir);
-                System.IO.FileStream fs = System.IO.File.Create(destino);
-                //reads 2048 bytes from the input stream
-                int chnk = 2048;
-                byte[] buffer = new byte[chnk];
-                int pos = 0; //keeps track of what data has already been read
-                int size = stream.Read(buffer, 0, chnk);
-                //starts reading
-                while (size > 0)
+
+                FileStream outputStream = File.Create(destino);
+
+                const int bytesToRead = 2048;
+                byte[] data = new byte[bytesToRead];
+                int accum = 0;
+                int readBytes = stream.Read(data, 0, bytesToRead);
+                while (readBytes > 0)
                 {
-                    //writes data to file
-                    fs.Write(buffer, 0, size);
-                    pos += size;
-                    //update UI
-                    if (progreso != null && lng > 0) progreso((int)((pos * 100.0) / lng));
-                    //because we don't always come up to even 2048
-                    if (lng <= 0 || pos < lng) size = stream.Read(buffer, 0, chnk);
-                    else size = 0;
+                    outputStream.Write(data, 0, readBytes);
+                    accum += readBytes;
+
+                    if (progreso != null && contentLen > 0)
+                        progreso((int)(accum * 100.0f / contentLen));
+
+                    if (contentLen <= 0 || accum < contentLen)
+                        readBytes = stream.Read(data, 0, bytesToRead);
+                    else
+                        readBytes = 0;
                 }
-                //close memory streams 
-                fs.Close();
+
+                outputStream.Close();
                 stream.Close();
                 response.Close();
-                if (progreso != null) progreso(100);
+                if (progreso != null)
+                    progreso(100);
             }
+
+
             return true;
         }
 
@@ -282,111 +274,108 @@ namespace IxviRio.UpdateBIM.Core
         private bool DescargarFichero(string fname, ActualizarProgresoDelegate progreso)
         {
             string uri = uriServidor;
-            if (!uri.EndsWith("/")) uri += "/";
+            if (!uri.EndsWith("/"))
+                uri += "/";
             uri += fname;
-            fname = RutaEnCache(fname);
-            if (fname == null) return false;
+
+            fname = Path.Combine(rutaCacheActualizaciones, fname);
+
             return DescargarFichero(uri, fname, progreso);
         }
-        #endregion
 
-        #region DescargarDocumentacionActualizacion
         public bool DescargarDocumentacionActualizacion(InfoActualizacion actualizacion)
         {
-            string destino = RutaEnCache(actualizacion.documentacion);
-            if (destino == null) return false;
-            if (File.Exists(destino))
-            {
+            if (File.Exists(Path.Combine(RutaCacheActualizaciones, actualizacion.documentacion)))
                 return true;
-            }
-            else if (ModoDesconectado) return false;
-            return DescargarFichero(actualizacion.documentacion);
+
+            if (ModoDesconectado)
+                return false;
+            
+            return this.DescargarFichero(actualizacion.documentacion);
         }
         #endregion
 
-        #region LeerActualizaciones
+        public delegate void ActualizarProgresoDelegate(int val);
+
+
         private void LeerActualizaciones()
         {
-            //primero bajamos el fichero de actualizaciones (si hay conexion)
             if (!modoDesconectado)
             {
                 try
                 {
                     modoDesconectado = !DescargarFichero("actualizaciones.info");
                 }
-                catch (System.Net.WebException)
+                catch (WebException)
                 {
                     modoDesconectado = true;
                 }
             }
-            //ponemos la lista de actualizaciones vacía
-            ListaActualizaciones = new List<InfoActualizacion>();
-            //Cargamos la lista de actualizaciones
-            string nombre = Path.Combine(rutaCacheActualizaciones, "actualizaciones.info");
-            if (File.Exists(nombre))
+
+            this.ListaActualizaciones = new List<InfoActualizacion>();
+            string fichero = Path.Combine(rutaCacheActualizaciones, "actualizaciones.info");
+            if (File.Exists(fichero))
             {
-                StreamReader lector = File.OpenText(nombre);
-                //comprobamos que existe y se ha abierto el fichero
-                if (lector != null)
+                StreamReader stream = File.OpenText(fichero);
+                if (stream != null)
                 {
-                    string fichero = lector.ReadToEnd().ToString();
-                    //cerramos el fichero
-                    lector.Close();
-                    // se lee linea a linea hasta que no quedan lineas
-                    using (StringReader sr = new StringReader(fichero))
-                    {
-                        string linea;
-                        while ((linea = sr.ReadLine()) != null)
-                        {
-                            ListaActualizaciones.Add(ObtenerInfoActualizacion(linea));
-                        }
-                    }
+                    string texto = stream.ReadToEnd();
+                    stream.Close();
+
+                    StringReader reader = new StringReader(texto);
+                    string linea = "";
+                    while ((linea = reader.ReadLine()) != null)
+                        ListaActualizaciones.Add(ObtenerInfoActualizacion(linea));
                 }
             }
             listaActualizacionesCargada = true;
         }
-        #endregion
 
         public void InstalarActualizacion(InfoActualizacion actualizacion)
         {
-            string destino = RutaEnCache(actualizacion.ejecutable);
-            if (destino == null) throw new Exception("Ruta de actualización no válida");
+            string ruta = Path.Combine(rutaCacheActualizaciones, actualizacion.ejecutable);
+
             if (!string.IsNullOrEmpty(actualizacion.crc))
             {
-                string md5 = CalcularMD5(destino);
-                if (md5 != actualizacion.crc) throw new Exception("Archivo corrupto");
+                if (this.CalcularMD5(ruta) != actualizacion.crc)
+                    throw new Exception("Archivo corrupto");
             }
 
-            //instalamos la actualización
-            System.Diagnostics.ProcessStartInfo psInfo = new System.Diagnostics.ProcessStartInfo
+
+            ProcessStartInfo info = new ProcessStartInfo();
+            info.FileName = ruta;
+            info.WorkingDirectory = Path.GetDirectoryName(info.FileName);
+            info.WindowStyle = ProcessWindowStyle.Normal;
+
+            Process proceso = Process.Start(info);
+            while (!proceso.HasExited)
             {
-                FileName = destino
-            };
-            psInfo.WorkingDirectory = Path.GetDirectoryName(psInfo.FileName);
-            psInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal;
-            System.Diagnostics.Process miProceso = System.Diagnostics.Process.Start(psInfo);
-            //no retornamos de la función hasta que se cierre el proceso
-            while (!miProceso.HasExited)
-            {
-                System.Windows.Forms.Application.DoEvents();
+                Application.DoEvents();
                 System.Threading.Thread.Sleep(100);
-                miProceso.WaitForExit(300);
+                proceso.WaitForExit(300);
             }
         }
+        #endregion
 
+        #region AuxFunctions
         private string CalcularMD5(string fname)
         {
-            var fs = new System.IO.FileStream(fname, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
-            var buffer = new byte[fs.Length];
-            fs.Read(buffer, 0, buffer.Length);
+            FileStream fs = new FileStream(fname,
+                                               FileMode.Open,
+                                               FileAccess.Read,
+                                               FileShare.Read);
+
+            byte[] bytes = new Byte[fs.Length];
+            fs.Read(bytes, 0, bytes.Length);
             fs.Close();
 
-            System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
-            byte[] result = md5.ComputeHash(buffer);
-            return Convert.ToBase64String(result);
+            MD5CryptoServiceProvider md5 =
+                                new MD5CryptoServiceProvider();
+
+            byte[] hash = md5.ComputeHash(bytes);
+            return Convert.ToBase64String(hash);
         }
 
+        #endregion
     }
-    #endregion
-
 }
