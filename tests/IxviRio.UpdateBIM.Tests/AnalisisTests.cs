@@ -95,7 +95,7 @@ namespace IxviRio.UpdateBIM.Tests
     public void ActualizarFamiliasCargaElArchivoNuevoYSuVersionEnElTipo()
     {
       // btnActualizar_Click, behind App._esAutorizado: the item as GetObjectsToUpdate reads it (a
-      // folder of the test stands for GetFilePath's), then the request that IdlingHandler hands on.
+      // folder of the test stands for GetFilePath's), then the request that IdlingElementControl hands on.
       cManageFamilyItem.Select(out List<ManageFamilyItem> items, itemB, fabricante, false, false, new List<Guid>(), Guid.Empty, null);
       ManageFamilyItem item = Assert.Single(items);
       item.DocumentRuta = Path.Combine(carpeta, "Familias", item.DocumentName);

@@ -102,7 +102,7 @@ namespace IxviRio.UpdateBIM.Tests
       AppCore.insertOnlySelectedType = "1";
 
       // DataRecordPresenter_MouseDown_Tipos: the selected item's row and the clicked type fill the
-      // window's communication fields, which IdlingHandler2 hands to RequestHandler.Execute2.
+      // window's communication fields, which IdlingGestorContenido hands to RequestHandler.Execute2.
       ManageFamilyItem fila = ObjetosDelFabricante().Single(o => o.IdItem == silla);
       ManageFamilyTypes tipo = Tipos(silla).Single(t => t.IdTipos == silla45);
       var comunicacion = new ManageFamilyItem

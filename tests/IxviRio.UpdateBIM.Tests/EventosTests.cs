@@ -113,7 +113,7 @@ namespace IxviRio.UpdateBIM.Tests
 
           // El catálogo (GestorContenido) es WPF: la fila se escribe antes de construir la ventana.
           using (new Dialogos())
-            app.ShowForm2(uiapp, false);
+            app.ShowGestorContenido(uiapp, false);
         }
       }
       finally

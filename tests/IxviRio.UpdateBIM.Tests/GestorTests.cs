@@ -79,7 +79,7 @@ namespace IxviRio.UpdateBIM.Tests
       clase.Id = cManageFamilyClass.Insertar(clase, false);
 
       // btnNuevoItem_Click, behind the storage check: the chosen file and the active class; then
-      // the request that IdlingHandler2 hands on, and what Reload gives DetalleGestor.
+      // the request that IdlingGestorContenido hands on, and what Reload gives DetalleGestor.
       var nuevo = new ManageFamilyItem { Types = new List<ManageFamilyTypes>(), Materials = new List<ManageFamilyTypes>(), IdManufacturer = fabricante, DocumentRuta = familia, DocumentName = Path.GetFileName(familia) };
       ManageFamilyItem item = Assert.Single(RequestHandler.Execute2(uiapp, RequestId.GetProjectInfo, nuevo, null, clase, false));
       Assert.Equal(uiapp.Application.VersionNumber, item.VersionRevit);

@@ -125,7 +125,7 @@ namespace IxviRio.UpdateBIM.Tests
           reloj.Start();
           Campo<Button>(form, "ultraButtonAccion").PerformClick();
         }
-        // Revit atiende la petición en el Idling (App.IdlingHandler3).
+        // Revit atiende la petición en el Idling (App.IdlingMateriales).
         uiapp.RaiseIdling();
 
         WallType muroA = doc.Elements.OfType<WallType>().Single(t => t.Name == "Muro A");

@@ -714,13 +714,13 @@ namespace IxviRio.UpdateBIM.Revit
             {
                 m_ElementControl.Close();
                 m_ElementControl = null;
-                application.Idling -= IdlingHandler;
+                application.Idling -= IdlingElementControl;
             }
             if (m_GestorContenido != null && m_GestorContenido.IsLoaded)
             {
                 m_GestorContenido.Close();
                 m_GestorContenido = null;
-                application.Idling -= IdlingHandler2;
+                application.Idling -= IdlingGestorContenido;
             }
             application.ControlledApplication.DocumentChanged -= OnDocumentChanged;
 
@@ -770,7 +770,7 @@ namespace IxviRio.UpdateBIM.Revit
             }
         }
 
-        public void ShowForm(UIApplication uiapp)
+        public void ShowElementControl(UIApplication uiapp)
         {
             try
             {
@@ -785,7 +785,7 @@ namespace IxviRio.UpdateBIM.Revit
                     {
                         // Lo mostramos en pantalla.
                         m_ElementControl.Show();
-                        uiapp.Idling += IdlingHandler;
+                        uiapp.Idling += IdlingElementControl;
                     }
 
                     // Si no se ha logrado abrir el ElementControl2 es que es la primera vez que se muestra el Plugin.
@@ -807,7 +807,7 @@ namespace IxviRio.UpdateBIM.Revit
                         if (m_ElementControl != null)
                         {
                             m_ElementControl.Show();
-                            uiapp.Idling += IdlingHandler;
+                            uiapp.Idling += IdlingElementControl;
                         }
 #endif
                     }
@@ -829,14 +829,14 @@ namespace IxviRio.UpdateBIM.Revit
                     if (m_ElementControl != null)
                     {
                         m_ElementControl.Show();
-                        uiapp.Idling += IdlingHandler;
+                        uiapp.Idling += IdlingElementControl;
                     }
                 }
             }
 
 
         }
-        public void ShowForm2(UIApplication uiapp, bool gestor)
+        public void ShowGestorContenido(UIApplication uiapp, bool gestor)
         {
 
             try
@@ -859,8 +859,8 @@ namespace IxviRio.UpdateBIM.Revit
                     m_GestorContenido = new GestorContenido(uiapp, gestor);
                     m_GestorContenido.Show();
 
-                    // Para poder realizar acciones en Revit necesitamos que sea el propio Revit que las ejecute por eso debemos usar el IdlingHandler.
-                    uiapp.Idling += IdlingHandler2;
+                    // Para poder realizar acciones en Revit necesitamos que sea el propio Revit que las ejecute por eso debemos usar el IdlingElementControl.
+                    uiapp.Idling += IdlingGestorContenido;
                 }
                 else
                 {
@@ -879,7 +879,7 @@ namespace IxviRio.UpdateBIM.Revit
             {
             }
         }
-        public void ShowForm3(UIApplication uiapp)
+        public void ShowMateriales(UIApplication uiapp)
         {
             try
             {
@@ -889,8 +889,8 @@ namespace IxviRio.UpdateBIM.Revit
                     m_FrmMateriales = new FrmMateriales(uiapp);
                     m_FrmMateriales.Show();
 
-                    // Para poder realizar acciones en Revit necesitamos que sea el propio Revit que las ejecute por eso debemos usar el IdlingHandler.
-                    uiapp.Idling += IdlingHandler3;
+                    // Para poder realizar acciones en Revit necesitamos que sea el propio Revit que las ejecute por eso debemos usar el IdlingElementControl.
+                    uiapp.Idling += IdlingMateriales;
                 }
                 else
                 {
@@ -900,7 +900,7 @@ namespace IxviRio.UpdateBIM.Revit
                     m_FrmMateriales = new FrmMateriales(uiapp);
                     m_FrmMateriales.Show();
 
-                    uiapp.Idling += IdlingHandler3;
+                    uiapp.Idling += IdlingMateriales;
 
                 }
             }
@@ -910,10 +910,10 @@ namespace IxviRio.UpdateBIM.Revit
         }
         public static void CargarURI()
         {
-            UIApplication.Idling += IdlingHandler4;
+            UIApplication.Idling += IdlingCargarURI;
 
         }
-        public void IdlingHandler(object sender, IdlingEventArgs args)
+        public void IdlingElementControl(object sender, IdlingEventArgs args)
         {
             try
             {
@@ -922,7 +922,7 @@ namespace IxviRio.UpdateBIM.Revit
 
                 if (!(m_ElementControl.IsLoaded))
                 {
-                    uiapp.Idling -= IdlingHandler;
+                    uiapp.Idling -= IdlingElementControl;
                     return;
                 }
 
@@ -1021,7 +1021,7 @@ namespace IxviRio.UpdateBIM.Revit
         }
 
 
-        public void IdlingHandler2(object sender, IdlingEventArgs args)
+        public void IdlingGestorContenido(object sender, IdlingEventArgs args)
         {
             try
             {
@@ -1032,7 +1032,7 @@ namespace IxviRio.UpdateBIM.Revit
 
                 if (!(m_GestorContenido.IsLoaded))
                 {
-                    uiapp.Idling -= IdlingHandler2;
+                    uiapp.Idling -= IdlingGestorContenido;
                     return;
                 }
 
@@ -1214,7 +1214,7 @@ namespace IxviRio.UpdateBIM.Revit
                 }
             } 
         }
-        public void IdlingHandler3(object sender, IdlingEventArgs args)
+        public void IdlingMateriales(object sender, IdlingEventArgs args)
         {
             try
             {
@@ -1223,7 +1223,7 @@ namespace IxviRio.UpdateBIM.Revit
 
                 if (m_FrmMateriales == null)
                 {
-                    uiapp.Idling -= IdlingHandler3;
+                    uiapp.Idling -= IdlingMateriales;
                     return;
                 }
 
@@ -1268,7 +1268,7 @@ namespace IxviRio.UpdateBIM.Revit
             }
         }
 
-        public static void IdlingHandler4(object sender, IdlingEventArgs args)
+        public static void IdlingCargarURI(object sender, IdlingEventArgs args)
         {
             try
             {

@@ -377,7 +377,7 @@ namespace IxviRio.UpdateBIM.Revit
                 {
                   // Both added ids must be element types carrying the shared version parameter to
                   // be queued; any other element leaves idElem empty and is skipped. The ids are
-                  // kept as integers and cleaned later by IdlingHandler2 when no form request is
+                  // kept as integers and cleaned later by IdlingGestorContenido when no form request is
                   // pending.
                   Variables.DuplicadoActivo = true;
                   if (!Variables.ElementoDuplicado.Contains(elem1.Id.IntegerValue))
@@ -756,14 +756,14 @@ namespace IxviRio.UpdateBIM.Revit
         m_ElementControl = null;
         // The handlers are only detached when their form is still loaded; handlers for closed
         // forms detach themselves in their own idling handlers.
-        application.Idling -= new EventHandler<IdlingEventArgs>(IdlingHandler);
+        application.Idling -= new EventHandler<IdlingEventArgs>(IdlingElementControl);
 
       }
       if (m_GestorContenido != null && m_GestorContenido.IsLoaded == true)
       {
         m_GestorContenido.Close();
         m_GestorContenido = null;
-        application.Idling -= new EventHandler<IdlingEventArgs>(IdlingHandler2);
+        application.Idling -= new EventHandler<IdlingEventArgs>(IdlingGestorContenido);
       }
 
       application.ControlledApplication.DocumentChanged -= new EventHandler<DocumentChangedEventArgs>(OnDocumentChanged);
@@ -843,7 +843,7 @@ namespace IxviRio.UpdateBIM.Revit
     /// Muestra el FormElementControl2 si no lo estaba ya.
     /// </summary>
     /// <param name="uiapp"></param>
-    public void ShowForm(UIApplication uiapp)
+    public void ShowElementControl(UIApplication uiapp)
     {
       try
       {
@@ -855,7 +855,7 @@ namespace IxviRio.UpdateBIM.Revit
           if (m_ElementControl != null)
           {
             m_ElementControl.Show();
-            uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingHandler);
+            uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingElementControl);
           }
           // This second attempt only runs if the first form failed to load, and opens
           // GestorContenido first.
@@ -870,7 +870,7 @@ namespace IxviRio.UpdateBIM.Revit
             if (m_ElementControl != null)
             {
               m_ElementControl.Show();
-              uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingHandler);
+              uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingElementControl);
             }
           }
         }
@@ -893,7 +893,7 @@ namespace IxviRio.UpdateBIM.Revit
           if (m_ElementControl != null)
           {
             m_ElementControl.Show();
-            uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingHandler);
+            uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingElementControl);
           }
         }
 
@@ -905,7 +905,7 @@ namespace IxviRio.UpdateBIM.Revit
     /// </summary>
     /// <param name="uiapp"></param>
     /// <param name="gestor"></param>
-    public void ShowForm2(UIApplication uiapp, bool gestor)
+    public void ShowGestorContenido(UIApplication uiapp, bool gestor)
     {
       try
       {
@@ -923,7 +923,7 @@ namespace IxviRio.UpdateBIM.Revit
         {
           m_GestorContenido = new GestorContenido(uiapp, gestor); //Todas las opciones para el primer intento
           m_GestorContenido.Show();
-          uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingHandler2);
+          uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingGestorContenido);
         }
         else
         {
@@ -950,7 +950,7 @@ namespace IxviRio.UpdateBIM.Revit
     /// Muestra el formMateriales si no lo estaba ya
     /// </summary>
     /// <param name="uiapp"></param>
-    public void ShowForm3(UIApplication uiapp)
+    public void ShowMateriales(UIApplication uiapp)
     {
       try
       {
@@ -958,17 +958,17 @@ namespace IxviRio.UpdateBIM.Revit
         {
           m_FrmMateriales = new FrmMateriales(uiapp); //Todas las opciones para el primer intento
           m_FrmMateriales.Show();
-          uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingHandler3);
+          uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingMateriales);
         }
         else
         {
           // Calling again always closes and recreates the materials form, and subscribes
-          // IdlingHandler3 once more.
+          // IdlingMateriales once more.
           m_FrmMateriales.Close();
           m_FrmMateriales = null;
           m_FrmMateriales = new FrmMateriales(uiapp);
           m_FrmMateriales.Show();
-          uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingHandler3);
+          uiapp.Idling += new EventHandler<IdlingEventArgs>(IdlingMateriales);
         }
       }
       catch (Exception)
@@ -981,7 +981,7 @@ namespace IxviRio.UpdateBIM.Revit
 
     public static void CargarURI()
     {
-      UIApplication.Idling += new EventHandler<IdlingEventArgs>(IdlingHandler4);
+      UIApplication.Idling += new EventHandler<IdlingEventArgs>(IdlingCargarURI);
     }
     #endregion
 
@@ -991,7 +991,7 @@ namespace IxviRio.UpdateBIM.Revit
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="args"></param>
-    public void IdlingHandler(object sender, IdlingEventArgs args)
+    public void IdlingElementControl(object sender, IdlingEventArgs args)
     {
       try
       {
@@ -1000,7 +1000,7 @@ namespace IxviRio.UpdateBIM.Revit
         // swallows it.
         if (m_ElementControl.IsLoaded == false) //Si el formulario no está cargado nos desengcanchamos del idling
         {
-          uiApp.Idling -= new EventHandler<IdlingEventArgs>(IdlingHandler);
+          uiApp.Idling -= new EventHandler<IdlingEventArgs>(IdlingElementControl);
           return;
         }
 
@@ -1087,7 +1087,7 @@ namespace IxviRio.UpdateBIM.Revit
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="args"></param>
-    public void IdlingHandler2(object sender, IdlingEventArgs args)
+    public void IdlingGestorContenido(object sender, IdlingEventArgs args)
     {
       try
       {
@@ -1096,7 +1096,7 @@ namespace IxviRio.UpdateBIM.Revit
 
         if (m_GestorContenido.IsLoaded == false) //Si el formulario no está cargado nos desengcanchamos del idling
         {
-          uiApp.Idling -= new EventHandler<IdlingEventArgs>(IdlingHandler2);
+          uiApp.Idling -= new EventHandler<IdlingEventArgs>(IdlingGestorContenido);
           return;
         }
 
@@ -1225,7 +1225,7 @@ namespace IxviRio.UpdateBIM.Revit
 
         // Once a placed or updated group is confirmed, the version value is written to every group
         // with the stored name, and the group state is reset so this runs once. FirstInsertGroup
-        // is left for GestorContenido's IdlingHandler2, which reloads its list and resets it.
+        // is left for GestorContenido's IdlingGestorContenido, which reloads its list and resets it.
         if (Variables.IsUpdatedGroup)
         {
           FilteredElementCollector collector = new FilteredElementCollector(Document);
@@ -1331,14 +1331,14 @@ namespace IxviRio.UpdateBIM.Revit
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="args"></param>
-    public void IdlingHandler3(object sender, IdlingEventArgs args)
+    public void IdlingMateriales(object sender, IdlingEventArgs args)
     {
       try
       {
         UIApplication uiApp = sender as UIApplication;
         if (m_FrmMateriales == null) //Si el formulario no está cargado nos desengcanchamos del idling
         {
-          uiApp.Idling -= new EventHandler<IdlingEventArgs>(IdlingHandler3);
+          uiApp.Idling -= new EventHandler<IdlingEventArgs>(IdlingMateriales);
           return;
         }
 
@@ -1375,7 +1375,7 @@ namespace IxviRio.UpdateBIM.Revit
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="args"></param>
-    public static void IdlingHandler4(object sender, IdlingEventArgs args)
+    public static void IdlingCargarURI(object sender, IdlingEventArgs args)
     {
       try
       {

@@ -40,7 +40,7 @@ namespace IxviRio.UpdateBIM.Revit
                     Variables.eliminarIxviRioVersionFilePorMdona = false;
                     Variables.actualizarVersionEspecialMdona = false;
 
-                    App.thisApp.ShowForm(commandData.Application);
+                    App.thisApp.ShowElementControl(commandData.Application);
                 }
                 else
                 {

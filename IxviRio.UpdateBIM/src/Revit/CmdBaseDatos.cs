@@ -36,7 +36,7 @@ namespace IxviRio.UpdateBIM.Revit
                 {
                     // The flag is cleared before the content window opens.
                     GestorContenido.FormularioGestorAbierto = false;
-                    App.thisApp.ShowForm2(commandData.Application, false);
+                    App.thisApp.ShowGestorContenido(commandData.Application, false);
                 }
                 else
                 {

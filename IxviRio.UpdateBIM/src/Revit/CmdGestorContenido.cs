@@ -35,7 +35,7 @@ namespace IxviRio.UpdateBIM.Revit
                 if (!string.IsNullOrEmpty(user.token))
                 {
                     // Manager mode; the window sets GestorContenido.FormularioGestorAbierto itself.
-                    App.thisApp.ShowForm2(commandData.Application, true);
+                    App.thisApp.ShowGestorContenido(commandData.Application, true);
                 }
                 else
                 {

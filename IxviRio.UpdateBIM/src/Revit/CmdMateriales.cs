@@ -31,7 +31,7 @@ namespace IxviRio.UpdateBIM.Revit
                     }
                 }
 
-                App.thisApp.ShowForm3(commandData.Application);
+                App.thisApp.ShowMateriales(commandData.Application);
             }
             catch (Exception)
             {

@@ -20,7 +20,7 @@ namespace IxviRio.UpdateBIM.Revit
     public static class RequestHandler
     {
         /// <summary>
-        /// Peticiones de ElementControl2 (App.IdlingHandler). Devuelve los objetos cargados o
+        /// Peticiones de ElementControl2 (App.IdlingElementControl). Devuelve los objetos cargados o
         /// actualizados, que la ventana recarga en su tabla.
         /// </summary>
         public static List<ManageFamilyItem> Execute(UIApplication uiapp, RequestId request, ManageFamilyItem manageFamilyItem, ManageFamilyTypes manageFamilyTypes, List<ManageFamilyItem> manageFamilyItems)
@@ -56,7 +56,7 @@ namespace IxviRio.UpdateBIM.Revit
         }
 
         /// <summary>
-        /// Peticiones de GestorContenido (App.IdlingHandler2) y del enlace web (CmdInsertTypeWeb).
+        /// Peticiones de GestorContenido (App.IdlingGestorContenido) y del enlace web (CmdInsertTypeWeb).
         /// </summary>
         public static List<ManageFamilyItem> Execute2(UIApplication uiapp, RequestId request, ManageFamilyItem manageFamilyItem, ManageFamilyTypes manageFamilyTypes, ManageFamilyClass manageFamilyClass, bool cargaDirecta)
         {
