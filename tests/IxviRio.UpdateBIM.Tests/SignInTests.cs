@@ -51,12 +51,8 @@ namespace IxviRio.UpdateBIM.Tests
     [Fact]
     public void AuthUsuarioSinServidorDeEntradaNoDevuelveUsuario()
     {
-      var libre = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-      libre.Start();
-      int puerto = ((System.Net.IPEndPoint)libre.LocalEndpoint).Port;
-      libre.Stop();
       string anterior = AppCore.GetValorRegistroString(RutasRegistro.PathRegistro, "UrlLogin");
-      AppCore.SetValorRegistroString(RutasRegistro.PathRegistro, "UrlLogin", "http://127.0.0.1:" + puerto + "/login");
+      AppCore.SetValorRegistroString(RutasRegistro.PathRegistro, "UrlLogin", "http://127.0.0.1:" + WebStandIn.PuertoLibre() + "/login");
       try
       {
         Assert.Null(UserWeb.authUsuario(FrmAutentificacion.getUserEncoded("ana@example.com", "Clave-1")));

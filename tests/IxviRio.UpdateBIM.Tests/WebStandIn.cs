@@ -53,11 +53,7 @@ namespace IxviRio.UpdateBIM.Tests
       turno.Wait();
       try
       {
-        var libre = new TcpListener(IPAddress.Loopback, 0);
-        libre.Start();
-        int puerto = ((IPEndPoint)libre.LocalEndpoint).Port;
-        libre.Stop();
-        Url = "http://127.0.0.1:" + puerto;
+        Url = "http://127.0.0.1:" + PuertoLibre();
 
         var listo = new ManualResetEventSlim();
         proceso = Mono(Url + "/ --accounts \"" + cuentas + "\" --db \"" + Db + "\"");
@@ -82,6 +78,16 @@ namespace IxviRio.UpdateBIM.Tests
     }
 
     /// <summary>Creates (or replaces) an account of the sign-in stand-in.</summary>
+    /// <summary>A local port that nothing listens on at the moment.</summary>
+    public static int PuertoLibre()
+    {
+      var libre = new TcpListener(IPAddress.Loopback, 0);
+      libre.Start();
+      int puerto = ((IPEndPoint)libre.LocalEndpoint).Port;
+      libre.Stop();
+      return puerto;
+    }
+
     public void AddUser(string email, string password, bool active = true)
     {
       using (Process alta = Mono("add-user \"" + email + "\" \"" + password + "\" --accounts \"" + cuentas + "\"" + (active ? "" : " --inactive")))
