@@ -1,4 +1,4 @@
-using Autodesk.Revit.DB;
+﻿using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 using Infragistics.Windows.DataPresenter;
@@ -209,15 +209,18 @@ namespace IxviRio.UpdateBIM.Revit
                         // but idItem is still returned, so the update goes on.
                         if (familySymbol != null)
                         {
+                            using (Transaction t = new Transaction(document, "Relink family"))
+                            {
+                            t.Start();
                             foreach (var el in lEl)
                             {
                                 if (el is FamilyInstance fi && fi.IsValidObject)
                                 {
                                     try
                                     {
-                                        // Setting Symbol changes the model, so this needs an open
-                                        // transaction. A failure part-way leaves earlier instances
-                                        // already reassigned.
+                                        // Setting Symbol changes the model inside the transaction.
+                                        // A failure part-way rolls back the instances already
+                                        // reassigned when the transaction is disposed uncommitted.
                                         fi.Symbol = familySymbol;
                                     }
                                     catch (Exception)
@@ -227,6 +230,8 @@ namespace IxviRio.UpdateBIM.Revit
 
                                 }
 
+                            }
+                            t.Commit();
                             }
                         }
                         result = idItem;
