@@ -829,7 +829,7 @@ namespace IxviRio.UpdateBIM.Revit
                 foreach (Element uv in uvIds)
                 {
                     // This loop finds the first element with the given name, but the id it reads
-                    // is not used afterwards.
+                    // is not used afterwards; the values below go to the elements of that name.
                     if (uv.Name == name)
                     {
                         string idStandardType =  uv.Id.IntegerValue.ToString();
@@ -949,7 +949,7 @@ namespace IxviRio.UpdateBIM.Revit
                             t.Start("Create parameters");
                             if (uvIds.Count > 0)
                             {
-                                foreach (Element uv in uvIds)
+                                foreach (Element uv in uvIds.Where(x => x.Name == name))
                                 {
                                     //Aplicamos los valores de los parámetros definidos para la capa q se sustituyoó en los tipos de Muros existentes en BBDD
                                     if (tipoSolucionConstructiva == "Muro")
@@ -3441,7 +3441,7 @@ namespace IxviRio.UpdateBIM.Revit
                         foreach (Element item in listRoofTypesActualizarParametro)
                         {
                             //eliminar parámetros en las cubiertas con nombre idStandardType
-                            EliminarParametros(docui, item, txtSuffijoInterior, txtPrefijo, false, true);
+                            EliminarParametros(docui, item, txtSuffijoInterior, txtPrefijo, true, true);
 
                         }
                     }
@@ -3450,7 +3450,7 @@ namespace IxviRio.UpdateBIM.Revit
                         foreach (Element item in listFloorTypesActualizarParametro)
                         {
                             //eliminar parámetros en los suelos con nombre idStandardType
-                            EliminarParametros(docui, item, txtSuffijoInterior, txtPrefijo, false, true);
+                            EliminarParametros(docui, item, txtSuffijoInterior, txtPrefijo, true, true);
 
                         }
                     }
@@ -4346,7 +4346,7 @@ namespace IxviRio.UpdateBIM.Revit
                 }
                 else if (en.DisplayUnits == (DisplayUnitType.DUT_CENTIMETERS))
                 {
-                    txtValorGrosor /= 100;
+                    txtValorGrosor /= 10;
                 }
                 else if ((int)en.DisplayUnits == 236)
                 {
@@ -4727,7 +4727,7 @@ namespace IxviRio.UpdateBIM.Revit
                 }
                 else if (en.DisplayUnits == (DisplayUnitType.DUT_CENTIMETERS))
                 {
-                    txtValorGrosor /= 100;
+                    txtValorGrosor /= 10;
                 }
                 else if ((int)en.DisplayUnits == 236)
                 {
