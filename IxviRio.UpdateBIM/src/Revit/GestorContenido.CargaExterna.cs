@@ -180,13 +180,13 @@ namespace IxviRio.UpdateBIM.Revit
 
             bool parametrosCoinciden = true;
 
-            // Stored parameters are looked up per type Id of the uploaded version. A type with no
-            // stored parameters is skipped.
+            // Stored parameters are looked up per type Id of the uploaded version and compared
+            // with that type's parameters in the file. A type with no stored parameters is skipped.
             foreach (ManageFamilyTypes tp in infoProyecto.Types)
             {
                 if (cParameterManufacturer.SelectParameterTipo(out List<ParameterManufacturer> param, infoProyecto.IdManufacturer, tp.IdTipos))
                 {
-                    List<string> ear = param.Select(t => t.Name).ToList();
+                    List<string> ear = tp.parametros?.Select(t => t.parameter_name).ToList() ?? new List<string>();
 
                     foreach (ParameterManufacturer par in param)
                     {
