@@ -376,7 +376,7 @@ namespace IxviRio.UpdateBIM.Core.Model.Repositories
                             strConsulta += " IF EXISTS (SELECT Id FROM Parameter_Tipos WHERE IdTipo = @IdTipo" + count + " AND IdParameter_Manufacturer = @IdParameter_Manufacturer" + count + " ) " +
                                        "BEGIN " +
                                        "UPDATE Parameter_Tipos SET Usetxt = @Usetxt" + count + ", Valor = @Valor" + count + ", ModifyUser = @ModifyUser" + count + ", IsInstance = @IsInstance" + count + ", ModifyDate = GETDATE() " +
-                                       "WHERE IdTipo = @IdTipo" + count + " AND IdParameter_Manufacturer = @IdParameter_Manufacturer" + count + " " +
+                                       "WHERE IdTipo = @IdTipo" + count + " AND IdParameter_Manufacturer = @IdParameter_Manufacturer" + count + " AND IsModifiedbyAdmin <> 'True' " +
                                        "END " +
                                        "ELSE INSERT INTO Parameter_Tipos (IdTipo, IdParameter_Manufacturer, Valor, ModifyUser, Usetxt, IsInstance) " +
                                        "VALUES (@IdTipo" + count + ", @IdParameter_Manufacturer" + count + ", @Valor" + count + ", @ModifyUser" + count + ", @Usetxt" + count + ", @IsInstance" + count + ")";

@@ -432,7 +432,7 @@ namespace IxviRio.UpdateBIM.Core.Model.Repositories
                             // The same @…i names appear twice in the statement, so each parameter
                             // is added to paramsBD only once.
                             query += " IF EXISTS (SELECT Id FROM Parameter_Tipos WHERE IdTipo = @IdTipo" + i.ToString() + " AND IdParameter_Manufacturer = @IdParameter_Manufacturer" + i.ToString() + " ) BEGIN " +
-                                        "UPDATE Parameter_Tipos SET Usetxt = @Usetxt" + i.ToString() + ", Valor = @Valor" + i.ToString() + ", ModifyUser = @ModifyUser" + i.ToString() + ", IsInstance = @IsInstance" + i.ToString() + ", ModifyDate = GETDATE() WHERE IdTipo = @IdTipo" + i.ToString() + " AND IdParameter_Manufacturer = @IdParameter_Manufacturer" + i.ToString() + " " +
+                                        "UPDATE Parameter_Tipos SET Usetxt = @Usetxt" + i.ToString() + ", Valor = @Valor" + i.ToString() + ", ModifyUser = @ModifyUser" + i.ToString() + ", IsInstance = @IsInstance" + i.ToString() + ", ModifyDate = GETDATE() WHERE IdTipo = @IdTipo" + i.ToString() + " AND IdParameter_Manufacturer = @IdParameter_Manufacturer" + i.ToString() + " AND IsModifiedbyAdmin <> 'True' " +
                                     "END ELSE " +
                                         "INSERT INTO Parameter_Tipos (IdTipo, IdParameter_Manufacturer, Valor, ModifyUser, Usetxt, IsInstance) " +
                                         "VALUES (@IdTipo" + i.ToString() + ", @IdParameter_Manufacturer" + i.ToString() + ", @Valor" + i.ToString() + ", @ModifyUser" + i.ToString() + ", @Usetxt" + i.ToString() + ", @IsInstance" + i.ToString() + ")";
