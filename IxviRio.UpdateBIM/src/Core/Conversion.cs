@@ -150,6 +150,13 @@ namespace IxviRio.UpdateBIM.Core
                         }
                     }
                 }
+                else if (valor.Contains(',') && double.TryParse(valor.Remove(valor.IndexOf(','), 1), out double sinComa) && sinComa == numerodouble
+                         && double.TryParse(valor.Replace(',', '.'), out double conPunto))
+                {
+                    // The comma was read as a thousands mark (a point-decimal culture), so it is
+                    // the decimal mark: "1,5" is re-read as "1.5".
+                    numerodouble = conPunto;
+                }
                 #endregion
 
             }
