@@ -858,9 +858,8 @@ namespace IxviRio.UpdateBIM.Revit
                         this.ManageFamilyItem = Item;
                     }
 
-                    // For groups, writing the group objects forces success even if the item update
-                    // failed.
-                    if (Item.IsGroup)
+                    // For a group whose item was saved, its group objects are written as well.
+                    if (bResult && Item.IsGroup)
                     {
                         List<FamilyItemGroupObject> GroupObjects = Item.GroupObjects;
                         if (GroupObjects != null && GroupObjects.Count > 0)
