@@ -30,6 +30,10 @@ namespace System.Data.SqlClient
             End();
         }
 
+        public void Save(string savePointName) => Npgsql.Save(savePointName);
+
+        public void Rollback(string transactionName) => Npgsql.Rollback(transactionName);
+
         public void Dispose()
         {
             Npgsql.Dispose();

@@ -17,7 +17,8 @@ namespace IxviRio.UpdateBIM.Core
     {
         /// <summary>
         /// Nested transactions are kept as a stack; the top entry is the one every command is
-        /// enlisted in, so Commit and Rollback always act on the most recent BeginTrans.
+        /// enlisted in, so Commit and Rollback always act on the most recent BeginTrans. A nested
+        /// BeginTrans is a savepoint of the one open transaction, since a connection holds only one.
         /// </summary>
         private         readonly   Stack<SqlTransaction>      _trans = new Stack<SqlTransaction>();
         private         SqlConnection   _cn;
@@ -323,7 +324,15 @@ namespace IxviRio.UpdateBIM.Core
             // empty stack and does nothing.
             if (_cn != null)
             {
-                t = _cn.BeginTransaction();
+                if (_trans.Count > 0)
+                {
+                    t = _trans.Peek();
+                    t.Save("Trans" + _trans.Count);
+                }
+                else
+                {
+                    t = _cn.BeginTransaction();
+                }
                 _trans.Push(t);
             }
         }
@@ -332,14 +341,21 @@ namespace IxviRio.UpdateBIM.Core
         {
             // Commit and Rollback on an empty stack are silent no-ops.
             if (_trans.Count > 0)
-                _trans.Pop().Commit();
+            {
+                SqlTransaction t = _trans.Pop();
+                if (_trans.Count == 0) t.Commit();
+            }
         }
 
         public void Rollback()
         {
 
             if (_trans.Count > 0)
-                _trans.Pop().Rollback();
+            {
+                SqlTransaction t = _trans.Pop();
+                if (_trans.Count == 0) t.Rollback();
+                else t.Rollback("Trans" + _trans.Count);
+            }
         }
 
         public SqlConnection Conexion
