@@ -963,8 +963,8 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
                     }
                 }
 
-                // For materials, every bump image found next to a type image is uploaded. Each
-                // upload is applied to all of the item's types, so the last one found wins.
+                // For materials, every bump image found next to a type image is uploaded and
+                // applied to the item's type of that material.
                 if (manageFamilyItem.IsMaterial)
                 {
                     foreach (var item1 in manageFamilyItem.Materials)
@@ -978,7 +978,7 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
                                 if (newFileId != Guid.Empty)
                                 {
                                     manageFamilyItem.IdImageBump = newFileId;
-                                    insertarRegistroImagenBump(manageFamilyItem);
+                                    insertarRegistroImagenBump(manageFamilyItem, item1.TiposNameOriginal);
                                 }
                             }
                         }
@@ -1118,7 +1118,7 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
         /// </summary>
         /// <param name="manageFamilyItem"></param>
         /// <returns></returns>
-        private static bool insertarRegistroImagenBump(ManageFamilyItem manageFamilyItem)
+        private static bool insertarRegistroImagenBump(ManageFamilyItem manageFamilyItem, string nombreMaterial)
         {
             bool insert = false;
             string idTypes = string.Empty;
@@ -1126,11 +1126,10 @@ namespace IxviRio.UpdateBIM.Manage.Model.Repositories
             foreach (ManageFamilyTypes item in manageFamilyItem.Types)
             {
                 idTypes = item.IdTipos.ToString();
-                if (!string.IsNullOrEmpty(idTypes))
+                if (!string.IsNullOrEmpty(idTypes) && item.TiposNameOriginal == nombreMaterial)
                 {
                     try
                     {
-                        // This updates every Tipos row of the item with the same bump image id.
                         Conexiones.ConsultaSql("Update Tipos set IdImageBumpDocument = '" + manageFamilyItem.IdImageBump.ToString() + "' WHERE Id = '" + idTypes + "'");
                         insert = true;
                     }
