@@ -88,7 +88,12 @@ namespace IxviRio.UpdateBIM.Core
                         CommandType = CommandType.Text,
                         Connection = sqlConnection
                     };
+                    cmd.Parameters.AddWithValue("@consulta", sSqlGuardar);
+                    cmd.Parameters.AddWithValue("@usuario", Environment.UserName);
+                    cmd.Parameters.AddWithValue("@ip", AppCore.Ip);
+                    cmd.Parameters.AddWithValue("@email", AppCore.getUser());
                     sda.SelectCommand = cmd;
+                    cmd.ExecuteNonQuery();
                     sqlConnection.Close();
                 }
                 catch (Exception)

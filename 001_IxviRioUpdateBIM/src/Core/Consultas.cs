@@ -294,7 +294,7 @@ namespace IxviRio.UpdateBIM.Core
                     {
                         SqlConnection connection = new SqlConnection();
 
-                        connection.ConnectionString = "Data Source=db.example;Initial Catalog=UpdateBIM;Encrypt=False;MultipleActiveResultSets=True;Integrated Security=False;User ID=<DB_USER>;Password=<DB_PASSWORD>";
+                        connection.ConnectionString = Conexiones.CadenaConexion;
                         using (connection)
                         {
                             // DocumentData.Id is a uniqueidentifier, so scope_identity() cannot
@@ -436,7 +436,7 @@ namespace IxviRio.UpdateBIM.Core
                 {
                     SqlConnection connection2 = new SqlConnection();
 
-                    connection2.ConnectionString = "Data Source=db.example;Initial Catalog=UpdateBIM;Encrypt=False;MultipleActiveResultSets=True;Integrated Security=False;User ID=<DB_USER>;Password=<DB_PASSWORD>";
+                    connection2.ConnectionString = Conexiones.CadenaConexion;
                     using (connection2)
                     {
                         string queryString = "INSERT INTO Image_Thumbnail (Thumbnail, IdImage) VALUES (@Thumbnail, @IdImage); SELECT CAST(scope_identity() AS int);";
@@ -484,7 +484,7 @@ namespace IxviRio.UpdateBIM.Core
                 {
                     SqlConnection connection2 = new SqlConnection();
 
-                    connection2.ConnectionString = "Data Source=db.example;Initial Catalog=UpdateBIM;Encrypt=False;MultipleActiveResultSets=True;Integrated Security=False;User ID=<DB_USER>;Password=<DB_PASSWORD>";
+                    connection2.ConnectionString = Conexiones.CadenaConexion;
                     using (connection2)
                     {
                         string queryString = "INSERT INTO Image_Thumbnail (Thumbnail, IdImage) VALUES (@Thumbnail, @IdImage); SELECT CAST(scope_identity() AS int);";
@@ -801,7 +801,7 @@ namespace IxviRio.UpdateBIM.Core
 
                 SqlConnection connection = new SqlConnection();
 
-                connection.ConnectionString = "Data Source=db.example;Initial Catalog=UpdateBIM;Encrypt=False;MultipleActiveResultSets=True;Integrated Security=False;User ID=<DB_USER>;Password=<DB_PASSWORD>";
+                connection.ConnectionString = Conexiones.CadenaConexion;
                 using (connection)
                 {
                     string queryString = "DECLARE @MyTableVar table([Id] [uniqueidentifier]) Insert [DocumentData] ([Data]) OUTPUT INSERTED.[Id] INTO @MyTableVar VALUES (@Data); SELECT[Id] FROM @MyTableVar";

@@ -854,7 +854,7 @@ namespace IxviRio.UpdateBIM.Revit.Groups
                             // The local flag is true when the stored IsGroup is null or false. In
                             // that case the name belongs to a family that is not a group, and
                             // registration stops.
-                            bool isGroup = (((bool?)reader["IsGroup"]) == null ? true : (!((bool?)reader["IsGroup"])).Value);
+                            bool isGroup = ((reader["IsGroup"] as bool?) == null ? true : (!(reader["IsGroup"] as bool?)).Value);
                             if (isGroup)
                             {
                                 Mensajes.MostrarError(Conversion.Idioma("Ya existe una familia con ese nombre y no es un grupo."));
@@ -1175,13 +1175,18 @@ namespace IxviRio.UpdateBIM.Revit.Groups
 
                                 ElementId elementId = groupInstance.Id;
                                 // The new instance is placed before the old one is deleted, so the
-                                // group type still has an instance while it is being placed.
+                                // group type still has an instance while it is being placed. The old
+                                // one is deleted only when a new one was placed.
+                                int instanciasAntes = grupo.Groups.Size;
                                 ColocarGrupo(grupo, uiapp);
+                                if (grupo.Groups.Size > instanciasAntes)
+                                {
                                 using (Transaction trans = new Transaction(doc, "Create Group"))
                                 {
                                     trans.Start();
                                     doc.Delete(elementId);
                                     trans.Commit();
+                                }
                                 }
                             }
                         }
@@ -1329,7 +1334,7 @@ namespace IxviRio.UpdateBIM.Revit.Groups
         /// </summary>
         private static bool grupoBorrado(string item, string idManufacturer)
         {
-            string consulta = "SELECT FamilyItem.Id from FamilyItem INNER JOIN FamilyItem_Document ON FamilyItem_Document.IdFamilyItem = FamilyItem.Id INNER JOIN Document ON Document.Id = FamilyItem_Document.IdDocument WHERE FamilyItem.Name = @Name AND IdManufacturer = @IdManufacturer AND IsGroup = @IsGroup AND Document.IdData <> NULL";
+            string consulta = "SELECT FamilyItem.Id from FamilyItem INNER JOIN FamilyItem_Document ON FamilyItem_Document.IdFamilyItem = FamilyItem.Id INNER JOIN Document ON Document.Id = FamilyItem_Document.IdDocument WHERE FamilyItem.Name = @Name AND IdManufacturer = @IdManufacturer AND IsGroup = @IsGroup AND Document.IdData IS NOT NULL";
             Dictionary<string, object> parameters = new Dictionary<string, object>
             {
                 { "@Name", item },
