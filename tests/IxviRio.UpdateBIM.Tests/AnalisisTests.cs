@@ -121,6 +121,27 @@ namespace IxviRio.UpdateBIM.Tests
     }
 
     [Fact]
+    public void ActualizarUnaFamiliaCargadaConOtroNombreEnlazaSusInstanciasALaDelCatalogo()
+    {
+      // btnActualizar_Click on a row of "PuertaB copia", a copy of B's family under another name:
+      // CambiarNombreFamilia moves its instances onto the loaded family of the catalogue's name.
+      var familia = new Family("PuertaB copia", BuiltInCategory.OST_Furniture);
+      doc.AddElement(familia);
+      var tipo = new FamilySymbol(familia, "Tipo 1");
+      doc.AddElement(tipo);
+      var puerta = new FamilyInstance(tipo);
+      doc.AddElement(puerta);
+      var ventana = (ElementControl2)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(ElementControl2));
+      ventana.document = doc;
+
+      object idItem = typeof(ElementControl2).GetMethod("CambiarNombreFamilia", BindingFlags.Instance | BindingFlags.NonPublic)
+        .Invoke(ventana, new object[] { itemB, fabricante, "PuertaB copia", "Tipo 1" });
+
+      Assert.Equal(itemB, idItem);
+      Assert.Equal("PuertaB_" + sufijo, puerta.Symbol.FamilyName);
+    }
+
+    [Fact]
     public void ActualizarGruposAbreElFormularioConLosGruposDesactualizados()
     {
       Guid grupo = Item("Grupo_" + sufijo, Familia("Grupo_" + sufijo, "1"), out string md5Grupo);

@@ -75,6 +75,30 @@ namespace IxviRio.UpdateBIM.Tests
 
       Assert.Equal(new[] { (raiz, 1, Guid.Empty), (hija, 2, raiz) }, clases.Select(c => (c.Id, c.IdNivel, c.IdSubNivel)));
     }
+
+    [Fact]
+    public void UnaTransaccionAnidadaDeshaceSoloLoSuyoYLaExteriorGuardaElResto()
+    {
+      Guid fabricante = Guid.NewGuid(), otro = Guid.NewGuid();
+      var bd = new BdSql();
+      Assert.True(bd.Conectar(Conexiones.cadenaConexion));
+      try
+      {
+        bd.BeginTrans();
+        bd.EjecutarComando("INSERT INTO Manufacturer (Id, Name) VALUES (@Id, 'Exterior')", new Dictionary<string, object> { { "@Id", fabricante } }, false);
+        bd.BeginTrans();
+        bd.EjecutarComando("INSERT INTO Manufacturer (Id, Name) VALUES (@Id, 'Anidada')", new Dictionary<string, object> { { "@Id", otro } }, false);
+        bd.Rollback();
+        bd.Commit();
+      }
+      finally
+      {
+        bd.Desconectar();
+      }
+
+      DataTable filas = Conexiones.ConsultaSql("SELECT Id FROM Manufacturer WHERE Id IN ('" + fabricante + "', '" + otro + "')");
+      Assert.Equal(new[] { fabricante }, filas.Rows.Cast<DataRow>().Select(r => (Guid)r[0]));
+    }
   }
 
   /// <summary>Objetos propios de las pruebas en el catálogo: publicado, con su documento de Revit 2021 en DocumentData.</summary>

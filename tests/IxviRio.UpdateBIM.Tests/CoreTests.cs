@@ -27,5 +27,21 @@ namespace IxviRio.UpdateBIM.Tests
         AppCore.language = anterior;
       }
     }
+
+    [Fact]
+    public void ADobleLeeLaComaDecimalEnUnaMaquinaDePuntoDecimal()
+    {
+      System.Globalization.CultureInfo anterior = System.Threading.Thread.CurrentThread.CurrentCulture;
+      try
+      {
+        System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+        Assert.Equal(1.5, Conversion.aDoble("1,5"));
+        Assert.Equal(1234.5, Conversion.aDoble("1.234,5"));
+      }
+      finally
+      {
+        System.Threading.Thread.CurrentThread.CurrentCulture = anterior;
+      }
+    }
   }
 }

@@ -106,6 +106,18 @@ namespace IxviRio.UpdateBIM.Tests
         Assert.Equal(new[] { "Tipo A", "Tipo B" }, tipos.Select(t => t.TiposName).OrderBy(n => n));
         cParameterManufacturer.SelectParameterTipo(out List<ParameterManufacturer> parametros, fabricante, tipos.First(t => t.TiposName == "Tipo A").IdTipos);
         Assert.Contains(parametros, p => p.Name == "Ancho");
+        // A new version of the file whose types lack Ancho: controlDocumentVersionTiposParametros
+        // asks before going on, and a no stops the upload.
+        var gestor = (GestorContenido)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(GestorContenido));
+        var version = new ManageFamilyItem { IdItem = guardado.IdItem, IdManufacturer = fabricante, Types = tipos.Select(t => new ManageFamilyTypes { IdTipos = t.IdTipos, TiposName = t.TiposName, parametros = new List<ParameterInType>() }).ToList() };
+        MethodInfo control = typeof(GestorContenido).GetMethod("controlDocumentVersionTiposParametros", BindingFlags.Instance | BindingFlags.NonPublic);
+        Assert.Single(Ventanas.Cerrando(() => Assert.False((bool)control.Invoke(gestor, new object[] { version, null }))));
+        // The value an administrator modified survives the parameters that an update writes again.
+        Guid tipoA = tipos.First(t => t.TiposName == "Tipo A").IdTipos;
+        Sql("UPDATE Parameter_Tipos SET Valor = 'admin', IsModifiedbyAdmin = true WHERE IdTipo = @p0", tipoA);
+        tipos.ForEach(t => t.parametros = item.Types.First(i => i.TiposName == t.TiposName).parametros);
+        Assert.True(cParameterManufacturer.InsertParametersType(item, fabricante, tipos));
+        Assert.Equal("admin", Sql("SELECT Valor FROM Parameter_Tipos WHERE IdTipo = @p0", tipoA));
         // CargarParametros skips a file of the folder upload that the catalogue already holds.
         Assert.Equal(guardado.IdItem, cManageFamilyItem.yaEsDocumento(fabricante, guardado.MD5));
         string copia = Path.Combine(carpeta, "copia") + Path.DirectorySeparatorChar;
@@ -124,6 +136,35 @@ namespace IxviRio.UpdateBIM.Tests
       {
         idUsuario.SetValue(null, anterior);
       }
+    }
+
+    [Fact]
+    public void CadaImagenDeRelieveDeUnMaterialVaASuTipo()
+    {
+      // Insertar → insertRelacionItemImagen for a material item: each material's bump image,
+      // found beside its image, goes to the type of that material.
+      Guid item = Guid.NewGuid(), madera = Guid.NewGuid(), piedra = Guid.NewGuid();
+      Sql("INSERT INTO FamilyItem (Id, Name, IdManufacturer, IsMaterial) VALUES (@p0, 'Acabados', @p1, true)", item, fabricante);
+      Sql("INSERT INTO Tipos (Id, Name, OriginalName) VALUES (@p0, 'Madera', 'Madera'), (@p1, 'Piedra', 'Piedra')", madera, piedra);
+      var materiales = new List<ManageFamilyTypes>();
+      foreach (var (nombre, lado) in new[] { ("Madera", 2), ("Piedra", 3) })
+      {
+        foreach (string fichero in new[] { nombre + ".png", nombre + "_bump.png" })
+          using (var imagen = new System.Drawing.Bitmap(lado, fichero.Length))
+            imagen.Save(Path.Combine(carpeta, fichero), System.Drawing.Imaging.ImageFormat.Png);
+        materiales.Add(new ManageFamilyTypes { TiposNameOriginal = nombre, ImagePath = Path.Combine(carpeta, nombre + ".png"), ImageBumpName = nombre + "_bump.png" });
+      }
+      var material = new ManageFamilyItem
+      {
+        IdItem = item, IdManufacturer = fabricante, IsMaterial = true, Materials = materiales,
+        Types = new List<ManageFamilyTypes> { new ManageFamilyTypes { IdTipos = madera, TiposNameOriginal = "Madera" }, new ManageFamilyTypes { IdTipos = piedra, TiposNameOriginal = "Piedra" } },
+      };
+
+      typeof(cManageFamilyItem).GetMethod("insertRelacionItemImagen", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { material });
+
+      foreach (var (tipo, nombre) in new[] { (madera, "Madera"), (piedra, "Piedra") })
+        Assert.Equal(AppCore.CalculateMD5(Path.Combine(carpeta, nombre + "_bump.png")),
+          Sql("SELECT Image.MD5 FROM Tipos INNER JOIN Image ON Image.Id = Tipos.IdImageBumpDocument WHERE Tipos.Id = @p0", tipo));
     }
 
     [Fact]

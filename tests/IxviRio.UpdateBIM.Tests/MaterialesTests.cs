@@ -45,12 +45,13 @@ namespace IxviRio.UpdateBIM.Tests
       return (nombre, fabricante + "_" + objeto + "_md5");
     }
 
-    /// <summary>Documento activo con Muro A (ladrillo, yeso) y Muro B (ladrillo, hormigón), un muro de 10 m² de cada tipo.</summary>
+    /// <summary>Documento activo, en centímetros, con Muro A (ladrillo, yeso) y Muro B (ladrillo, hormigón), un muro de 10 m² de cada tipo.</summary>
     static UIApplication CrearDocumento(string referencia)
     {
       var app = new Autodesk.Revit.ApplicationServices.Application();
       var uiapp = new UIApplication(app);
       var doc = new Document(app, "Materiales");
+      doc.GetUnits().SetFormatOptions(UnitType.UT_Length, new FormatOptions(DisplayUnitType.DUT_CENTIMETERS));
       uiapp.ActivateDocument(doc);
       Material Material(string nombre)
       {
@@ -133,6 +134,7 @@ namespace IxviRio.UpdateBIM.Tests
         Assert.Equal(new[] { "Hormigón", "Yeso" }, capas.Select(c => doc.GetElement(c.MaterialId).Name));
         Assert.Equal(200 * PiesPorMm, capas[0].Width, 6);
         Assert.Equal("Hormigón visto", muroA.LookupParameter("Acabado").AsString());
+        Assert.True(string.IsNullOrEmpty(doc.Elements.OfType<WallType>().Single(t => t.Name == "Muro B").LookupParameter("Acabado").AsString()));
         Assert.Equal(new[] { "Muro B" }, Materiales(grid)["Ladrillo"].ListaTiposEntidades.Select(t => t.Nombre));
       }
       finally
@@ -141,6 +143,32 @@ namespace IxviRio.UpdateBIM.Tests
         App.m_FrmMateriales = null;
         uiapp.RaiseIdling();
       }
+    }
+
+    [Fact]
+    public void AlAbrirseMaterialesVaciaLosParametrosConPrefijoDeLosSuelosDeUnFabricanteSinParametrosListados()
+    {
+      // FrmMateriales_Load → ActualizarDibujo: the manufacturer lists no parameters, so its values
+      // are cleared by the prefix in the types of the floors that use its material.
+      Guid fabricante = Guid.NewGuid();
+      Catalogo.Ejecutar("INSERT INTO Manufacturer (Id, Name, PrefijoParametro, SufijoParametroInterior) VALUES (@p0, @p1, 'MDN_', '_INT')", fabricante, "Fabricante suelos " + fabricante);
+      var app = new Autodesk.Revit.ApplicationServices.Application();
+      var uiapp = new UIApplication(app);
+      var doc = new Document(app, "Suelos");
+      uiapp.ActivateDocument(doc);
+      var baldosa = new Material("Baldosa");
+      doc.AddElement(baldosa);
+      baldosa.AddParameter(new Parameter(new InternalDefinition("IxviRioVersionFile2", ParameterType.Text), fabricante + "_" + Guid.NewGuid() + "_md5"));
+      var tipo = new FloorType("Suelo A", new CompoundStructureLayer(20 * PiesPorMm, MaterialFunctionAssignment.Finish1, baldosa.Id));
+      doc.AddElement(tipo);
+      tipo.AddParameter(new Parameter(new InternalDefinition("MDN_Acabado", ParameterType.Text), "Pulido"));
+      var suelo = new Floor(tipo);
+      doc.AddElement(suelo);
+      suelo.SetArea(10 / 0.09290304);
+
+      Funciones.BuscarSolucionesConVersionFile2(uiapp.ActiveUIDocument);
+
+      Assert.True(string.IsNullOrEmpty(tipo.LookupParameter("MDN_Acabado").AsString()));
     }
 
     [Fact]
