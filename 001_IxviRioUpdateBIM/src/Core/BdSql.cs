@@ -317,7 +317,17 @@ namespace IxviRio.UpdateBIM.Core
             // an outer transaction if one exists.
             if (_cn != null)
             {
-                trans_ = _cn.BeginTransaction();
+                // A nested call is a savepoint of the open transaction, since a connection holds
+                // only one.
+                if (_trans.Count > 0)
+                {
+                    trans_ = _trans.Peek();
+                    trans_.Save("Trans" + _trans.Count);
+                }
+                else
+                {
+                    trans_ = _cn.BeginTransaction();
+                }
                 _trans.Push(trans_);
             }
         }
@@ -329,7 +339,7 @@ namespace IxviRio.UpdateBIM.Core
             if (_trans.Count > 0)
             {
                 SqlTransaction trans = _trans.Pop();
-                trans.Commit();
+                if (_trans.Count == 0) trans.Commit();
             }
         }
 
@@ -338,7 +348,8 @@ namespace IxviRio.UpdateBIM.Core
             if (_trans.Count > 0)
             {
                 SqlTransaction trans = _trans.Pop();
-                trans.Rollback();
+                if (_trans.Count == 0) trans.Rollback();
+                else trans.Rollback("Trans" + _trans.Count);
             }
         }
     }

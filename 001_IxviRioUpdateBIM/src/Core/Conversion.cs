@@ -85,6 +85,13 @@ namespace IxviRio.UpdateBIM.Core
                             }
                         }
                     }
+                    else if (valor.Contains(',') && double.TryParse(valor.Remove(valor.IndexOf(','), 1), out double sinComa) && sinComa == value
+                             && double.TryParse(valor.Replace(',', '.'), out double conPunto))
+                    {
+                        // A comma read as a thousands mark (a point-decimal culture) is the
+                        // decimal mark: "1,5" is re-read as "1.5".
+                        value = conPunto;
+                    }
                 }
             }
             return value;

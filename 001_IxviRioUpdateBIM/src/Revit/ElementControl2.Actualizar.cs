@@ -221,6 +221,9 @@ namespace IxviRio.UpdateBIM.Revit
                         FamilySymbol elementTypes = new FilteredElementCollector(document).OfClass(typeof(FamilySymbol)).Cast<FamilySymbol>().FirstOrDefault(fs => fs.Family.Name == nFamilia);
                         if (elementTypes != null)
                         {
+                            using (Transaction t = new Transaction(document, "Relink family"))
+                            {
+                            t.Start();
                             foreach (Element element in instances)
                             {
                                 if (element is FamilyInstance instance && element.IsValidObject)
@@ -233,11 +236,13 @@ namespace IxviRio.UpdateBIM.Revit
                                     {
                                         // If any reassignment throws, the result is Guid.Empty.
                                         // The caller then clears the version parameter instead of
-                                        // updating, and instances already repointed stay
-                                        // repointed.
+                                        // updating, and the uncommitted transaction undoes the
+                                        // instances already repointed.
                                         return oldID;
                                     }
                                 }
+                            }
+                            t.Commit();
                             }
                         }
                         oldID = idItem;
