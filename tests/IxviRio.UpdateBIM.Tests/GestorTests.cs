@@ -104,7 +104,8 @@ namespace IxviRio.UpdateBIM.Tests
         Assert.Equal("Silla_" + sufijo, guardado.ItemName);
         cManageFamilyItem.SelectTipos(out List<ManageFamilyTypes> tipos, guardado.IdItem, fabricante);
         Assert.Equal(new[] { "Tipo A", "Tipo B" }, tipos.Select(t => t.TiposName).OrderBy(n => n));
-        cParameterManufacturer.SelectParameterTipo(out List<ParameterManufacturer> parametros, fabricante, tipos.First(t => t.TiposName == "Tipo A").IdTipos);
+        Guid tipoA = tipos.First(t => t.TiposName == "Tipo A").IdTipos;
+        cParameterManufacturer.SelectParameterTipo(out List<ParameterManufacturer> parametros, fabricante, tipoA);
         Assert.Contains(parametros, p => p.Name == "Ancho");
         // A new version of the file whose types lack Ancho: controlDocumentVersionTiposParametros
         // asks before going on, and a no stops the upload.
@@ -113,7 +114,6 @@ namespace IxviRio.UpdateBIM.Tests
         MethodInfo control = typeof(GestorContenido).GetMethod("controlDocumentVersionTiposParametros", BindingFlags.Instance | BindingFlags.NonPublic);
         Assert.Single(Ventanas.Cerrando(() => Assert.False((bool)control.Invoke(gestor, new object[] { version, null }))));
         // The value an administrator modified survives the parameters that an update writes again.
-        Guid tipoA = tipos.First(t => t.TiposName == "Tipo A").IdTipos;
         Sql("UPDATE Parameter_Tipos SET Valor = 'admin', IsModifiedbyAdmin = true WHERE IdTipo = @p0", tipoA);
         tipos.ForEach(t => t.parametros = item.Types.First(i => i.TiposName == t.TiposName).parametros);
         Assert.True(cParameterManufacturer.InsertParametersType(item, fabricante, tipos));
