@@ -146,6 +146,56 @@ namespace IxviRio.UpdateBIM.Tests
     }
 
     [Fact]
+    public void CargarMaterialPoneLaCapaEnElMuroElegidoYEnlazaLosParametrosALasCategoriasDelCatalogo()
+    {
+      var (fabricante, referencia) = CrearCatalogo();
+      // El Acabado del catálogo es un parámetro compartido de los muros (OST_Walls).
+      Guid categoria = Guid.NewGuid();
+      foreach (string nombre in new[] { "Espesor", "Acabado" })
+        Catalogo.Ejecutar("UPDATE Parameter_Manufacturer SET guidParameterFile = @p0, Grupo = 'Acabados', DataCategory = '' WHERE Name = @p1 AND IdManufacturer = (SELECT Id FROM Manufacturer WHERE Name = @p2)", Guid.NewGuid(), nombre, fabricante);
+      Catalogo.Ejecutar("INSERT INTO ParameterCategory (Id, Category, IdRevitCategory) VALUES (@p0, 'Muros', -2000011)", categoria);
+      Catalogo.Ejecutar("INSERT INTO ParameterManufacturer_ParameterCategory (IdParameterManufacturer, IdParameterCategory) SELECT Parameter_Manufacturer.Id, @p0 FROM Parameter_Manufacturer INNER JOIN Manufacturer ON Parameter_Manufacturer.IdManufacturer = Manufacturer.Id WHERE Parameter_Manufacturer.Name = 'Acabado' AND Manufacturer.Name = @p1", categoria, fabricante);
+      UIApplication uiapp = CrearDocumento(referencia);
+      Document doc = uiapp.ActiveUIDocument.Document;
+      if (App.thisApp == null) App.thisApp = new App();
+      string mensaje = "";
+      Assert.Equal(Result.Succeeded, new CmdMateriales().Execute(new ExternalCommandData(uiapp), ref mensaje, new ElementSet()));
+      FrmMateriales form = App.m_FrmMateriales;
+      try
+      {
+        // El usuario elige el muro de Muro A, hace doble clic en el Hormigón y aplica la capa a todos sus muros.
+        uiapp.ActiveUIDocument.Selection.SetElementIds(new[] { doc.Elements.OfType<Wall>().Single(w => w.WallType.Name == "Muro A").Id });
+        var grid = Campo<UltraGrid>(form, "ultraGridMateriales");
+        form.GetType().GetMethod("ultraGridMateriales_DoubleClickRow", BindingFlags.Instance | BindingFlags.NonPublic)
+          .Invoke(form, new object[] { grid, new DoubleClickRowEventArgs(grid.Rows.Single(r => (string)r.Cells["Nombre"].Value == "Hormigón")) });
+        List<string> vistas = Ventanas.Cerrando(uiapp.RaiseIdling, f =>
+        {
+          if (f is FrmMateriales) return true;
+          if (!(f is FrmCargarAcabado)) return false;
+          Campo<Infragistics.Win.Misc.UltraButton>(f, "ultraButtonAplicarTodos").PerformClick();
+          return true;
+        });
+        Assert.Empty(vistas);
+
+        WallType muroA = doc.Elements.OfType<WallType>().Single(t => t.Name == "Muro A");
+        Assert.Equal(new[] { "Hormigón", "Ladrillo", "Yeso" }, muroA.GetCompoundStructure().GetLayers().Select(c => doc.GetElement(c.MaterialId).Name));
+        // El Acabado queda enlazado a los muros, aunque el primer tipo del documento sea de otra categoría.
+        var categorias = new List<string>();
+        DefinitionBindingMapIterator it = doc.ParameterBindings.ForwardIterator();
+        while (it.MoveNext())
+          if (it.Key.Name == "Acabado")
+            foreach (Category c in ((ElementBinding)it.Current).Categories) categorias.Add(c.Name);
+        Assert.Equal(new[] { "Muros" }, categorias);
+      }
+      finally
+      {
+        form.Close();
+        App.m_FrmMateriales = null;
+        uiapp.RaiseIdling();
+      }
+    }
+
+    [Fact]
     public void AlAbrirseMaterialesVaciaLosParametrosConPrefijoDeLosSuelosDeUnFabricanteSinParametrosListados()
     {
       // FrmMateriales_Load → ActualizarDibujo: the manufacturer lists no parameters, so its values

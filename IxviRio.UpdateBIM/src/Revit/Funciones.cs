@@ -4519,8 +4519,7 @@ namespace IxviRio.UpdateBIM.Revit
                                 if (listPC.Count > 0)
                                     {
                                         // With catalogue categories, the categories of the element
-                                        // types that match are added, and the loop ends after the
-                                        // first element type checked.
+                                        // types that match are added.
                                         foreach (ParameterCategory PC in listPC)
                                         {
                                             if (e.Category != null && PC.IdRevitCategory == e.Category.Id.IntegerValue)
@@ -4528,7 +4527,6 @@ namespace IxviRio.UpdateBIM.Revit
                                                 catSet.Insert(e.Category);
                                             }
                                         }
-                                        break;
                                     }
 									else
 									{
