@@ -105,9 +105,8 @@ namespace IxviRio.UpdateBIM.Revit.Groups
         {
             List<InfoGroups> InfoGroup = new List<InfoGroups>();
             Dictionary<string, string> fabricantes = new Dictionary<string, string>();
-            // These values are declared outside the loops and are not reset for each element. A
-            // part without version data can therefore carry the ids and MD5 of the previous
-            // versioned part.
+            // These values are declared outside the loops and reset for each element, so a part
+            // without version data has empty ids and MD5.
             Guid IdManufacturerElement = Guid.Empty;
             Guid IdItem = Guid.Empty;
             string md5 = string.Empty;
@@ -126,6 +125,9 @@ namespace IxviRio.UpdateBIM.Revit.Groups
                     if (element.IsValidObject)
                     {
                         ObjectGroup objectGroup = new ObjectGroup();
+                        IdManufacturerElement = Guid.Empty;
+                        IdItem = Guid.Empty;
+                        md5 = string.Empty;
 
                         FamilyInstance fi = element as FamilyInstance;
                         if (fi != null && fi.IsValidObject)
