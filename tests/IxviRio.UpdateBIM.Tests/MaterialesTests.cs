@@ -78,6 +78,15 @@ namespace IxviRio.UpdateBIM.Tests
       return uiapp;
     }
 
+    /// <summary>El botón Materiales de la cinta: CmdMateriales abre FrmMateriales.</summary>
+    static FrmMateriales AbrirMateriales(UIApplication uiapp)
+    {
+      if (App.thisApp == null) App.thisApp = new App();
+      string mensaje = "";
+      Assert.Equal(Result.Succeeded, new CmdMateriales().Execute(new ExternalCommandData(uiapp), ref mensaje, new ElementSet()));
+      return App.m_FrmMateriales;
+    }
+
     static T Campo<T>(object o, string nombre) => (T)o.GetType().GetField(nombre, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
 
     static Dictionary<string, DatosMaterial> Materiales(UltraGrid grid) => grid.Rows.Select(r => (DatosMaterial)r.ListObject).ToDictionary(m => m.Nombre);
@@ -88,10 +97,7 @@ namespace IxviRio.UpdateBIM.Tests
       var (fabricante, referencia) = CrearCatalogo();
       UIApplication uiapp = CrearDocumento(referencia);
       Document doc = uiapp.ActiveUIDocument.Document;
-      if (App.thisApp == null) App.thisApp = new App();
-      string mensaje = "";
-      Assert.Equal(Result.Succeeded, new CmdMateriales().Execute(new ExternalCommandData(uiapp), ref mensaje, new ElementSet()));
-      FrmMateriales form = App.m_FrmMateriales;
+      FrmMateriales form = AbrirMateriales(uiapp);
       try
       {
         var grid = Campo<UltraGrid>(form, "ultraGridMateriales");
@@ -157,10 +163,7 @@ namespace IxviRio.UpdateBIM.Tests
       Catalogo.Ejecutar("INSERT INTO ParameterManufacturer_ParameterCategory (IdParameterManufacturer, IdParameterCategory) SELECT Parameter_Manufacturer.Id, @p0 FROM Parameter_Manufacturer INNER JOIN Manufacturer ON Parameter_Manufacturer.IdManufacturer = Manufacturer.Id WHERE Parameter_Manufacturer.Name = 'Acabado' AND Manufacturer.Name = @p1", categoria, fabricante);
       UIApplication uiapp = CrearDocumento(referencia);
       Document doc = uiapp.ActiveUIDocument.Document;
-      if (App.thisApp == null) App.thisApp = new App();
-      string mensaje = "";
-      Assert.Equal(Result.Succeeded, new CmdMateriales().Execute(new ExternalCommandData(uiapp), ref mensaje, new ElementSet()));
-      FrmMateriales form = App.m_FrmMateriales;
+      FrmMateriales form = AbrirMateriales(uiapp);
       try
       {
         // El usuario elige el muro de Muro A, hace doble clic en el Hormigón y aplica la capa a todos sus muros.
