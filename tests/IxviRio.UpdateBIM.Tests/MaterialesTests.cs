@@ -155,7 +155,7 @@ namespace IxviRio.UpdateBIM.Tests
     public void CargarMaterialPoneLaCapaEnElMuroElegidoYEnlazaLosParametrosALasCategoriasDelCatalogo()
     {
       var (fabricante, referencia) = CrearCatalogo();
-      // El Acabado del catálogo es un parámetro compartido de los muros (OST_Walls).
+      // Los parámetros del catálogo llevan su guid y grupo del archivo de parámetros compartidos; el Acabado es de los muros (OST_Walls).
       Guid categoria = Guid.NewGuid();
       foreach (string nombre in new[] { "Espesor", "Acabado" })
         Catalogo.Ejecutar("UPDATE Parameter_Manufacturer SET guidParameterFile = @p0, Grupo = 'Acabados', DataCategory = '' WHERE Name = @p1 AND IdManufacturer = (SELECT Id FROM Manufacturer WHERE Name = @p2)", Guid.NewGuid(), nombre, fabricante);
