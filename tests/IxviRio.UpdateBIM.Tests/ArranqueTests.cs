@@ -22,7 +22,7 @@ namespace IxviRio.UpdateBIM.Tests
         AppCore.SetValorRegistroString(RutasRegistro.PathRegistro, "Idioma", "Italiano");
         var uictl = new UIControlledApplication(new Autodesk.Revit.ApplicationServices.Application());
 
-        Ventanas.Cerrando(() => Assert.Equal(Result.Succeeded, new App().OnStartup(uictl)));
+        Catalogo.Arrancar(() => Ventanas.Cerrando(() => Assert.Equal(Result.Succeeded, new App().OnStartup(uictl))));
 
         Assert.Contains("IxviRio UpdateBIM", uictl.RibbonTabNames);
         var contenido = uictl.GetRibbonPanels("IxviRio UpdateBIM").Single().Contents;

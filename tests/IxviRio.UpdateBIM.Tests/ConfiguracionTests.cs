@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using IxviRio.UpdateBIM.Core;
-using IxviRio.UpdateBIM.Core.Model.Repositories;
 using IxviRio.UpdateBIM.Revit;
 using Xunit;
 
@@ -32,11 +31,10 @@ namespace IxviRio.UpdateBIM.Tests
             filas[0], filas[1], "Settings " + marca, "About " + marca);
           AppCore.SetValorRegistroString(RutasRegistro.PathRegistro, "Idioma", "Español");
 
-          // Revit starts the add-in; its background worker loads the translations, done here at once.
+          // Revit starts the add-in; its background worker loads the translations.
           var revit = new Autodesk.Revit.ApplicationServices.Application();
           var uictl = new UIControlledApplication(revit);
-          Ventanas.Cerrando(() => Assert.Equal(Result.Succeeded, new App().OnStartup(uictl)));
-          cManageTranslations.Select(out AppCore.translations, null);
+          Catalogo.Arrancar(() => Ventanas.Cerrando(() => Assert.Equal(Result.Succeeded, new App().OnStartup(uictl))));
           PushButton Boton(string nombre) => uictl.GetRibbonPanels("IxviRio UpdateBIM").SelectMany(p => p.Contents).OfType<PushButton>().Single(b => b.Name == nombre);
           Assert.Equal("Configuración", Boton("CmdConfiguracion").ItemText);
 

@@ -46,8 +46,11 @@ namespace IxviRio.UpdateBIM.Tests
 
           // Revit arranca el add-in y abre un proyecto.
           var revit = new Autodesk.Revit.ApplicationServices.Application();
-          using (new Dialogos())
-            Assert.Equal(Result.Succeeded, new App().OnStartup(new UIControlledApplication(revit)));
+          Catalogo.Arrancar(() =>
+          {
+            using (new Dialogos())
+              Assert.Equal(Result.Succeeded, new App().OnStartup(new UIControlledApplication(revit)));
+          });
           Document doc = revit.NewProjectDocument(UnitSystem.Metric);
           new UIApplication(revit).ActivateDocument(doc);
 

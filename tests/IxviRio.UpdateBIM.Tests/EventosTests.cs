@@ -25,8 +25,11 @@ namespace IxviRio.UpdateBIM.Tests
       AppCore.SetValorRegistroString(RutasRegistro.PathRegistro, "UrlCheckIp", "http://127.0.0.1:9/");
       try
       {
-        using (new Dialogos())
-          Assert.Equal(Result.Succeeded, app.OnStartup(uictl));
+        Catalogo.Arrancar(() =>
+        {
+          using (new Dialogos())
+            Assert.Equal(Result.Succeeded, app.OnStartup(uictl));
+        });
       }
       finally
       {

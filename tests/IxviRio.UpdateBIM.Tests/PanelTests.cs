@@ -217,6 +217,20 @@ namespace IxviRio.UpdateBIM.Tests
       }
     }
 
+    /// <summary>
+    /// Runs App.OnStartup as Revit does, then waits, as a user does before a click, until its
+    /// background worker has read every translation: the worker uses AppCore.BdMelvilia's one
+    /// connection, which a command run meanwhile finds busy ("Hay un problema con la conexión").
+    /// </summary>
+    internal static void Arrancar(Action onStartup)
+    {
+      var antes = AppCore.translations;
+      onStartup();
+      int filas = Contar("SELECT COUNT(*) FROM Translations");
+      Assert.True(System.Threading.SpinWait.SpinUntil(() => AppCore.translations != antes && AppCore.translations.Count == filas
+        && AppCore.BdMelvilia.Conexion.Npgsql.FullState == System.Data.ConnectionState.Open, TimeSpan.FromSeconds(30)));
+    }
+
     private static Dictionary<string, object> Parametros(object[] valores) =>
       valores.Select((v, i) => new KeyValuePair<string, object>("@p" + i, v)).ToDictionary(p => p.Key, p => p.Value);
   }
